@@ -1,0 +1,9 @@
+namespace ZALRIVO.Common.Tables {
+	/// <summary>
+	/// Insert before or after the target item.
+	/// </summary>
+	public enum RelativeListPosition {
+		Before,
+		After,
+	}
+}

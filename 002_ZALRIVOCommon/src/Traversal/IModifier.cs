@@ -1,0 +1,8 @@
+namespace ZALRIVO.Common.Traversal {
+	public interface IModifier {
+		/// <summary>
+		/// Change applied to an instance while it is being traversed.
+		/// </summary>
+		void Modify(ITraversal traversal, object instance);
+	}
+}

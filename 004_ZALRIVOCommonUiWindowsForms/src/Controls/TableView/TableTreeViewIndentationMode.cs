@@ -1,0 +1,25 @@
+namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
+{
+  /// <summary>
+  ///   How the table tree view should indentate the nodes.
+  /// </summary>
+  public enum TableTreeViewIndentationMode
+  {
+    /// <summary>
+    ///   Do not indentate the nodes at all.
+    /// </summary>
+    None = 0,
+
+
+    /// <summary>
+    ///   Indentate the first visible column.
+    /// </summary>
+    ExpandFirstColumn = 1,
+
+
+    /// <summary>
+    ///   Indentate all columns.
+    /// </summary>
+    AllColumns = 2
+  }
+}

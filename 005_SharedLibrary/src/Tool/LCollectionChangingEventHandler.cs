@@ -1,0 +1,7 @@
+namespace SharedLibrary.Tool
+{
+    /// <summary>
+    /// Pre-change handler typed to LCollectionChangingEventArgs.
+    /// </summary>
+    public delegate void LCollectionChangingEventHandler(object sender, LCollectionChangingEventArgs e);
+}

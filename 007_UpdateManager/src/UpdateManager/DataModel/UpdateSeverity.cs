@@ -1,0 +1,13 @@
+namespace UpdateManager.DataModel
+{
+    /// <summary>
+    /// Ordered from least to most urgent.
+    /// </summary>
+    public enum UpdateSeverity
+    {
+        None,
+        Optional,
+        Recommended,
+        Important
+    }
+}

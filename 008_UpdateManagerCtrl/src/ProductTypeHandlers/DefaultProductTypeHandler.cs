@@ -1,0 +1,47 @@
+using System.IO;
+using System.Xml.Linq;
+using SharedLibrary.IO;
+using SharedLibrary.ProcessIpc;
+
+namespace UpdateManagerCtrl.ProductTypeHandlers
+{
+    public class DefaultProductTypeHandler: AbstractProductTypeHandler
+    {
+        public override bool UpdateFile(MainCtrl mainController, UpdateCtrl serverUpdateController,
+                                        UpdateCtrl clientUpdateController, XElement xFile,
+                                        ProgressHandler progressHandler)
+        {
+            return false;
+        }
+
+        public override bool CheckDependencies(MainCtrl mainController, UpdateCtrl serverUpdateController,
+                                               UpdateCtrl clientUpdateController, XElement xFile, 
+                                               ProgressHandler progressHandler)
+        {
+            return false;
+        }
+
+        public override bool GetOpenFileDialogInfo(MainCtrl mainController, XElement xFile, string fileName, out string defaultFileExtension, out string fileFilter, out FileInfo fileInfo)
+        {
+            defaultFileExtension = "";
+			fileFilter = "|*.*";
+            fileInfo = new FileInfo(Path.Combine(DirectoryHelper.GetDownloadDirectory(mainController).FullName, fileName));
+            return true;
+        }
+
+        public override UriInfo GetPg5ContainerPath()
+        {
+            return null;
+        }
+
+        public override UriInfo GetPg5DownloadPath()
+        {
+            return null;
+        }
+
+        public override string GetDownloadDestinationPath(MainCtrl model, XElement xFile, string relativeFilePath)
+        {
+            return null;
+        }
+    }
+}
