@@ -288,7 +288,7 @@ namespace SharedLibrary.IO
 			}
 			else throw new ArgumentException();
 
-			Uri = new Uri(string.Format("file:{0}", fsi.FullName));
+			Uri = new Uri(fsi.FullName);
 			SchemeType = Scheme.File;
 			DelayToEvent = DefaultDelayToEvent;
 			BufferSize = DefaultBufferSize;

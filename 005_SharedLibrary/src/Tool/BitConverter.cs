@@ -1,4 +1,3 @@
-using SharedLibrary.Collections;
 using SharedLibrary.IO;
 using System;
 using System.Drawing.Imaging;
@@ -10,7 +9,12 @@ namespace SharedLibrary.Tool
 {
     public static class BitConverter
     {
-        public static string HexToString(byte[] value, bool upperCase)
+        public static string HexToString(byte[] value)
+        {
+            return HexToString(value, false);
+        }
+
+        public static string HexToString(this byte[] value, bool upperCase)
         {
             return HexToString(value, upperCase, ByteEndianess.LittleEndian);
         }
@@ -20,7 +24,7 @@ namespace SharedLibrary.Tool
         /// the first for the other order. For example, {0x12, 0xAB} gives "12ab" in the first case
         /// and "ab12" in the second.
         /// </summary>
-        public static string HexToString(byte[] value, bool upperCase, ByteEndianess byteEndianess)
+        public static string HexToString(this byte[] value, bool upperCase, ByteEndianess byteEndianess)
         {
             StringBuilder sb = new StringBuilder();
             Int64 index, count, step;

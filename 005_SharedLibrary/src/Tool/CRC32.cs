@@ -189,7 +189,7 @@ namespace SharedLibrary.Tool
             // "123456789" the default polynomial gives 0xCBF43926, bytes 26 39 F4 CB on
             // little-endian machines. _crc is not reset here, so Initialize must run before the
             // next message.
-            this.HashValue = BitConverter.GetBytes(this._crc);
+            this.HashValue = System.BitConverter.GetBytes(this._crc);
 
             return this.HashValue;
         }

@@ -1047,7 +1047,7 @@ namespace SharedLibrary.Tool
         /// System.Version reports an undefined Build or Revision as -1, which maps directly to an
         /// absent part here.
         /// </summary>
-        public static implicit operator VersionEx(Version value)
+        public static implicit operator VersionEx(System.Version value)
         {
             if (value == null)
                 return null;

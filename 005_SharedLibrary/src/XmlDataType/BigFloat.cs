@@ -189,7 +189,7 @@ namespace SharedLibrary.XmlDataType
                 _stat = StatOption.NegativeInfinity;
                 return;
             }
-            _value = value;
+            _value = new BigDecimal(value);
         }
 
         /// <summary>
