@@ -77,7 +77,10 @@ namespace DbEmbedded
             /// <summary>
             /// nextval(sequence name) type expression
             /// </summary>
-            NexVal
+            NexVal,
+            // Names used by the UpdateManagerCtrl callers for the same expressions.
+            None = Null, NoDefine = Null, XmlLibrary = Null,
+            Sequence = NexVal, NextSequenceFirst = NexVal
         }
 
         /// <summary>
@@ -430,7 +433,7 @@ namespace DbEmbedded
 
             // Sent event
             if (Removing != null) {
-                SharedLibrary.Tool.PropertyChangingCancelEventArgs args = new PropertyChangingCancelEventArgs();
+                SharedLibrary.Tool.PropertyChangingCancelEventArgs args = new PropertyChangingCancelEventArgs(null);
                 Removing(this, args);
                 if (args.Cancel == true) {
                     // A cancelled Removing leaves the XML and the object unchanged and returns

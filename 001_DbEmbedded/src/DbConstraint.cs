@@ -11,7 +11,7 @@ namespace DbEmbedded
     /// <summary>
     /// Elemento del database
     /// </summary>
-    public class DbConstraint: IDbObject, IDisposable
+    public class DbConstraint: IDbObject, System.IDisposable
     {
         /// <summary>
         /// Columns named by the KEYS children. The list is filled only for unique, primary and
@@ -850,6 +850,11 @@ namespace DbEmbedded
             /// Questopzione è implicito nell'SQL standard
             /// </summary>
             Simple,
+
+            /// <summary>
+            /// No MATCH given: the constraint takes FULL, as for a missing MATCH attribute
+            /// </summary>
+            None,
         }
     }
 }

@@ -14,7 +14,7 @@ namespace DbEmbedded
     /// its XML attribute, then raises Changed carrying the old value. After Dispose, most members
     /// throw ApplicationException.
     /// </summary>
-    public class DbDatabase : IDbObject, IDisposable
+    public class DbDatabase : IDbObject, System.IDisposable
     {
         public XElement XDbDatabase { get; private set; }
         public DbRepository RootDbRepository { get; private set; }

@@ -10,7 +10,6 @@ namespace DbEmbedded
     using System.Collections.Specialized;
     using SharedLibrary.Tool;
     using SharedLibrary.IO;
-    using SharedLibrary.RenderTree;
 
     /// <summary>
     /// Holds the catalogue tree and keeps id and name lookups for roles, tablespaces and databases
@@ -330,8 +329,8 @@ namespace DbEmbedded
         public event CollectionChangedEventHandler DbRolesCollectionChanged;
         public DbRole AddRole(string name, bool superuser, bool createDb, bool createRole, bool createUser
                              , bool inherit, bool replication, bool login, string password, bool encrypted
-                             , int connectionLimit, DateTime? validUntil, string comment
-                             , IEnumerable<DbRole> memberOf)
+                             , int connectionLimit = -1, DateTime? validUntil = null, string comment = null
+                             , IEnumerable<DbRole> memberOf = null)
         {
             if (this.IsDisposed)
             {
@@ -533,7 +532,7 @@ namespace DbEmbedded
 
         public event CollectionChangingCancelEventHandler DbTablespacesCollectionChanging;
         public event CollectionChangedEventHandler DbTablespacesCollectionChanged;
-        public DbTablespace AddTablespace(string name, DbRole owner, UriInfo location, string comment)
+        public DbTablespace AddTablespace(string name, DbRole owner, UriInfo location = null, string comment = null)
         {
             if (this.IsDisposed)
             {
@@ -685,7 +684,7 @@ namespace DbEmbedded
 
         public event CollectionChangingCancelEventHandler DbDatabasesCollectionChanging;
         public event CollectionChangedEventHandler DbDatabasesCollectionChanged;
-        public DbDatabase AddDatabase(string name, DbRole owner, DbTablespace tablespace, int connectionLimit, string comment, DbTablespace defaultTablespace)
+        public DbDatabase AddDatabase(string name, DbRole owner, DbTablespace tablespace, int connectionLimit = -1, string comment = null, DbTablespace defaultTablespace = null)
         {
             if (this.IsDisposed)
             {

@@ -10,7 +10,7 @@ using SharedLibrary.Tool;
 
 namespace DbEmbedded
 {
-  public class DbRole : IDbObject, IDisposable
+  public class DbRole : IDbObject, System.IDisposable
   {
     private List<DbRole> _memberOf;
 

@@ -447,7 +447,7 @@ namespace DbEmbedded
             long max,
             long inc,
             bool cycle,
-            string comment)
+            string comment = null)
         {
             #region check
 
@@ -623,8 +623,8 @@ namespace DbEmbedded
         public DbTable AddTable(
             string name,
             DbRole owner,
-            DbTablespace tablespace,
-            string comment)
+            DbTablespace tablespace = null,
+            string comment = null)
         {
             #region check
 

@@ -10,7 +10,7 @@ namespace DbEmbedded {
     /// Wraps one sequence element of the XML store. Every setter writes straight back to the
     /// element, and every change except Current can be vetoed through its Changing event.
     /// </summary>
-    public class DbSequence : IDbObject, IDisposable {
+    public class DbSequence : IDbObject, System.IDisposable {
         public XElement XDbSequence { get; private set; }
         public DbRepository RootDbRepository { get; private set; }
         public DbSchema ParentDbSchema { get; private set; }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -11,7 +10,7 @@ using SharedLibrary.Tool;
 
 namespace DbEmbedded
 {
-    public class DbTable : IDbObject, IDisposable
+    public class DbTable : IDbObject, System.IDisposable
   {
     /// <summary>
     /// Accepts optional surrounding tab, LF, CR or space, an optional sign, then digits with an
@@ -538,10 +537,10 @@ namespace DbEmbedded
     public DbColumn AddColumn(byte position,
                               string name,
                               DbDataType dataType,
-                              DbColumn.DefaultExpressionTypeOption type, string value,
-                              DbSequence dbSequence,
-                              bool notNull,
-                              string comment)
+                              DbColumn.DefaultExpressionTypeOption type = DbColumn.DefaultExpressionTypeOption.Null, string value = null,
+                              DbSequence dbSequence = null,
+                              bool notNull = false,
+                              string comment = null)
     {
       if (IsDisposed)
         throw new ApplicationException("Object Disposed");

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 
-using SharedLibrary.Collections;
 using SharedLibrary.IO;
 using SharedLibrary.Tool;
 
@@ -15,7 +14,7 @@ namespace DbEmbedded
   /// <summary>
   /// Объектная обболчка для записи о пространстве данных
   /// </summary>
-  public class DbTablespace : IDbObject, IDisposable
+  public class DbTablespace : IDbObject, System.IDisposable
   {
     /// <summary>
     /// Запись в каталоге представляющая данный объект

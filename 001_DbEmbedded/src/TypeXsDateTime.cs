@@ -38,7 +38,7 @@ namespace DbEmbedded
       {
         bdt = (BigDateTimeOffset)value;
         // A BigDateTimeOffset of another kind, such as a date, is rejected here.
-        if (bdt.XsType != BigDateTimeOffset.XsTypeOption.DateTime) return false;
+        if (bdt.XsType != BigDateTimeOffset.XsTypeOption.Datetime) return false;
         // num keeps any value already supplied; otherwise UTC ticks serve as the comparable
         // number.
         if (num == null) num = bdt.UtcTicks;
@@ -56,7 +56,7 @@ namespace DbEmbedded
       }
       // num is set before the kind test, so it may be filled even when the result is false.
       if (num == null) num = bdt.UtcTicks;
-      return bdt.XsType == BigDateTimeOffset.XsTypeOption.DateTime;
+      return bdt.XsType == BigDateTimeOffset.XsTypeOption.Datetime;
     }
 
     public void GetValueTypeXs(XAttribute att, ref BigDecimal? num, ref double? dbl)

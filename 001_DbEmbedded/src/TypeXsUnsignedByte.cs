@@ -38,7 +38,7 @@ namespace DbEmbedded {
 			// within 0 to 255.
 			if (value.GetType() == typeof(byte))
 				return true;
-			NeedBigDecimal(value, ref str, ref num, ref dbl);
+			if (!NeedBigDecimal(value, ref str, ref num, ref dbl)) return false;
 			// Anything that is not already a byte must have no fractional part and lie within 0 to
 			// 255 inclusive. For example, 255 passes, while 256 and 3.5 fail.
 			return num.Value.FractionDigits() == 0 && BdMinInclusive.Value <= num.Value && num.Value <= BdMaxInclusive.Value;

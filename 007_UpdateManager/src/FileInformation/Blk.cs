@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SharedLibrary.IO;
 using SharedLibrary.Tool;
 using UpdateManager.FileFormats.Common;
@@ -99,6 +100,15 @@ namespace FileInformation
             {
                 return new string[]{".blk"};
             }
+        }
+
+        /// <summary>
+        /// Every file of the tree, subdirectories included, with a supported extension that reads
+        /// as a Blk; a file that does not read is skipped.
+        /// </summary>
+        public static Blk[] ParseDirectory(UriInfo directory)
+        {
+            return directory.EnumerateFileUriInfos(true, false).Where(f => FileExtensionSupported.Contains(f.Extension, StringComparer.OrdinalIgnoreCase)).Select(GetFileInformation).OfType<Blk>().ToArray();
         }
 
         public byte[] MagicPattern { get; private set; }

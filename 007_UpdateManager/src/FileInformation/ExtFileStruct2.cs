@@ -133,7 +133,7 @@ namespace FileInformation
             }
             // BitConverter uses machine byte order, little-endian on usual hardware, so a Crc of
             // 0x11223344 gives bytes 44 33 22 11.
-            byte[] fileCrc = BitConverter.GetBytes(zipFile[FileName].Crc);
+            byte[] fileCrc = System.BitConverter.GetBytes(zipFile[FileName].Crc);
             return fileCrc;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 
@@ -31,6 +32,15 @@ namespace FileInformation
 		/// getter returns a new array on each call.
 		/// </summary>
 		public static string[] FileExtensionSupported { get { return new string[] { ".saialin", ".saiazip" }; } }
+
+		/// <summary>
+		/// Every file of the tree, subdirectories included, with a supported extension that reads
+		/// as a LanverexLin; a file that does not read is skipped.
+		/// </summary>
+		public static LanverexLin[] ParseDirectory(UriInfo directory)
+		{
+			return directory.EnumerateFileUriInfos(true, false).Where(f => FileExtensionSupported.Contains(f.Extension, StringComparer.OrdinalIgnoreCase)).Select(GetFileInformation).OfType<LanverexLin>().ToArray();
+		}
 
 		public const char CommentSeparator = '#';
 		public string HeadComment { get; set; }
@@ -446,7 +456,7 @@ namespace FileInformation
 			{
 				try
 				{
-					iniFile = IniFileEx.Load(file, Encoding, IniFileEx.OptionDuplicateName.Merge, false, false, false, false, CommentSeparator);
+					iniFile = IniFileEx.Load(file, Encoding, IniFileEx.OptionDuplicateName.MultiValue, false, false, false, false, CommentSeparator);
 				}
 				catch (Exception ex)
 				{
@@ -465,7 +475,7 @@ namespace FileInformation
 			iniFile = null;
 			try
 			{
-				iniFile = IniFileEx.Parse(text, IniFileEx.OptionDuplicateName.Merge, false, false, false, false, CommentSeparator);
+				iniFile = IniFileEx.Parse(text, IniFileEx.OptionDuplicateName.MultiValue, false, false, false, false, CommentSeparator);
 			}
 			catch (Exception ex)
 			{
@@ -2080,7 +2090,7 @@ namespace FileInformation
 			iniFile = null;
 			try
 			{
-				iniFile = IniFileEx.Parse(text, IniFileEx.OptionDuplicateName.Merge, false, false, false, false, CommentSeparator);
+				iniFile = IniFileEx.Parse(text, IniFileEx.OptionDuplicateName.MultiValue, false, false, false, false, CommentSeparator);
 			}
 			catch (Exception ex)
 			{

@@ -1,3 +1,4 @@
+using System.Linq;
 using SharedLibrary.IO;
 using UpdateManager.Logging;
 
@@ -23,5 +24,17 @@ namespace UpdateManager.FileFormats
         }
 
         public abstract bool Validate(ILogger logger);
+
+        /// <summary>
+        /// Every file of the tree, subdirectories included, that the reader registered for its
+        /// extension reads as a T; a file that does not read is skipped.
+        /// </summary>
+        protected static T[] ParseDirectory<T>(UriInfo directory) where T : AbstractFileInfo
+        {
+            return (from file in directory.EnumerateFileUriInfos(true, false)
+                    let reader = AbstractFileFormatReader<AbstractFileInfo>.GetReader(file)
+                    where reader != null
+                    select reader.ReadFileInfo(file.FullName, new FileFormatLogger())).OfType<T>().ToArray();
+        }
     }
 }

@@ -21,7 +21,7 @@ namespace UpdateManager.FileFormats
                 {
                     using (var iniFile = IniFileEx.Parse(
                         fileContent,
-                        IniFileEx.OptionDuplicateName.First,
+                        IniFileEx.OptionDuplicateName.IgnoreSecond,
                         false,
                         false,
                         false,

@@ -310,7 +310,7 @@ namespace UpdateManager.FileFormats
             var checksumCrc32String = GetStringValue(section, key, emptyValueSeverity, logger);
             // The hex text must decode to exactly 4 bytes. With a non-fatal empty severity the
             // empty string reaches this check and fails it.
-            var result = checksumCrc32String.ToHex(ByteEndianess.Descending);
+            var result = checksumCrc32String.ToHex(ByteEndianess.BigEndian);
             if (result.Length != 4)
             {
                 throw new FileFormatException("Invalid CRC32 checksum value '{0}'", checksumCrc32String);

@@ -1,4 +1,3 @@
-using SharedLibrary.Helpers;
 using SharedLibrary.IO;
 using UpdateManager.FileFormats;
 using UpdateManager.FileFormats.FuplaTemplate;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SharedLibrary.IO;
+using SharedLibrary.Tool;
 using UpdateManager.FileFormats.Common;
 using UpdateManager.Logging;
 

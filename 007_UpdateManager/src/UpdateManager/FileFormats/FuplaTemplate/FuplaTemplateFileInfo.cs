@@ -19,6 +19,10 @@ namespace UpdateManager.FileFormats.FuplaTemplate
             this.DevelopmentStatus = DevelopmentStatus.Na;
             this.InstallationDirectory = string.Empty;
         }
+        public static FuplaTemplateFileInfo[] ParseDirectory(UriInfo directory)
+        {
+            return ParseDirectory<FuplaTemplateFileInfo>(directory);
+        }
         public string Name { get { return this.FileUriInfo.Name; } }
         /// <summary>
         /// The base class sees the template id as the product id.

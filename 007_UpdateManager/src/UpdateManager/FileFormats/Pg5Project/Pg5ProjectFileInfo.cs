@@ -75,6 +75,11 @@ namespace UpdateManager.FileFormats.Pg5Project
 		{
 		}
 
+		public static Pg5ProjectFileInfo[] ParseDirectory(UriInfo directory)
+		{
+			return ParseDirectory<Pg5ProjectFileInfo>(directory);
+		}
+
 		// ------------------------------------------------------------------------
 
 		public void AddCpuInfo(Pg5ProjectFileCpuInfo cpuInfo)

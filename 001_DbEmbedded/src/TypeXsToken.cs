@@ -1,0 +1,49 @@
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using SharedLibrary.XmlDataType;
+
+namespace DbEmbedded
+{
+  /// <summary>
+  /// Normalized string without leading or trailing spaces and without two spaces in a row.
+  /// </summary>
+  public sealed class TypeXsToken : DbDataType, ITypeXs
+  {
+    public const string BaseTypeXs = "xs:normalizedString";
+
+    private TypeXsToken()
+    {
+      Base = TypeXsNormalizedString.Singleton;
+      Name = "xs:token";
+      HasLength = true;
+      HasMinLength = true;
+      HasMaxLength = true;
+      HasWhiteSpace = true;
+      HasEnumeration = true;
+      HasPattern = true;
+      Ordered = OrderedValue.False;
+      Bounded = false;
+      Cardinality = CardinalityValue.CountablyInfinite;
+      Numeric = false;
+      WhiteSpace = WhiteSpaceValue.Collapse;
+    }
+
+    public bool CheckTypeXs(object value, ref string str, ref BigDecimal? num, ref double? dbl)
+    {
+      if (str == null) NeedString(value, ref str, ref num, ref dbl);
+      return RegPattern.IsMatch(str);
+    }
+
+    /// <summary>
+    /// Text values have no range facets, so this only throws.
+    /// </summary>
+    public void GetValueTypeXs(XAttribute att, ref BigDecimal? num, ref double? dbl)
+    {
+      throw new System.FormatException();                      // never happens
+    }
+
+    public static DbDataType Singleton = new TypeXsToken();
+
+    public static Regex RegPattern = new Regex(string.Format("^([{0}]+( [{0}]+)*)?$", @"\u0021-\uD7FF\uE000-\uFFFD"));
+  }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using DbEmbedded;
+using SharedLibrary.IO;
+using Xunit;
+
+namespace DbEmbedded.Tests
+{
+  public class DbEmbeddedTests : IDisposable
+  {
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "001-" + Guid.NewGuid().ToString("N"));
+
+    public DbEmbeddedTests() { Directory.CreateDirectory(_dir); }
+
+    public void Dispose() { Directory.Delete(_dir, true); }
+
+    // The catalogue every 008 database starts with: role root, tablespace self, one database with
+    // its public schema.
+    private static DbSchema CreateSchema(DbManager dbManager, string database, out DbRole role)
+    {
+      role = dbManager.Repository.AddRole("root", true, true, true, true, true, true, true, null, true, -1, null, null);
+      var tablespace = dbManager.Repository.AddTablespace("self", role, null, null);
+      return dbManager.Repository.AddDatabase(database, role, tablespace, -1, null, null).AddSchema("public", role, null);
+    }
+
+    [Fact]
+    public void RowsSavedToFileAreReadBackAfterLoading()
+    {
+      var file = Path.Combine(_dir, "AppProperties.xml");
+      var dbManager = new DbManager();
+      dbManager.SetUriLocation(new UriInfo(file));
+      DbRole role;
+      var table = CreateSchema(dbManager, "appproperties", out role).AddTable("properties", role);
+      var name = table.AddColumn(255, "name", dbManager.Repository.DataTypeSet.DataType("xs:NCName"),
+                                 default(DbColumn.DefaultExpressionTypeOption), null, null, true, null);
+      var value = table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType("xs:string"),
+                                  default(DbColumn.DefaultExpressionTypeOption), null, null, false, null);
+      table.AddConstraintPrimary("k_properties", null, null, name);
+      table.Insert(name, "Language", value, "de-CH");
+      table.Insert(name, "Proxy", value, null);
+      dbManager.Save();
+
+      var loaded = new DbManager(new UriInfo(file)).Repository.Database("appproperties").Schema("public").Table("properties");
+
+      Assert.Equal(2, loaded.Select().Count());
+      Assert.Equal("de-CH", (string)loaded.Select(loaded.Column("name"), "Language").Single().Attribute("value"));
+      Assert.Null(loaded.Select(loaded.Column("name"), "Proxy").Single().Attribute("value"));
+    }
+
+    [Fact]
+    public void SequenceDefaultNumbersRowsAndGoesOnAfterLoading()
+    {
+      var file = Path.Combine(_dir, "TextTranslate.xml");
+      var dbManager = new DbManager();
+      dbManager.SetUriLocation(new UriInfo(file));
+      DbRole role;
+      var schema = CreateSchema(dbManager, "translate", out role);
+      var sequence = schema.AddSequence("seq_trans_entity_id", role, 1, 1, 1, long.MaxValue, 1, false);
+      var table = schema.AddTable("trans_entity", role, null);
+      table.AddColumn(255, "id", dbManager.Repository.DataTypeSet.DataType("xs:long"),
+                      DbColumn.DefaultExpressionTypeOption.NextSequenceFirst, null, sequence, true);
+      var idstring = table.AddColumn(255, "idstring", dbManager.Repository.DataTypeSet.DataType("xs:string"),
+                                     DbColumn.DefaultExpressionTypeOption.XmlLibrary, null, null, false);
+      var first = (long)table.Insert(idstring, "first").Attribute("id");
+      Assert.Equal(first + 1, (long)table.Insert(idstring, "second").Attribute("id"));
+      dbManager.Save();
+
+      var loaded = new DbManager(new UriInfo(file)).Repository.Database("translate").Schema("public").Table("trans_entity");
+
+      Assert.Equal(first + 2, (long)loaded.Insert(loaded.Column("idstring"), "third").Attribute("id"));
+    }
+
+    [Theory]
+    [InlineData("xs:NCName", "Language", true)]
+    [InlineData("xs:NCName", "1abc", false)]
+    [InlineData("xs:long", "-42", true)]
+    [InlineData("xs:long", "12.5", false)]
+    [InlineData("xs:long", "9223372036854775808", false)]
+    [InlineData("xs:int", "2147483648", false)]
+    [InlineData("xs:dateTime", "2024-01-15T10:00:00Z", true)]
+    [InlineData("xs:dateTime", "2024-01-15", false)]
+    [InlineData("countrytreeletteriso", "CHE", true)]
+    [InlineData("countrytreeletteriso", "CH", false)]
+    public void InsertChecksValueAgainstXmlSchemaTypeOfColumn(string dataType, string value, bool accepted)
+    {
+      var dbManager = new DbManager();
+      // The restriction UpdateCtrl declares for country codes.
+      var countryCode = XElement.Parse("<xs:simpleType name=\"countrytreeletteriso\" xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:restriction base=\"xs:string\"><xs:length value=\"3\"/></xs:restriction></xs:simpleType>");
+      countryCode.LastAttribute.Remove();
+      dbManager.Repository.AddXmlDataType(countryCode);
+      DbRole role;
+      var table = CreateSchema(dbManager, "updatemanager", out role).AddTable("constant", role, null, null);
+      var column = table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType(dataType));
+
+      if (accepted)
+        table.Insert(column, value);
+      else
+        Assert.Throws<ConstraintException>(() => table.Insert(column, value));
+
+      Assert.Equal(accepted ? 1 : 0, table.Select().Count());
+    }
+
+    [Fact]
+    public void PrimaryKeyMakesItsColumnRequiredAndIsDeclaredOnce()
+    {
+      var dbManager = new DbManager();
+      DbRole role;
+      var table = CreateSchema(dbManager, "mainview", out role).AddTable("constant", role);
+      var name = table.AddColumn(255, "name", dbManager.Repository.DataTypeSet.DataType("xs:NCName"));
+      var value = table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType("xs:string"));
+
+      table.AddConstraintPrimary("k_constant", null, null, name);
+
+      Assert.True(name.NotNull);
+      Assert.Throws<ConstraintException>(() => table.Insert(value, "no name"));
+      Assert.Throws<ConstraintException>(() => table.AddConstraintPrimary("k_value", null, null, value));
+    }
+  }
+}
