@@ -21,12 +21,10 @@
 typedef int BOOL;
 typedef uint16_t WCHAR;
 
-/* The error code of the last failing call, also left in errno for Mono's SetLastError. */
-static __thread uint32_t last_error;
-
+/* The Win32 error code of a failing call goes to errno, which Mono keeps for
+ * Marshal.GetLastWin32Error when an import says SetLastError = true. */
 static BOOL fail(uint32_t code)
 {
-	last_error = code;
 	errno = (int)code;
 	return 0;
 }
@@ -35,7 +33,6 @@ void *FindWindow(const char *lpClassName, const char *lpWindowName)
 {
 	(void)lpClassName;
 	(void)lpWindowName;
-	last_error = 0;
 	return NULL;
 }
 
@@ -48,7 +45,6 @@ void *FindWindowW(const WCHAR *lpClassName, const WCHAR *lpWindowName)
 {
 	(void)lpClassName;
 	(void)lpWindowName;
-	last_error = 0;
 	return NULL;
 }
 
