@@ -126,7 +126,7 @@ namespace ZALRIVO.Common {
 		}
 
 		public uint GetTypeId(string filePath) {
-			string extension = FileHelper.GetExtension(filePath);
+			string extension = IO.FileHelpers.GetExtensionWithoutLeadingDot(filePath);
 
 			uint fileTypeId;
 

@@ -8,6 +8,8 @@ using DragDropEffects = ZALRIVO.Common.Ui.DragDrop.DragDropEffects;
 
 namespace ZALRIVO.Common.Ui.WindowsForms
 {
+  using Point = System.Drawing.Point;
+
   /// <summary>
   /// Bridges Windows Forms drag events of one control to the toolkit's drag-and-drop model, as
   /// target and as source.

@@ -1,6 +1,5 @@
 #region using
 using System.Drawing;
-using ZALRIVO.Common.Ui.Fonts;
 #endregion
 
 namespace ZALRIVO.Common.Ui.WindowsForms
@@ -31,7 +30,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
     /// <param name="nativeFont">The native font.</param>
     /// <param name="autoDispose">if set to true then the native font is disposed together with
     /// this object.</param>
-    public Font(System.Drawing.Font nativeFont, bool autoDispose, bool retain = true)
+    public Font(System.Drawing.Font nativeFont, bool autoDispose = false, bool retain = true)
             : base(retain)
     {
       this.autoDispose = autoDispose;

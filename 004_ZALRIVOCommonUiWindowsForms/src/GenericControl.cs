@@ -1,8 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using ZALRIVO.Common.Commands;
 using ZALRIVO.Common.Ui.Commands;
-using ZALRIVO.Common.Ui.Commands.Descriptors.Contexts;
 using ZALRIVO.Common.Ui.Controls;
 using ZALRIVO.Common.Ui.Input;
 using ZALRIVO.Common.Ui.WindowsForms.Commands;

@@ -43,7 +43,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
         /// <summary>
         /// This is the current native font object.
         /// </summary>
-        private Font nativeFont;
+        private System.Drawing.Font nativeFont;
 
         /// <summary>
         /// This is the native windows forms render context.
@@ -88,7 +88,13 @@ namespace ZALRIVO.Common.Ui.WindowsForms
         /// </summary>
         protected override void SetFontInternal(AbstractFont newFont)
         {
-
+            // The text methods read nativeFont, so the new font's native object replaces it; a
+            // font created by SetFont(FontDescription) is disposed first.
+            if (nativeFont != null && autoDisposeNativeFont)
+            {
+                nativeFont.Dispose();
+            }
+            autoDisposeNativeFont = false;
         }
 
         /// <summary>
@@ -285,7 +291,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
         /// <summary>
         /// This is the current native font object.
         /// </summary>
-        protected Font NativeFont
+        protected System.Drawing.Font NativeFont
         {
             get
             {
@@ -299,7 +305,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
                 // left unchanged.
                 if (Font != null)
                 {
-                    nativeFont = Font.NativeFont as Font;
+                    nativeFont = Font.NativeFont as System.Drawing.Font;
                 }
                 return nativeFont;
             }
@@ -546,7 +552,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
 
                     // The Font is built from the family before the family is disposed in the
                     // finally block. If the Font constructor throws, nativeFont stays null.
-                    nativeFont = new Font(fontFamily, (float)fontDescription.Size, fontStyle);
+                    nativeFont = new System.Drawing.Font(fontFamily, (float)fontDescription.Size, fontStyle);
                     autoDisposeNativeFont = true;
                 }
                 finally
@@ -578,7 +584,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
             {
                 switch (wrapMode.Value)
                 {
-                    case TextWrapMode.NoWrap:
+                    case TextWrapMode.None:
                         result.FormatFlags |= StringFormatFlags.NoWrap;
                         break;
                 }
@@ -625,7 +631,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
         {
             // This method falls back to the default font without assigning it, so the NativeFont
             // getter's lazy lookup is not used here.
-            Font font = nativeFont ?? SystemFonts.DefaultFont;
+            System.Drawing.Font font = nativeFont ?? SystemFonts.DefaultFont;
 
             SizeF size = context.MeasureString(text, font);
 
@@ -641,11 +647,11 @@ namespace ZALRIVO.Common.Ui.WindowsForms
         /// </summary>
         public override Size MeasureText(string text, IRectangle destination)
         {
-            Font font = nativeFont ?? SystemFonts.DefaultFont;
+            System.Drawing.Font font = nativeFont ?? SystemFonts.DefaultFont;
 
             // The measurement always uses near alignment and no wrapping, so the measured height
             // is that of a single line clipped to the destination width.
-            StringFormat stringFormat = GetStringFormat(0.0, TextWrapMode.NoWrap, EllipsizeMode);
+            StringFormat stringFormat = GetStringFormat(0.0, TextWrapMode.None, EllipsizeMode);
 
             SizeF size = context.MeasureString(text, font, new System.Drawing.Size((int)destination.Width, (int)destination.Height), stringFormat);
 
@@ -662,7 +668,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
             if (!String.IsNullOrEmpty(text))
             {
                 StringFormat stringFormat = GetStringFormat(xAlignment, wrapMode, ellipsizeMode);
-                Font font = nativeFont ?? SystemFonts.DefaultFont;
+                System.Drawing.Font font = nativeFont ?? SystemFonts.DefaultFont;
                 // The text is measured first so that the block can be placed by yAlignment.
                 // DrawString only aligns horizontally through the StringFormat.
                 SizeF size = context.MeasureString(text, font, new SizeF((float)destination.Width, (float)destination.Height), stringFormat);
@@ -684,7 +690,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
             double xAlignment, yAlignment;
             textAlignment.GetAlignment(out xAlignment, out yAlignment);
 
-            DrawText(text, textRectangle, xAlignment, yAlignment, TextWrapMode.NoWrap, EllipsizeMode.None);
+            DrawText(text, textRectangle, xAlignment, yAlignment, TextWrapMode.None, EllipsizeMode.None);
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
       }
     }
 
-    public WindowsFormsImage(Image image, bool autoDispose, bool retain)
+    public WindowsFormsImage(Image image, bool autoDispose, bool retain = true)
             : base(retain)
     {
       this.autoDisposeNativeImage = autoDispose;

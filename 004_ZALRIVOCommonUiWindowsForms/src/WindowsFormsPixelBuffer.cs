@@ -2,7 +2,6 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using ZALRIVO.Common.Helpers;
-using ZALRIVO.Common.Images;
 using ZALRIVO.Common.Ui;
 
 #endregion

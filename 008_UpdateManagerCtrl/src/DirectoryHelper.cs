@@ -177,7 +177,7 @@ namespace UpdateManagerCtrl
 
                         try
                         {
-                            directory = new UriInfo(UriInfo.SetAsDirectory(pathNotValidated));
+                            directory = new UriInfo(UriInfo.SetAsDirectory(pathNotValidated, UriInfo.Scheme.File));
                         }
                         catch
                         {
@@ -233,7 +233,7 @@ namespace UpdateManagerCtrl
 					}
 					else
 					{
-						_pg5CommonDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getCommonDocumentDirectory.Invoke(null, null)));
+						_pg5CommonDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getCommonDocumentDirectory.Invoke(null, null), UriInfo.Scheme.File));
 					}
 				}
 				return _pg5CommonDirectory;
@@ -266,7 +266,7 @@ namespace UpdateManagerCtrl
 					}
 					else
 					{
-						_pg5CommonLocalDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getCommonDocumentDirectory.Invoke(null, null)));
+						_pg5CommonLocalDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getCommonDocumentDirectory.Invoke(null, null), UriInfo.Scheme.File));
 					}
 				}
 				return _pg5CommonLocalDirectory;
@@ -298,7 +298,7 @@ namespace UpdateManagerCtrl
 					}
 					else
 					{
-						_libraryDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getLibraryDirectory.Invoke(null, null)));
+						_libraryDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getLibraryDirectory.Invoke(null, null), UriInfo.Scheme.File));
 					}
 				}
 				return _libraryDirectory;
@@ -331,7 +331,7 @@ namespace UpdateManagerCtrl
 					}
 					else
 					{
-						_pg5ApplicationData = new UriInfo(UriInfo.SetAsDirectory((string)getUserLocalAppDataDir.Invoke(null, null)));
+						_pg5ApplicationData = new UriInfo(UriInfo.SetAsDirectory((string)getUserLocalAppDataDir.Invoke(null, null), UriInfo.Scheme.File));
 					}
 				}
 				return _pg5ApplicationData;
@@ -396,7 +396,7 @@ namespace UpdateManagerCtrl
 					}
 					else
 					{
-						_firmwareDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getFirmwareDirectory.Invoke(null, null)));
+						_firmwareDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getFirmwareDirectory.Invoke(null, null), UriInfo.Scheme.File));
 					}
 				}
 				return _firmwareDirectory;
@@ -427,7 +427,7 @@ namespace UpdateManagerCtrl
 					}
 					else
 					{
-						_fuplaTemplateDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getFuplaTemplateDirectory.Invoke(null, null)));
+						_fuplaTemplateDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getFuplaTemplateDirectory.Invoke(null, null), UriInfo.Scheme.File));
 					}
 				}
 				return _fuplaTemplateDirectory;
@@ -490,7 +490,7 @@ namespace UpdateManagerCtrl
 					}
 					else
 					{
-						_sampleProjectDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getSampleProjectDirectory.Invoke(null, null)));
+						_sampleProjectDirectory = new UriInfo(UriInfo.SetAsDirectory((string)getSampleProjectDirectory.Invoke(null, null), UriInfo.Scheme.File));
 					}
 				}
 				return _sampleProjectDirectory;

@@ -426,7 +426,7 @@ namespace UpdateManagerCtrl
             DbColumn
                 colNamespace = tableLocation.AddColumn( 255, "namespace", _dbManager.Repository.DataTypeSet.DataType( "xs:string" ) ),
                 colLocalname = tableLocation.AddColumn( 255, "localname", colNamespace.DataType ),
-                colBase = tableLocation.AddColumn( 255, "base", _dbManager.Repository.DataTypeSet.DataType( "location" ), DbColumn.DefaultExpressionTypeOption.DefineValue, "Absolute", null, false ),
+                colBase = tableLocation.AddColumn( 255, "base", _dbManager.Repository.DataTypeSet.DataType( "location" ), DbColumn.DefaultExpressionTypeOption.Text, "Absolute", null, false ),
                 colBaseNamespace = tableLocation.AddColumn( 255, "basenamespace", _dbManager.Repository.DataTypeSet.DataType( "xs:string" ), DbColumn.DefaultExpressionTypeOption.NoDefine, null, null, false ),
                 colBaseLocalname = tableLocation.AddColumn( 255, "baselocalname", _dbManager.Repository.DataTypeSet.DataType( "xs:string" ), DbColumn.DefaultExpressionTypeOption.NoDefine, null, null, false ),
                 colUri = tableLocation.AddColumn( 255, "uri", colNamespace.DataType );
@@ -825,7 +825,7 @@ namespace UpdateManagerCtrl
         /// <param name="location"></param>
         /// <param name="path"></param>
         /// <returns></returns>
-        public static UriInfo GetAbsoluteUri( Location location, Uri path )
+        public static UriInfo GetAbsoluteUri( Location location, Uri path = null )
         {
             // Absolute accepts only absolute or null paths, and every other base only relative or
             // null ones. Anything else throws before any folder is resolved.

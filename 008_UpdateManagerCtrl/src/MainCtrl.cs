@@ -5,10 +5,8 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using SharedLibrary.Extension;
 using System.Configuration;
 using FileFormats = UpdateManager.FileFormats;
-using UpdateManagerServices = UpdateManager.Services;
 using System.ComponentModel;
 using xLinq = System.Xml.Linq;
 using log4net.Core;
@@ -34,7 +32,6 @@ using System.Diagnostics;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Text;
-using TargettedUpdateWrapper = UpdateManager.FileFormats.TargettedUpdateSystem.TargettedUpdateWrapper;
 
 namespace UpdateManagerCtrl
 {
@@ -426,9 +423,9 @@ namespace UpdateManagerCtrl
 									continue;
 								}
 								// Only new, bugfix and change entries raise the reported severity.
-								if (!(us == UpdateManager.DataModel.UpdateStatus.New
-									|| us == UpdateManager.DataModel.UpdateStatus.Bugfix
-									|| us == UpdateManager.DataModel.UpdateStatus.Change
+								if (!(us == UpdateManager.DataModel.UpdateStatus.NewProduct
+									|| us == UpdateManager.DataModel.UpdateStatus.Update
+									|| us == UpdateManager.DataModel.UpdateStatus.NewLevel
 									))
 								{
 									continue;
@@ -786,7 +783,7 @@ namespace UpdateManagerCtrl
 
 			#region Firmware file process
 			// The firmware folder is prepared and its documents moved before the folder is parsed.
-			PrepareFwFolder();
+			CheckAndInitFirmwareDirectory();
 			MoveFwDocument();
 
 			#region Retrieve root category firmware
@@ -911,7 +908,7 @@ namespace UpdateManagerCtrl
 				updateCtrlFromClient.InsertFile(xProduct, fBoxFileInfo.Library.Version.ToString('.'), fBoxFileInfo.Library.VersionString,
 					new DateTime(fBoxFileInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), fBoxFileInfo.LastWriteTimeUtc.Kind), "Pg5Library", 2, (int)fBoxFileInfo.Library.DevStatus,
 					0, (int)2, string.Join(" ", fBoxFileInfo.Languages.Select(l => l.LangCode)), fBoxFileInfo.Length, string.Empty, fBoxFileInfo.FullName, null,
-					1, null, null, SharedLibrary.Tool.KeyValueStringConverter.ConvertKeyValuesToString(new Dictionary<string, string> { { "crc", SharedLibrary.Tool.BitConverter.HexToString(fBoxFileInfo.CheckSum, true, SharedLibrary.IO.ByteEndianess.Big) } }));
+					1, null, null, SharedLibrary.Tool.KeyValueStringConverter.ConvertKeyValuesToString(new Dictionary<string, string> { { "crc", SharedLibrary.Tool.BitConverter.HexToString(fBoxFileInfo.CheckSum, true, SharedLibrary.IO.ByteEndianess.BigEndian) } }));
 			}
 			else if (VersionEx.Parse(updateCtrlFromClient.GetFileVersion(xFile), '.') < fBoxFileInfo.Library.Version)
 			{
@@ -1340,11 +1337,11 @@ namespace UpdateManagerCtrl
 				byte[] bsCertificate = Convert.FromBase64String(dicoCurrentUpdateManagerVersion["SignatureVerificationCert"]);
 
 				uiPg5BgSetupLocalPath.Parent.Create();
-				// Nothrow means failures come back as a result instead of an exception, so
-				// anything other than Succeeded is treated as a cancelled download.
-				if (AbstractProductTypeHandler.DownloadFile(pg5BackupSetupUriServerTemp, uiPg5BgSetupLocalPath, (SharedLibrary.IO.UriInfo.ProcessOption)(UriInfo.ProcessOption.Overwrite | UriInfo.ProcessOption.Nothrow), bsCertificate, OnProgressEvent, OnProgressExceptionEvent) == SharedLibrary.IO.UriInfo.ProcessResult.Succeeded)
+				// An existing setup is overwritten. A skipped or cancelled download is treated as
+				// cancelled; a failure throws and is reported below.
+				if (AbstractProductTypeHandler.DownloadFile(pg5BackupSetupUriServerTemp, uiPg5BgSetupLocalPath, SharedLibrary.IO.UriInfo.ProcessOption.OverwriteAll, bsCertificate, OnProgressEvent, OnProgressExceptionEvent) == SharedLibrary.IO.UriInfo.ProcessResult.Ended)
 				{
-					IncDownloadCount(pg5BackupSetupUriServerTemp, Constants.IncDownloadCountGoal.UpdateManager, null);
+					IncDownloadCount(pg5BackupSetupUriServerTemp, Constants.IncDownloadCountGoal.Install, null);
 				}
 				else
 				{
@@ -1360,7 +1357,7 @@ namespace UpdateManagerCtrl
 			catch (Exception ex)
 			{
 				// Download of the setup failed
-				IncDownloadCount(pg5BackupSetupUriServerTemp, Constants.IncDownloadCountGoal.UpdateManager, ex);
+				IncDownloadCount(pg5BackupSetupUriServerTemp, Constants.IncDownloadCountGoal.Install, ex);
 				DetectedException me = new DetectedException(string.Empty, ex);
 				me.Data.Add("Step", "Download UpdateManager Setup");
 				me.Data.Add("CurrentUpdateManagerVersion", sCurrentUpdateManagerVersion);

@@ -115,14 +115,14 @@ namespace UpdateManagerCtrl
 
 			switch (state)
 			{
-				case UriInfo.ProcessStat.Startup:
+				case UriInfo.ProcessStat.Start:
 					{
 						_progressBarScall = 0;
 						ProgressPercentage = 0;
 						break;
 					}
 
-				case UriInfo.ProcessStat.Processing:
+				case UriInfo.ProcessStat.InProgress:
 					{
 						// change _maximum because of large files (filestream max length is int!!)
 						if (_progressBarScall <= 0)
@@ -173,7 +173,7 @@ namespace UpdateManagerCtrl
 			if (handler != null)
 				handler(this, nodeKey, processExceptionEventArgs);
 			else
-				processExceptionEventArgs.Action = UriInfo.ProcessExceptionOption.Abort;
+				processExceptionEventArgs.Action = UriInfo.ProcessExceptionOption.Cancel;
 		}
 	}
 }

@@ -771,7 +771,7 @@ namespace UpdateManagerCtrl
 
     /// <returns>created transentity</returns>
     /// <exception cref="ArgumentException">id must be unique</exception>
-    public XElement InsertTransentity(long id, string idstring, XElement refEntity, string location, string comment)
+    public XElement InsertTransentity(long id, string idstring, XElement refEntity = null, string location = null, string comment = null)
     {
       // A null parent leaves ref_entity empty. A parent from another table throws in
       // GetTransentityId.
@@ -962,7 +962,7 @@ namespace UpdateManagerCtrl
     /// and language. Otherwise it is stored unselected and the existing selected texts are cleared.
     /// Any non-zero value is stored as given and does not clear the others.
     /// </summary>
-    public XElement InsertTranstext(XElement refEntity, XElement refLang, int selected, string context, string text, string comment, string refExt)
+    public XElement InsertTranstext(XElement refEntity, XElement refLang, int selected, string context, string text, string comment, string refExt = null)
     {
       // Both lookups throw if the elements are null or belong to other tables, so nothing is
       // inserted in that case.
@@ -1186,7 +1186,7 @@ namespace UpdateManagerCtrl
     }
 
     /// <returns>created category</returns>
-    public XElement InsertCategory(XElement refCategory, XElement refEntity, int position, int actif, string refExt)
+    public XElement InsertCategory(XElement refCategory, XElement refEntity, int position, int actif, string refExt = null)
     {
       string sRefCategory = null;
       if (refCategory != null)
@@ -1195,6 +1195,30 @@ namespace UpdateManagerCtrl
       if (refEntity != null)
         sRefEntity = GetTransentityId(refEntity);
       return _dbTableCategory.Insert(TabCategoryColRefCat, sRefCategory, TabCategoryColRefEntity, sRefEntity, TabCategoryColPosition, position, TabCategoryColActif, actif, TabCategoryColRefExt, refExt);
+    }
+
+    /// <summary>
+    /// Form of the client scan: a category given first is returned as it is, so a scan run again
+    /// reuses it; otherwise a new category is made under refCategory. The category table has no
+    /// owner, level or params column, so those arguments are not stored.
+    /// </summary>
+    /// <returns>the given or created category</returns>
+    public XElement InsertCategory(XElement xCategory, XElement refCategory, XElement refOwner, int position, int actif, int level, string refExt = null, string @params = null)
+    {
+      if (xCategory != null)
+        return xCategory;
+      return InsertCategory(refCategory, null, position, actif, refExt);
+    }
+
+    /// <summary>
+    /// Root categories whose ref_ext names them root=name; when there is none yet, one is created.
+    /// </summary>
+    public IEnumerable<XElement> SelectExistingOrNewCategoryRootFromName(string name)
+    {
+      XElement[] xCategories = SelectTupleByKeyValueString(TabCategoryColRefExt, "root", name).Where(xCategory => GetCategoryRefCat(xCategory) == null).ToArray();
+      if (xCategories.Length == 0)
+        xCategories = new[] { InsertCategory(null, null, 0, 1, KeyValueStringConverter.ConvertKeyValuesToString("root", name)) };
+      return xCategories;
     }
 
     public XElement SelectCategoryFromId(string id)

@@ -50,7 +50,7 @@ namespace UpdateManager.Tests
                 Field(w, 9, new byte[] { 2, 0, 0x1A, 0, 0x03, 0 });
             }
             byte[] header = fields.ToArray();
-            byte[] blockSize = BitConverter.GetBytes((uint)header.Length).Reverse().ToArray();
+            byte[] blockSize = Enumerable.Reverse(BitConverter.GetBytes((uint)header.Length)).ToArray();
             string path = Path.Combine(_root, name);
             File.WriteAllBytes(path, (magic ?? new byte[] { 0x88, 0x88, 0x88, 0x00 }).Concat(blockSize).Concat(header).Concat(new byte[16]).ToArray());
             return path;

@@ -120,7 +120,7 @@ namespace ZALRIVO.Common.Helpers
 			return defaultValue;
 		}
 
-		public static uint GetLength<T>(T[] array)
+		public static uint GetLength<T>(this T[] array)
 		{
 			if (array != null)
 			{

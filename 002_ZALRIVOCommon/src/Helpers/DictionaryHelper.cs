@@ -14,7 +14,7 @@ namespace ZALRIVO.Common.Helpers {
 		/// <summary>
 		/// A null dictionary counts as zero entries.
 		/// </summary>
-		public static UInt32 GetCount<TKey, TValue>(Dictionary<TKey, TValue> dictionary) {
+		public static UInt32 GetCount<TKey, TValue>(this Dictionary<TKey, TValue> dictionary) {
 			if (dictionary != null)
 				return (UInt32)dictionary.Count;
 			return 0;

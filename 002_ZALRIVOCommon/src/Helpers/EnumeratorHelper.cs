@@ -553,7 +553,7 @@ namespace ZALRIVO.Common.Helpers
 		/// <summary>
 		/// Enumerates an enumerable and returns its elements
 		/// </summary>
-		public static IEnumerable<T> EnumerateEnumerable<T>(IEnumerable<T> enumerable)
+		public static IEnumerable<T> EnumerateEnumerable<T>(this IEnumerable<T> enumerable)
 		{
 			foreach (var element in enumerable)
 			{

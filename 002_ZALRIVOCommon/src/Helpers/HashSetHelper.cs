@@ -41,7 +41,7 @@ namespace ZALRIVO.Common.Helpers {
 		/// <summary>
 		/// Null values leave the set unchanged, possibly still null.
 		/// </summary>
-		public static HashSet<T> AddRange<T>(HashSet<T> hashSet, IEnumerable<T> values) {
+		public static HashSet<T> AddRange<T>(this HashSet<T> hashSet, IEnumerable<T> values) {
 			if (values != null) {
 				if (hashSet != null) {
 					foreach (var value in values) {

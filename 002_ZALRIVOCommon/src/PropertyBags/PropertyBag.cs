@@ -574,7 +574,7 @@ namespace ZALRIVO.Common.PropertyBags
                     // below.
                     if (!propertyGroup.Descriptor.BagFlags.HasFlag(PropertyBagFlags.AllowUndefinedProperties))
                     {
-                        return new PropertyValidationResult((uint)PropertyValidationResultReason.PropertyNotDefinedInDescriptor, PropertyValidationResultFlags.NotPossible);
+                        return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_NAME, PropertyValidationResultFlags.NotPossible);
                     }
                 }
 
@@ -584,7 +584,7 @@ namespace ZALRIVO.Common.PropertyBags
                 return null;
             }
 
-            return new PropertyValidationResult((uint)PropertyValidationResultReason.InvalidPropertyPath, PropertyValidationResultFlags.NotPossible);
+            return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_PATH, PropertyValidationResultFlags.NotPossible);
         }
 
         /// <summary>
@@ -671,7 +671,7 @@ namespace ZALRIVO.Common.PropertyBags
                             }
                             else
                             {
-                                return new PropertyValidationResult((uint)PropertyValidationResultReason.PropertyPathReferencesInvalidPropertyGroup, PropertyValidationResultFlags.NotPossible);
+                                return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_PATH, PropertyValidationResultFlags.NotPossible);
                             }
                         }
                         else
@@ -690,7 +690,7 @@ namespace ZALRIVO.Common.PropertyBags
                         PropertyBag subpropertyGroup = groupValue as PropertyBag;
                         if (subpropertyGroup == null)
                         {
-                            return new PropertyValidationResult((uint)PropertyValidationResultReason.PropertyPathReferencesInvalidPropertyGroup, PropertyValidationResultFlags.NotPossible);
+                            return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_PATH, PropertyValidationResultFlags.NotPossible);
                         }
 
                         propertyGroup = subpropertyGroup;
@@ -753,7 +753,7 @@ namespace ZALRIVO.Common.PropertyBags
                     // properties are allowed.
                     if (!propertyGroup.Descriptor.BagFlags.HasFlag(PropertyBagFlags.AllowUndefinedProperties))
                     {
-                        return new PropertyValidationResult((uint)PropertyValidationResultReason.PropertyNotDefinedInDescriptor, PropertyValidationResultFlags.None);
+                        return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_NAME, PropertyValidationResultFlags.None);
                     }
                 }
 
@@ -782,7 +782,7 @@ namespace ZALRIVO.Common.PropertyBags
             }
 
             // A path that splits into no parts is reported as invalid and nothing is written.
-            return new PropertyValidationResult((uint)PropertyValidationResultReason.InvalidPropertyPath, PropertyValidationResultFlags.None);
+            return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_PATH, PropertyValidationResultFlags.None);
         }
 
         /// <summary>
@@ -834,7 +834,7 @@ namespace ZALRIVO.Common.PropertyBags
                 // Without the flag, a name the descriptor does not define cannot be stored here.
                 if (!this.Descriptor.BagFlags.HasFlag(PropertyBagFlags.AllowUndefinedProperties))
                 {
-                    return new PropertyValidationResult((uint)PropertyValidationResultReason.PropertyNotDefinedInDescriptor, PropertyValidationResultFlags.NotPossible);
+                    return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_NAME, PropertyValidationResultFlags.NotPossible);
                 }
             }
 

@@ -139,6 +139,20 @@ namespace ZALRIVO.Common.Tables
 			get;
 			private set;
 		}
+		/// <summary>
+		/// The wrapped table holds back its notices; they reach this adapter's listeners when it
+		/// resumes.
+		/// </summary>
+		public void SuspendEvents()
+		{
+			this.InternalCollection.SuspendEvents();
+			this.EmitEventsSuspended();
+		}
+		public void ResumeEvents()
+		{
+			this.InternalCollection.ResumeEvents();
+			this.EmitEventsResumed();
+		}
 		protected void EmitEventsSuspended()
 		{
 			EventHandler eventsSuspended = this.EventsSuspended;

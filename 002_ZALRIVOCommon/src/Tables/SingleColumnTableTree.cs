@@ -542,6 +542,33 @@ namespace ZALRIVO.Common.Tables
         }
 
         /// <summary>
+        /// Like AddNodeWithKey, but the node is placed at childIndex among the parent's sub nodes.
+        /// </summary>
+        public void InsertNodeWithKey(TKey parentNodeKey, uint childIndex, TKey nodeKey, IEnumerable<object> values)
+        {
+            LockReadUpgradeable();
+            try
+            {
+                Node parentNode = GetNode(parentNodeKey);
+                LockWrite();
+                try
+                {
+                    this.Nodes.Add(nodeKey, this.NodeFactory.Create(parentNodeKey, values.FirstOrDefault()));
+                    parentNode.InsertChildKey(childIndex, nodeKey);
+                }
+                finally
+                {
+                    UnlockWrite();
+                }
+                OnNodeAdded(nodeKey, childIndex);
+            }
+            finally
+            {
+                UnlockReadUpgradeable();
+            }
+        }
+
+        /// <summary>
         /// Yields post-order, children before their parent, so removal listeners see leaves first.
         /// For the null key it walks every key from EnumerateKeys. This can include a record and
         /// also its sub-records reached through it, so repeats are possible.
@@ -822,6 +849,26 @@ namespace ZALRIVO.Common.Tables
                 // Nodes are inserted in list order, so each childIndex refers to the parent as it
                 // stands after the earlier inserts.
                 newParentNode.InsertChildKey(childIndex, nodeKey);
+            }
+            this.OnNodesMoved(nodeKeyList);
+        }
+
+        /// <summary>
+        /// Same as the path overload, with the target parent given by its key.
+        /// </summary>
+        public void MoveNodes(IEnumerable<Tuple<TKey, TKey, uint>> moveInfos)
+        {
+            List<Tuple<TKey, TKey, uint>> moveInfosList = new List<Tuple<TKey, TKey, uint>>(moveInfos);
+            List<TKey> nodeKeyList = moveInfosList.Select(moveInfo => moveInfo.Item1).ToList();
+            Node referenceParentNode;
+            bool referenceIsNull;
+            PrepareMoveNodes(nodeKeyList, NullKey, out referenceParentNode, out referenceIsNull);
+
+            foreach (var moveInfo in moveInfosList)
+            {
+                Node node = GetNode(moveInfo.Item1);
+                node.ParentNodeKey = moveInfo.Item2;
+                GetNode(moveInfo.Item2).InsertChildKey(moveInfo.Item3, moveInfo.Item1);
             }
             this.OnNodesMoved(nodeKeyList);
         }

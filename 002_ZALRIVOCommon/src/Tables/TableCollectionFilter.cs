@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ZALRIVO.Common.Helpers;
 using ZALRIVO.Common.Localization;
-using ZALRIVO.Common.Patterns.Disposable;
 
 namespace ZALRIVO.Common.Tables {
    /// <summary>

@@ -383,7 +383,7 @@ namespace ZALRIVO.Common.Tables
             {
                 // The path points one past the wrapped root's last child, which is where the empty
                 // row is placed.
-                return new TableTreePath(InternalTree.GetChildCount(KeyGenerator.NullKey));
+                return new TableTreePath(new uint[] { InternalTree.GetChildCount(KeyGenerator.NullKey) });
             }
 
             return InternalTree.GetNodePath(nodeKey);

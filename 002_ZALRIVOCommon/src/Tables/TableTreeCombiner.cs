@@ -1,6 +1,7 @@
 #region using
 
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -139,7 +140,7 @@ namespace ZALRIVO.Common.Tables
           OnContainedTreeNodesAdded,
           OnContainedTreeNodesModified,
           OnContainedTreeNodesWillBeRemoved,
-          OnContainedTreeNodesRemoved);
+          OnContainedTreeNodesRemoved, null, null, null, null, null);
 
         tree.WillBeDisposed += ContainedTreeOnWillBeDisposed;
 
@@ -206,7 +207,7 @@ namespace ZALRIVO.Common.Tables
               OnContainedTreeNodesAdded,
               OnContainedTreeNodesModified,
               OnContainedTreeNodesWillBeRemoved,
-              OnContainedTreeNodesRemoved);
+              OnContainedTreeNodesRemoved, null, null, null, null, null);
           }
         }
 
@@ -544,6 +545,14 @@ namespace ZALRIVO.Common.Tables
     #region Enumerable functions
 
     #region IEnumerable implementation
+
+    public override IEnumerator GetEnumerator()
+    {
+      foreach (var values in EnumerateNodes())
+      {
+        yield return values;
+      }
+    }
 
     /// <summary>
     /// Takes the read lock of every contained tree, so callers see a consistent view across all

@@ -908,6 +908,7 @@ namespace ZALRIVO.Common.Tables
 
                                 // Find correct node index of added node
                                 int insertIndex = -1;
+                                bool found = false;
                                 using (IEnumerator<TKey> existingNodeKeyEnumerator = InternalTree.EnumerateKeys(parentNodeKey).GetEnumerator())
                                 using (IEnumerator<TKey> nodeKeyEnumerator = lastParentNode.EnumerateChildKeys().GetEnumerator())
                                 {
@@ -916,7 +917,6 @@ namespace ZALRIVO.Common.Tables
                                         insertIndex++;
 
                                         TKey originalNodeKey = nodeKeyEnumerator.Current;
-                                        bool found = false;
 
                                         while (existingNodeKeyEnumerator.MoveNext())
                                         {
@@ -941,8 +941,9 @@ namespace ZALRIVO.Common.Tables
                                     }
                                 }
 
-                                // An index of -1 means the parent had no visible children.
-                                lastParentNode.InsertSubNode(insertIndex, nodeKey);
+                                // An index of -1 appends: the parent had no visible children, or
+                                // the node comes after all of them.
+                                lastParentNode.InsertSubNode(found ? insertIndex : -1, nodeKey);
 
                                 parentNodeKeysReordered.Add(parentNodeKey);
                                 simplyAddedNodeKeys.Add(nodeKey);

@@ -925,7 +925,7 @@ namespace ZALRIVO.Common.Tables
         /// <typeparam name="TKey"></typeparam>
         /// <param name="tree"></param>
         /// <returns></returns> 
-        public static IEnumerable<TKey> EnumerateKeysRecursiveRootToLeaves<TKey>(ITableTree<TKey> tree)
+        public static IEnumerable<TKey> EnumerateKeysRecursiveRootToLeaves<TKey>(this ITableTree<TKey> tree)
         {
             return EnumerateKeysRecursiveRootToLeaves(tree, tree.NullKey);    
         }
@@ -937,7 +937,7 @@ namespace ZALRIVO.Common.Tables
         /// <param name="tree"></param>
         /// <param name="nodeKey"></param>
         /// <returns></returns>
-        public static IEnumerable<TKey> EnumerateKeysRecursiveRootToLeaves<TKey>(ITableTree<TKey> tree, TKey nodeKey)
+        public static IEnumerable<TKey> EnumerateKeysRecursiveRootToLeaves<TKey>(this ITableTree<TKey> tree, TKey nodeKey)
         {            
             // The null root is skipped because it has no row of its own, but its children are
             // still enumerated.
@@ -1196,7 +1196,7 @@ namespace ZALRIVO.Common.Tables
         /// <param name="tree"></param>
         /// <param name="nodeKey"></param>
         /// <returns></returns>
-        public static IEnumerable<TKey> EnumerateKeysFromNodeToRoot<TKey>(ITableTree<TKey> tree, TKey nodeKey, bool includeNodeKey)
+        public static IEnumerable<TKey> EnumerateKeysFromNodeToRoot<TKey>(this ITableTree<TKey> tree, TKey nodeKey, bool includeNodeKey)
         {
             // If includeNodeKey is false, the walk starts at the parent. When TryGetParentKey
             // fails, nothing is yielded at all.
@@ -1214,7 +1214,7 @@ namespace ZALRIVO.Common.Tables
         /// nodeKey itself is included and the null root is excluded. The walk stops early when a
         /// parent cannot be resolved, instead of looping or throwing.
         /// </summary>
-        public static IEnumerable<TKey> EnumerateKeysFromNodeToRoot<TKey>(ITableTree<TKey> tree, TKey nodeKey)
+        public static IEnumerable<TKey> EnumerateKeysFromNodeToRoot<TKey>(this ITableTree<TKey> tree, TKey nodeKey)
         {
             while (!TableModelHelper.IsNullKey<TKey>(tree.KeyGenerator, nodeKey))
             {

@@ -96,6 +96,7 @@ namespace ZALRIVO.Common.Threading
                 // Cancel runs while State is still Running, so OnCancel reaches the sub-tasks.
                 // State then becomes Error either way, and Finished reports it as canceled with
                 // the exception.
+                var retry = false;
                 if (OnError != null)
                 {
                     switch (OnError(this, exc))
@@ -106,12 +107,21 @@ namespace ZALRIVO.Common.Threading
                         case TaskErrorResponse.Continue:
                             // Do nothing and just continue.
                             break;
+                        case TaskErrorResponse.Retry:
+                            retry = true;
+                            break;
                     }
                 }
 
                 State = TaskState.Error;
 
                 EmitFinished(workerManager, true, exc);
+                if (retry)
+                {
+                    // Queued again only after Finished, so the worker manager has counted the
+                    // failed run as ended.
+                    workerManager.AddTask(this);
+                }
                 return;
             }
             // A task canceled during a successful ExecuteInternal is still reported as canceled.

@@ -51,7 +51,7 @@ namespace ZALRIVO.Common.Threading
         {
             if (!EnqueueNextTask(workerManager))
             {
-                EmitFinished(workerManager);
+                // Execute emits Finished when this returns true.
                 return true;
             }
 

@@ -11,6 +11,10 @@ namespace ZALRIVO.Common.Threading {
 		/// Continue executing other tasks of the task group (results of other
 		/// tasks may remain slightly uncertain (e.g. missing output)).
 		/// </summary>
-		Continue
+		Continue,
+		/// <summary>
+		/// Queue the task again, so that the worker manager runs it once more.
+		/// </summary>
+		Retry
 	}
 }

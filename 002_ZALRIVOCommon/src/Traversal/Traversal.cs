@@ -8,7 +8,7 @@ namespace ZALRIVO.Common.Traversal
     /// and optionally drives an IVisitor whose Visit, Enter and Leave calls are ordered by
     /// TraversalMode.
     /// </summary>
-    public class Traversal : AbstractTraversal<ITraverser<IVisitor>, ITypeVisitor, IModifier>
+    public class Traversal : AbstractTraversal<ITraverser<IVisitor>, ITypeVisitor, IModifier>, ITraversal
     {
         public TraversalMode TraversalMode { get; set; }
 

@@ -52,6 +52,16 @@ namespace ZALRIVO.Common.Ui
 			this.SetColorInternal( this.Color );
 		}
 
+		public void SetColor( Color3b color )
+		{
+			this.SetColor( color.R, color.G, color.B, 255 );
+		}
+
+		public void SetColor( Color4b color )
+		{
+			this.SetColor( color.R, color.G, color.B, color.A );
+		}
+
 		/// <summary>
 		/// The new font is retained before the old one is released, so assigning a font that shares
 		/// its retain count with the current one cannot dispose it in between. Passing an equal
@@ -138,6 +148,16 @@ namespace ZALRIVO.Common.Ui
 			this.FillRectangle ( ( double )x, ( double )y, ( double )width, ( double )height );
 		}
 
+		public virtual void DrawRectangle( IRectangle rectangle )
+		{
+			this.DrawRectangle ( rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height );
+		}
+
+		public virtual void FillRectangle( IRectangle rectangle )
+		{
+			this.FillRectangle ( rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height );
+		}
+
 		/// <summary>
 		/// Closes the outline back to the first point, so three points give three segments. A
 		/// single point draws nothing; null throws.
@@ -184,7 +204,7 @@ namespace ZALRIVO.Common.Ui
 			this.clipRectangleStack.Push( this.clipRectangle );
 			if ( relativeClipRectangle != null )
 			{
-				this.clipRectangle = this.clipRectangle != null ? RectangleHelper.GetIntersection ( this.clipRectangle, relativeClipRectangle ) : relativeClipRectangle;
+				this.clipRectangle = this.clipRectangle != null ? RectangleHelper.GetIntersection ( this.clipRectangle, relativeClipRectangle ) ?? Rectangle.Empty : relativeClipRectangle;
 			}
 			else
 				this.clipRectangle = null;

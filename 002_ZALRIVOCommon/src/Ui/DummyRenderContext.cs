@@ -41,6 +41,14 @@ namespace ZALRIVO.Common.Ui
 		{
 		}
 
+		public void				SetColor( Color3b color )
+		{
+		}
+
+		public void				SetColor( Color4b color )
+		{
+		}
+
 		public void				SetFont( AbstractFont newFont )
 		{
 		}
@@ -108,6 +116,14 @@ namespace ZALRIVO.Common.Ui
 		}
 
 		public void				FillRectangle( double x, double y, double width, double height )
+		{
+		}
+
+		public void				DrawRectangle( IRectangle rectangle )
+		{
+		}
+
+		public void				FillRectangle( IRectangle rectangle )
 		{
 		}
 

@@ -21,6 +21,11 @@ namespace ZALRIVO.Common.Ui {
 		EllipsizeMode EllipsizeMode { get; set; }
 
 		void SetColor(byte r, byte g, byte b, byte a);
+		/// <summary>
+		/// A Color3b is drawn fully opaque.
+		/// </summary>
+		void SetColor(Color3b color);
+		void SetColor(Color4b color);
 		void SetFont(AbstractFont newFont);
 		void SetFont(FontDescription fontDescription);
 
@@ -42,6 +47,8 @@ namespace ZALRIVO.Common.Ui {
 		void DrawRectangle(double x, double y, double width, double height);
 		void FillRectangle(int x, int y, uint width, uint height);
 		void FillRectangle(double x, double y, double width, double height);
+		void DrawRectangle(IRectangle rectangle);
+		void FillRectangle(IRectangle rectangle);
 		void DrawPolygon(params Point[] points);
 		void FillPolygon(params Point[] points);
 		/// <summary>

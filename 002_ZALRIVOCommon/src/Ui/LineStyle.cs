@@ -5,6 +5,11 @@ namespace ZALRIVO.Common.Ui {
 	public enum LineStyle {
 		Solid,
 		Dashed,
-		Dotted
+		Dotted,
+		LongDash,
+		/// <summary>
+		/// No line: used where a style is asked for but no line is wanted, such as a grid.
+		/// </summary>
+		None
 	}
 }

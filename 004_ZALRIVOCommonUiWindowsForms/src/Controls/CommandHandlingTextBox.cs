@@ -1,5 +1,4 @@
 using ZALRIVO.Common.Ui.Commands;
-using ZALRIVO.Common.Ui.WindowsForms.Controls.CommandHandling;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Windows.Forms;
-using ZALRIVO.Common.Reflection;
 using ZALRIVO.Common.Traversal;
 using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView;
 using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers;

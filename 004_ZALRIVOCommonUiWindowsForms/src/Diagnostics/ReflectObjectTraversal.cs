@@ -8,7 +8,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
 	/// <summary>
 	/// Traversal that inspects a <see cref="object"/>.
 	/// </summary>
-	internal class ReflectObjectTraversal : Traversal
+	internal class ReflectObjectTraversal : ZALRIVO.Common.Traversal.Traversal
 	{
 		/// <summary>
 		/// Copied in by the tree view before traversal so the member listing matches its setting.
@@ -23,7 +23,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
 		public readonly HashSet<object> TraversedObjects = new HashSet<object>();
 
 		public ReflectObjectTraversal()
-			: base(TraversalMode.SingleVisitor)
+			: base(TraversalMode.VisitEnterLeave)
 		{
 			// Traversers are chosen by the container's type, from plain objects through node
 			// wrappers to sequences; the Guid sequence gets its own generic traverser.
@@ -74,7 +74,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
 		public TraversalControlCommand Visit(ITraversal traversal, object visitedObject)
 		{
 			// Every object is entered and left, which keeps the key stack balanced.
-			return TraversalControlCommand.EnterLeave;
+			return TraversalControlCommand.Enter;
 		}
 
 		public bool Enter(ITraversal traversal, object enteredObject)

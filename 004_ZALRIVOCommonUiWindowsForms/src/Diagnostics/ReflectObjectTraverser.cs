@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using ZALRIVO.Common.Traversal;
-using ZALRIVO.Common.Ui.Diagnostics;
 using ZALRIVO.Common.Ui.WindowsForms.Controls;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
@@ -53,7 +52,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
             BindingFlags bindingFlags = reflectObjectTraversal.BindingFlags;
             // Recursion stops beyond depth 10, on null, or when the object was already visited.
             // The visited set makes reference cycles terminate.
-            if ((traversal.Depth <= 10) && (container != null) && reflectObjectTraversal.TraversedObjects.Add(container))
+            if ((reflectObjectTraversal.Depth <= 10) && (container != null) && reflectObjectTraversal.TraversedObjects.Add(container))
             {
 
                 // Public and NonPublic are queried in separate passes, so a member shows up once

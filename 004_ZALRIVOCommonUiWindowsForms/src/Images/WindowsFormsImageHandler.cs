@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.Linq;
 using ZALRIVO.Common.Logging;
 using ZALRIVO.Common.Ui.Images;
 
@@ -139,6 +141,20 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Images
 			if (image != null && image.NativeImage is Image)
 				return true;
 			return false;
+	    }
+
+	    /// <summary>
+	    /// Files and MIME types count as handled when one of the GDI+ image decoders reads them.
+	    /// </summary>
+	    public bool CanHandleFile(string filePath)
+	    {
+			string extension = "*" + Path.GetExtension(filePath);
+			return ImageCodecInfo.GetImageDecoders().Any(decoder => decoder.FilenameExtension.Split(';').Contains(extension, StringComparer.OrdinalIgnoreCase));
+	    }
+
+	    public bool CanHandleMimeType(string mimeType)
+	    {
+			return ImageCodecInfo.GetImageDecoders().Any(decoder => string.Equals(decoder.MimeType, mimeType, StringComparison.OrdinalIgnoreCase));
 	    }
 
 	    #endregion

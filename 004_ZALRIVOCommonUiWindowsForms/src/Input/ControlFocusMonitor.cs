@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using ZALRIVO.Common.Events;
 using ZALRIVO.Common.Helpers;
 using ZALRIVO.Common.Logging;
-using ZALRIVO.Common.Ui.Components;
-using ZALRIVO.Common.Ui.Helpers;
 using ZALRIVO.Common.Ui.Input;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Input {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using ZALRIVO.Common.Events;
-using ZALRIVO.Common.Ui.Components;
 using ZALRIVO.Common.Ui.Input;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Input {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using ZALRIVO.Common.Events;
 using ZALRIVO.Common.Helpers;
-using ZALRIVO.Common.Ui.Components;
-using ZALRIVO.Common.Ui.Helpers;
 using ZALRIVO.Common.Ui.Input;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Input {

@@ -122,7 +122,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Input
                 case MouseButtons.Left: return ButtonId.Left;
                 case MouseButtons.Middle: return ButtonId.Middle;
                 case MouseButtons.Right: return ButtonId.Right;
-                default: return ButtonId.None;
+                default: return ButtonId.Unknown;
             }
         }
 
@@ -200,7 +200,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Input
                         case 1:
                             if(!buttonPressInfo.Dragging)
                             {
-                                if(!buttonPressInfo.Flags.HasFlag(ButtonPressFlags.Synthesized))
+                                if(!buttonPressInfo.Flags.HasFlag(ButtonPressFlags.NoClick))
                                 {
                                     OnButtonClick(sender, buttonEvent);
                                 }

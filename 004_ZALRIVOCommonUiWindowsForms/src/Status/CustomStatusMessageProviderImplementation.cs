@@ -1,4 +1,3 @@
-using ZALRIVO.Common.Ui.Status;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Status
 {

@@ -1,5 +1,4 @@
 using System;
-using ZALRIVO.Common.Ui.Status;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Status
 {

@@ -24,7 +24,7 @@ namespace UpdateManagerView_Forms
 					logger.InfoFormat(messageFormat, parameters);
 					break;
 
-				case LoggerEntryType.Warn:
+				case LoggerEntryType.Warning:
 					logger.WarnFormat(messageFormat, parameters);
 					break;
 
@@ -32,7 +32,7 @@ namespace UpdateManagerView_Forms
 					logger.ErrorFormat(messageFormat, parameters);
 					break;
 
-				case LoggerEntryType.Trace:
+				case LoggerEntryType.Tsnbp:
 					// Trace entries are written at error level with a prefix; the message is
 					// formatted here before being passed on.
 					logger.ErrorFormat("TSNBP: {0}", string.Format(messageFormat, parameters));

@@ -33,7 +33,7 @@ namespace UpdateManagerView_Forms
 		{
 			get
 			{
-				return Status != UpdateStatus.UpToDate;
+				return Status != UpdateStatus.Actual;
 			}
 		}
 	}

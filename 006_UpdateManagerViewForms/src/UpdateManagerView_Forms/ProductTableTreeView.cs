@@ -156,7 +156,7 @@ namespace UpdateManagerView_Forms
 				Ypad = 2,
 				Xalign = 0f,
 				Yalign = 0.5f,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 			productNameCellRenderer.Toggled += ProductNameCellRendererOnToggled;
 			productNameColumn = productColumns.AddColumn("Name", 0, productNameCellRenderer, UpdateProductNameCellHandler);
@@ -171,7 +171,7 @@ namespace UpdateManagerView_Forms
 				Text = "Name",
 				Color = System.Drawing.Color.Black,
 				CheckBoxVisible = true,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 			( ( CellRendererCheckableText<uint> )productNameColumn.HeaderCellRenderer ).Toggled += OnToggled;
 
@@ -181,7 +181,7 @@ namespace UpdateManagerView_Forms
 				Ypad = 2,
 				Xalign = 0f,
 				Yalign = 0.5f,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			var productStatusColumn = productColumns.AddColumn("Status", 0, productStatusRenderer, UpdateProductStatusCellHandler);
@@ -194,7 +194,7 @@ namespace UpdateManagerView_Forms
 				Yalign = 0.5f,
 				Text = "Status",
 				Color = System.Drawing.Color.Black,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			var productVersionRenderer = new CellRendererText
@@ -203,7 +203,7 @@ namespace UpdateManagerView_Forms
 				Ypad = 2,
 				Xalign = 1f,
 				Yalign = 0.5f,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			var productVersionColumn = productColumns.AddColumn("Version", 0, productVersionRenderer, UpdateProductVersionCellHandler);
@@ -216,7 +216,7 @@ namespace UpdateManagerView_Forms
 				Yalign = 0.5f,
 				Text = "Version",
 				Color = System.Drawing.Color.Black,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			var productSeverityRenderer = new CellRendererText
@@ -225,7 +225,7 @@ namespace UpdateManagerView_Forms
 				Ypad = 2,
 				Xalign = 1f,
 				Yalign = 0.5f,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			var productSeverityColumn = productColumns.AddColumn("Severity", 0, productSeverityRenderer, UpdateProductSeverityCellHandler);
@@ -238,7 +238,7 @@ namespace UpdateManagerView_Forms
 				Yalign = 0.5f,
 				Text = "Severity",
 				Color = System.Drawing.Color.Black,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			var productSizeRenderer = new CellRendererText
@@ -247,7 +247,7 @@ namespace UpdateManagerView_Forms
 				Ypad = 2,
 				Xalign = 1f,
 				Yalign = 0.5f,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			var productSizeColumn = productColumns.AddColumn("Size", 0, productSizeRenderer, UpdateProductSizeCellHandler);
@@ -260,7 +260,7 @@ namespace UpdateManagerView_Forms
 				Yalign = 0.5f,
 				Text = "Size",
 				Color = System.Drawing.Color.Black,
-				EllipsizeMode = EllipsizeMode.EllipsizeEnd
+				EllipsizeMode = EllipsizeMode.End
 			};
 
 			DrawStyle.IndentationMode = TableTreeViewIndentationMode.IndentRecursive;

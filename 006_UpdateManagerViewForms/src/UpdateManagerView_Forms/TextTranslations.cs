@@ -49,17 +49,17 @@ namespace UpdateManagerView_Forms
             {
                 // Undefined shares the up-to-date text, so an unknown state shows the same label
                 // as no update.
-                case UpdateStatus.Undefined:
+                case UpdateStatus.Obsolete:
                     return uptodateUpdateStatusText;
-                case UpdateStatus.UpToDate:
+                case UpdateStatus.Actual:
                     return uptodateUpdateStatusText;
-                case UpdateStatus.UpdateAvailable:
+                case UpdateStatus.Update:
                     return updateAvailableUpdateStatusText;
                 case UpdateStatus.NewProduct:
                     return newProductUpdateStatusText;
                 // Installing returns the new-product text, not the updating text loaded in
                 // OnViewLanguageChanged.
-                case UpdateStatus.Installing:
+                case UpdateStatus.NewLevel:
                     return newProductUpdateStatusText;
             }
 

@@ -588,7 +588,7 @@ namespace UpdateManagerView_Forms
 							// version comes from the client record named by "clientid"; First()
 							// throws if no such record exists. The display version string is
 							// preferred, with the plain version as fallback.
-							if (updateStatus == UpdateStatus.Deleted)
+							if (updateStatus == UpdateStatus.Obsolete)
 							{
 								XElement xClientFile = Model.UpdateCtrlFromClient.SelectFile(Model.UpdateCtrlFromClient.TabFileColId, dicParams["clientid"]).First();
 								version = Model.UpdateCtrlFromClient.GetFileVersionstring(xClientFile);
@@ -607,24 +607,24 @@ namespace UpdateManagerView_Forms
 							// Only Available, Critical and Mandatory files get a severity from the
 							// server: "1" gives Low, "2" Medium, and any other value High; every
 							// other status stays Planned.
-							var severity = UpdateSeverity.Planned;
-							if (updateStatus == UpdateStatus.Available || updateStatus == UpdateStatus.Critical || updateStatus == UpdateStatus.Mandatory)
+							var severity = UpdateSeverity.None;
+							if (updateStatus == UpdateStatus.Update || updateStatus == UpdateStatus.NewLevel || updateStatus == UpdateStatus.NewProduct)
 							{
 								switch (Model.UpdateCtrlFromServer.GetFileSeverity(xFile))
 								{
 									case "1":
-										severity = UpdateSeverity.Low;
+										severity = UpdateSeverity.Optional;
 										break;
 									case "2":
-										severity = UpdateSeverity.Medium;
+										severity = UpdateSeverity.Recommended;
 										break;
 									default:
-										severity = UpdateSeverity.High;
+										severity = UpdateSeverity.Important;
 										break;
 								}
 							}
 							var size = string.Empty;
-							if (updateStatus != UpdateStatus.Deleted)
+							if (updateStatus != UpdateStatus.Obsolete)
 							{
 								// The size is grouped with the current UI culture's separator,
 								// e.g. 1234567 becomes "1,234,567" with ","; a value that is not a

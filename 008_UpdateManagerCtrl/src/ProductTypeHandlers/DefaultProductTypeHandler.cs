@@ -1,7 +1,6 @@
 using System.IO;
 using System.Xml.Linq;
 using SharedLibrary.IO;
-using SharedLibrary.ProcessIpc;
 
 namespace UpdateManagerCtrl.ProductTypeHandlers
 {

@@ -6,10 +6,8 @@ using System.Security.Cryptography;
 using System.Xml.Linq;
 using SharedLibrary;
 using SharedLibrary.IO;
-using SharedLibrary.ProcessIpc;
 using SharedLibrary.Tool;
 using UpdateManager.DataModel;
-using FileInformation = UpdateManagerCtrl.Pg5.FileInformation;
 
 namespace UpdateManagerCtrl.ProductTypeHandlers
 {
@@ -102,7 +100,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
                         var versionInfo = KeyValueStringConverter.ConvertStringToKeyValue(
                             serverUpdateController.GetFileParams(xFile));
                         string fileUpdateStatusKey = typeof(UpdateStatus).Name;
-                        versionInfo[fileUpdateStatusKey] = UpdateStatus.Installed.ToString();
+                        versionInfo[fileUpdateStatusKey] = UpdateStatus.Actual.ToString();
                         serverUpdateController.UpdateFile(
                             new[] {xFile}, serverUpdateController.TabFileColParams,
                             KeyValueStringConverter.ConvertKeyValuesToString(versionInfo));

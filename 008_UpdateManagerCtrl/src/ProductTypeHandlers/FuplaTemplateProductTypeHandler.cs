@@ -93,7 +93,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
 
             var parameters = KeyValueStringConverter.ConvertStringToKeyValue(serverUpdateController.GetFileParams(xFile));
             var updateStatusKeyName = typeof(UpdateStatus).Name;
-            parameters[updateStatusKeyName] = UpdateStatus.Downloaded.ToString();
+            parameters[updateStatusKeyName] = UpdateStatus.Actual.ToString();
             serverUpdateController.UpdateFile(new[] { xFile }, serverUpdateController.TabFileColParams, KeyValueStringConverter.ConvertKeyValuesToString(parameters));
           }
 

@@ -123,7 +123,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
 
             var parameters = KeyValueStringConverter.ConvertStringToKeyValue(serverUpdateController.GetFileParams(xFile));
             var updateStatusKeyName = typeof(UpdateStatus).Name;
-            parameters[updateStatusKeyName] = UpdateStatus.Downloaded.ToString();
+            parameters[updateStatusKeyName] = UpdateStatus.Actual.ToString();
             xFile.Attribute(serverUpdateController.TabFileColParams.Name).Value = KeyValueStringConverter.ConvertKeyValuesToString(parameters);
           }
 

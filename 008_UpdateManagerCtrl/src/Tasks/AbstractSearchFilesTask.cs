@@ -47,14 +47,14 @@ namespace UpdateManagerCtrl.Tasks
                 {
                     files.Add(file);
                     // Checking abort after each file lets a large tree stop quickly; the caller
-                    // then sees Aborted and returns.
-                    if (State == TaskState.Aborted)
+                    // then sees Canceled and returns.
+                    if (State == TaskState.Canceled)
                         return;
                 }
                 foreach (var directory in directoryInfo.EnumerateDirectories())
                 {
                     CollectFiles(directory, files);
-                    if (State == TaskState.Aborted)
+                    if (State == TaskState.Canceled)
                         return;
                 }
             }
@@ -74,7 +74,7 @@ namespace UpdateManagerCtrl.Tasks
             var directoryInfo = new DirectoryInfo(this.directoryPath);
             var filesToCheck = new List<FileInfo>();
             CollectFiles(directoryInfo, filesToCheck);
-            if (State == TaskState.Aborted)
+            if (State == TaskState.Canceled)
                 return true;
 
             // If the tree holds no files, the loop never runs, so nothing divides by zero.
@@ -95,7 +95,7 @@ namespace UpdateManagerCtrl.Tasks
                 // Example: the 3rd of 4 files gives 3 / 4 = 0.75.
                 float percentage = currentProgress / (float)totalFiles;
                 ReportProgress(percentage);
-                if (State == TaskState.Aborted)
+                if (State == TaskState.Canceled)
                     break;
             }
             // Sent even after an abort, so listeners always end at 1.

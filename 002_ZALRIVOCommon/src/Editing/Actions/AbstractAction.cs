@@ -80,7 +80,7 @@ namespace ZALRIVO.Common.Editing.Actions {
 
 					default:
 						throw new ActionException(
-							ActionExceptionReason.InvalidStateTransition); // Cannot Do from a state that is not (Pending or Reverted)
+							ActionException.INVALID_ACTION_STATE); // Cannot Do from a state that is not (Pending or Reverted)
 				}
 
 				switch (result) {
@@ -97,7 +97,7 @@ namespace ZALRIVO.Common.Editing.Actions {
 						State = ActionState.Committed;
 						break;
 					default:
-						throw new ActionException(ActionExceptionReason.InvalidActionResult);
+						throw new ActionException(ActionException.INVALID_ACTION_RESULT);
 				}
 
 				return result;

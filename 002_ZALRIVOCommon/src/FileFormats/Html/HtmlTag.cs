@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ZALRIVO.Common.Conversions;
 using ZALRIVO.Common.Helpers;
 using ZALRIVO.Common.Text;
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 
-using ZALRIVO.Common.Conversions;
 
 namespace ZALRIVO.Common.FileFormats.Html
 {

@@ -18,7 +18,7 @@ public static class TableTreeTraversal
     /// <summary>
     /// Starts from the children of nodeKey.
     /// </summary>
-    public static void TraverseSubNodes<TKey>(ITableTree<TKey> tableTree, TKey nodeKey, ITableTreeVisitor<TKey> visitor, uint columnIndex = 0)
+    public static void TraverseSubNodes<TKey>(this ITableTree<TKey> tableTree, TKey nodeKey, ITableTreeVisitor<TKey> visitor, uint columnIndex = 0)
     {
         using (var traversal = new TableTreeTraversal<TKey>(columnIndex))
         {

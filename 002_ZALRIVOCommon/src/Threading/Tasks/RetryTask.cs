@@ -88,7 +88,7 @@ namespace ZALRIVO.Common.Threading.Tasks
             {
                 case RetryTaskResult.Done:
                     OnEnd(true);
-                    EmitFinished(workerManager);
+                    EmitFinished(workerManager, false);
                     break;
 
                 case RetryTaskResult.Cancel:

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ZALRIVO.Common.Helpers;
 using ZALRIVO.Common.Logging;
-using ZALRIVO.Common.Ui.Sprites;
 
 namespace ZALRIVO.Common.Ui.Images {
 	/// <summary>

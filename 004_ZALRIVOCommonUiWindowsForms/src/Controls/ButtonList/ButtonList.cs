@@ -5,6 +5,8 @@ using System.ComponentModel;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.ButtonList
 {
+    using Size = System.Drawing.Size;
+
     /// <summary>
     /// Flow panel of flat buttons separated by thin line labels, resized to share the available
     /// length.

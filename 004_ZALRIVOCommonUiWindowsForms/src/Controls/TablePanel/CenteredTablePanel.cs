@@ -4,6 +4,8 @@ using System.Drawing;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TablePanel
 {
+    using Size = System.Drawing.Size;
+
     /// <summary>
     /// Centers content: 10% margin columns either side and 50% filler rows above and below the
     /// content rows.

@@ -14,6 +14,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
         DeselectRow = (1 << 2),
         Activate = (1 << 3),
         Edit = (1 << 4),
+        BeginDragAndDrop = (1 << 5),
         /// <summary>
         /// Bit 15 is set apart from the action bits and is not part of All.
         /// </summary>

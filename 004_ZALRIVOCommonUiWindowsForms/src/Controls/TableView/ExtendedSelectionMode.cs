@@ -5,6 +5,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
         /// <summary>
         /// A bit flag value, although the enum has no [Flags] attribute.
         /// </summary>
-        CanBeEmpty = 1 << 0
+        CanBeEmpty = 1 << 0,
+        Row = 1 << 1
     }
 }

@@ -2,6 +2,8 @@ using System.Drawing;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 {
+    using Size = System.Drawing.Size;
+
     #region Delegates
 
     public delegate void SizeRequestChangedDelegate(IScrollContainerChild scrollContainerChild);

@@ -8,6 +8,9 @@ using System.Diagnostics.Contracts;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 {
+  using Point = System.Drawing.Point;
+  using Rectangle = System.Drawing.Rectangle;
+
   /// <summary>
   /// A scrolling panel that remembers the last position the user scrolled to and restores it on
   /// resize. Without this the panel could jump when a child takes focus or changes size.

@@ -18,10 +18,12 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
         /// Press shift keys to select a range.
         /// </summary>
         Multiple = 3,
+        Multi = Multiple,
         /// <summary>
         /// Allow multiple selection. Single click selection either selects the row or extends
         /// the range. Control click extends the range.
         /// </summary>
-        Extended = 3
+        Extended = 3,
+        Blend = 4
     }
 }

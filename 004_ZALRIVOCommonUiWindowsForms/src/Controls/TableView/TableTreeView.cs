@@ -1399,7 +1399,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 								if (contentInfo.Element != TableTreeViewContentElement.Expander && allowedActions.HasFlag(AllowedActions.ResetOnSelectionChanged))
 								{
-									PointerInputHandler.SetPressedButtonFlags(buttonEvent.ButtonId, AbstractPointerInputHandler.ButtonPressFlags.NoButtonRelease);
+									PointerInputHandler.SetPressedButtonFlags(buttonEvent.ButtonId, AbstractPointerInputHandler.ButtonPressFlags.NoClick);
 								}
 
 								// After the selection changes, the pressed button state is reset
@@ -1429,7 +1429,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 							if (contentInfo.Element != TableTreeViewContentElement.Expander && allowedActions.HasFlag(AllowedActions.ResetOnSelectionChanged))
 							{
-								PointerInputHandler.SetPressedButtonFlags(buttonEvent.ButtonId, AbstractPointerInputHandler.ButtonPressFlags.NoButtonRelease);
+								PointerInputHandler.SetPressedButtonFlags(buttonEvent.ButtonId, AbstractPointerInputHandler.ButtonPressFlags.NoClick);
 							}
 
 							if (allowedActions.HasFlag(AllowedActions.ResetOnSelectionChanged))
@@ -1459,7 +1459,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 						if (contentInfo.Element != TableTreeViewContentElement.Expander && allowedActions.HasFlag(AllowedActions.ResetOnSelectionChanged))
 						{
-							PointerInputHandler.SetPressedButtonFlags(buttonEvent.ButtonId, AbstractPointerInputHandler.ButtonPressFlags.NoButtonRelease);
+							PointerInputHandler.SetPressedButtonFlags(buttonEvent.ButtonId, AbstractPointerInputHandler.ButtonPressFlags.NoClick);
 						}
 
 						if (allowedActions.HasFlag(AllowedActions.ResetOnSelectionChanged))
@@ -4776,10 +4776,10 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 				if (isGroupNodeFunc(nodeKey))
 				{
 					nodeKeys.Add(nodeKey);
-					return TraversalControlCommand.SkipDescendants;
+					return TraversalControlCommand.Visit;
 				}
 
-				return TraversalControlCommand.Continue;
+				return TraversalControlCommand.VisitAndEnter;
 
 			}
 

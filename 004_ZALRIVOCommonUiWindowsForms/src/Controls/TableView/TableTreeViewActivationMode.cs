@@ -8,6 +8,8 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
         None = 0,
         SingleClick = 1,
         DoubleClick = 2,
-        Edit = 3
+        Edit = 3,
+        Update = 4,
+        Client = 5
     }
 }

@@ -8,6 +8,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
     using System.ComponentModel;
     using Input;
     using ZALRIVO.Common.Ui.Input;
+    using Rectangle = ZALRIVO.Common.Ui.Rectangle;
 
     /// <summary>
     ///   Represents a header for <see cref="TreeListView" /> displaying the columns of a certain
@@ -353,7 +354,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
                 switch (args.ButtonId)
                 {
-                    case ButtonId.Primary:
+                    case ButtonId.Left:
                         if (buttonDownColumn.SortColumnId != null)
                         {
                             if (SortColumnId == buttonDownColumn.SortColumnId)
@@ -378,7 +379,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
             switch (args.ButtonId)
             {
-                case ButtonId.Primary:
+                case ButtonId.Left:
                     buttonDown = true;
 
                     // Pressing on a column edge starts a resize. Its left position is stored now,
@@ -414,7 +415,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
         {
             switch (args.ButtonId)
             {
-                case ButtonId.Primary:
+                case ButtonId.Left:
                     buttonDown = false;
                     break;
             }
@@ -687,7 +688,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
             var scroll = treeListView.AutoScrollPosition;
             var r = e.ClipRectangle;
-            var areaOfInterest = new ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Rectangle(r.X - scroll.X, r.Y, (uint)r.Width, (uint)r.Height);
+            var areaOfInterest = new ZALRIVO.Common.Ui.Rectangle(r.X - scroll.X, r.Y, (uint)r.Width, (uint)r.Height);
             using (RenderContext renderContext = new RenderContext(e.Graphics, areaOfInterest, false))
             {
                 // Drawing is shifted by the scroll offset, so columns are drawn at unscrolled

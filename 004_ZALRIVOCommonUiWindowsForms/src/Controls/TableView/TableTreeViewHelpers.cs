@@ -172,7 +172,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
       public TraversalControlCommand Visit(ITableTreeTraversal<TKey> traversal, ITableTree<TKey> tableTree, TKey nodeKey, object visitedObject)
       {
         this.VisibeNodeKeys.Add(nodeKey);
-        return TraversalControlCommand.KeepOnTraverse;
+        return TraversalControlCommand.VisitAndEnter;
       }
 
       /// <inheritdoc />

@@ -20,6 +20,12 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
     /// <summary>
     ///   Indentate all columns.
     /// </summary>
-    AllColumns = 2
+    AllColumns = 2,
+
+
+    /// <summary>
+    ///   Indentate every level by its depth, like AllColumns.
+    /// </summary>
+    IndentRecursive = AllColumns
   }
 }

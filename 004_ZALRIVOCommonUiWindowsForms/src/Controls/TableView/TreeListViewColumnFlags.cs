@@ -17,10 +17,16 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
     /// Flag bits combine, e.g. Visible | Resizeable is 3.
     /// </summary>
     Resizeable = 2,
+    Resizable = Resizeable,
     
     /// <summary>
     /// Bit value 4, independent of Visible and Resizeable.
     /// </summary>
-    Readonly = 4
+    Readonly = 4,
+
+    /// <summary>
+    /// The column shows the node expander.
+    /// </summary>
+    Expander = 8
   }
 }

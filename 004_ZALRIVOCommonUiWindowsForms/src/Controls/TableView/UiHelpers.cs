@@ -10,6 +10,9 @@ using SBPoint = ZALRIVO.Common.Ui.Point;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 {
+	using Font = System.Drawing.Font;
+	using Size = System.Drawing.Size;
+
 	public static class UiHelpers
 	{
         /// <summary>
@@ -160,7 +163,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
         public static void DrawArrow(IRenderContext context, IRectangle layoutRectangle, uint width, uint height, UiHelpers.ArrowDirection direction,
             Color3b color = null)
         {
-            context.SetLineStyle(LineStyle.Default);
+            context.SetLineStyle(LineStyle.Solid);
 
             double textX;
             double textY;
@@ -247,7 +250,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
         /// </summary>
         public static void DrawExpander(IRenderContext context, IRectangle layoutRectangle, uint width, uint height, bool expanded)
         {
-            context.SetLineStyle(LineStyle.Default);
+            context.SetLineStyle(LineStyle.Solid);
 
             double textX;
             double textY;

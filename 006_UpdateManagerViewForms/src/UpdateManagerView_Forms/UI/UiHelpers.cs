@@ -13,6 +13,7 @@ using Control=System.Windows.Forms.Control;
 using Point=System.Drawing.Point;
 using Size=ZALRIVO.Common.Ui.Size;
 using IRectangle=ZALRIVO.Common.Ui.IRectangle;
+using Font=System.Drawing.Font;
 
 namespace UpdateManagerView_Forms.UI
 {
@@ -196,7 +197,7 @@ namespace UpdateManagerView_Forms.UI
                 case VerticalTextPosition.Top:
                     layoutY = destinationRectangle.Y + verticalSpacing;
                     break;
-                case VerticalTextPosition.Middle:
+                case VerticalTextPosition.Center:
                     layoutY = destinationRectangle.Y + (destinationRectangle.Height - rectangleToLayout.Height) * 0.5;
                     break;
                 case VerticalTextPosition.Bottom:

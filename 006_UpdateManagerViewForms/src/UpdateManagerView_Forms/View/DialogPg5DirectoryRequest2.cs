@@ -115,7 +115,7 @@ namespace UpdateManagerView_Forms.View
         }
       }
 
-      DrawTool.TabIndexReset(this);
+      DrawTool.TabIndexReset(this, 0);
     }
 
 

@@ -37,6 +37,8 @@ namespace UpdateManagerView_Forms.View
 	using SharedLibrary.Tool;
 	using PropertyChangedEventArgs = SharedLibrary.Tool.PropertyChangedEventArgs;
 	using PropertyChangedEventHandler = SharedLibrary.Tool.PropertyChangedEventHandler;
+	using Font = System.Drawing.Font;
+	using UiHelpers = UpdateManagerView_Forms.UI.UiHelpers;
 
 	#endregion
 
@@ -1742,7 +1744,7 @@ namespace UpdateManagerView_Forms.View
 				bool treeViewNodesLayoutUpdated = false;
 				switch (processEventArgs.CurrentStat)
 				{
-					case UriInfo.ProcessStat.DownloadConnect:
+					case UriInfo.ProcessStat.Start:
 						var connectServer = controller.Model.TextTranslate.GetSetText(
 							"updateManager MainView.labelInfo Connect Server",
 							"UpdateManager.MainView.panelWhiteBord.labelInfo",
@@ -1762,7 +1764,7 @@ namespace UpdateManagerView_Forms.View
 						Model.EmitNodesModified(EnumeratorHelper.Enumerate(nodeKey));
 						treeViewNodesLayoutUpdated = true;
 						break;
-					case UriInfo.ProcessStat.DownloadInProgress:
+					case UriInfo.ProcessStat.InProgress:
 						var downloadInProgressName = controller.Model.TextTranslate.GetSetText(
 							"updateManager MainView.labelInfo Download In Progress",
 							"UpdateManager.MainView.panelWhiteBord.labelInfo",
@@ -1788,24 +1790,24 @@ namespace UpdateManagerView_Forms.View
 							}
 						}
 						break;
-					case UriInfo.ProcessStat.DownloadFinalization:
+					case UriInfo.ProcessStat.Skipped:
 						// Every terminal state clears the status column, which removes the
 						// progress display from the row.
 						Model.SetValue(nodeKey, ColumnStatus, null);
 						Model.EmitNodesModified(EnumeratorHelper.Enumerate(nodeKey));
 						treeViewNodesLayoutUpdated = true;
 						break;
-					case UriInfo.ProcessStat.DownloadDone:
+					case UriInfo.ProcessStat.Ended:
 						Model.SetValue(nodeKey, ColumnStatus, null);
 						Model.EmitNodesModified(EnumeratorHelper.Enumerate(nodeKey));
 						treeViewNodesLayoutUpdated = true;
 						break;
-					case UriInfo.ProcessStat.DownloadCancel:
+					case UriInfo.ProcessStat.Canceled:
 						Model.SetValue(nodeKey, ColumnStatus, null);
 						Model.EmitNodesModified(EnumeratorHelper.Enumerate(nodeKey));
 						treeViewNodesLayoutUpdated = true;
 						break;
-					case UriInfo.ProcessStat.DownloadFail:
+					case UriInfo.ProcessStat.Interrupted:
 						Model.SetValue(nodeKey, ColumnStatus, null);
 						Model.EmitNodesModified(EnumeratorHelper.Enumerate(nodeKey));
 						treeViewNodesLayoutUpdated = true;
@@ -1936,14 +1938,14 @@ namespace UpdateManagerView_Forms.View
 				}
 				DialogResult dialogResult = MessageBox.Show(this, errorMessage, controller.Model.TextTranslate.GetTranstextText(xTitle),
 				                                            MessageBoxButtons.RetryCancel, MessageBoxIcon.Error);
-				// Retry maps to ActionDTransfert. Any other answer cancels the transfer.
+				// Retry maps to Overwrite, which tries the transfer again. Any other answer cancels it.
 				if (dialogResult == DialogResult.Retry)
 				{
-					args.Action = UriInfo.ProcessExceptionOption.ActionDTransfert;
+					args.Action = UriInfo.ProcessExceptionOption.Overwrite;
 				}
 				else
 				{
-					args.Action = UriInfo.ProcessExceptionOption.ActionCancel;
+					args.Action = UriInfo.ProcessExceptionOption.Cancel;
 				}
 			}
 		}
@@ -2105,7 +2107,7 @@ namespace UpdateManagerView_Forms.View
 
 		private void UpdateControlsOnSuccess(uint32 nodeKey, Product product)
 		{
-			product.Status = UpdateStatus.none;
+			product.Status = UpdateStatus.Actual;
 			product.Severity = UpdateSeverity.None;
 			Model.EmitNodesModified(new[] { nodeKey });
 		}
@@ -2184,7 +2186,7 @@ namespace UpdateManagerView_Forms.View
 				dialogFileOpen.FileOk -= validating;
 				if (args.DialogResult == DialogResult.OK)
 				{
-					args.DirectoryResult = new UriInfo(UriInfo.SetAsDirectory(Path.GetDirectoryName(dialogFileOpen.FileName), UriInfo.Scheme.file));
+					args.DirectoryResult = new UriInfo(UriInfo.SetAsDirectory(Path.GetDirectoryName(dialogFileOpen.FileName), UriInfo.Scheme.File));
 				}
 			}
 			else
@@ -2347,8 +2349,8 @@ namespace UpdateManagerView_Forms.View
 				UpdateStatus status = (UpdateStatus)Enum.Parse(typeof(UpdateStatus), d[sStatusName]);
 				// Updating also requires the open-location item to be enabled. Downloading is
 				// refused only for the unknown status.
-				_menuItemUpdatePackage.Enabled = _menuItemOpenFileLocation.Enabled && status != UpdateStatus.none && status != UpdateStatus.unknown;
-				_menuItemDownloadFile.Enabled = status != UpdateStatus.unknown;
+				_menuItemUpdatePackage.Enabled = _menuItemOpenFileLocation.Enabled && status != UpdateStatus.Actual && status != UpdateStatus.Obsolete;
+				_menuItemDownloadFile.Enabled = status != UpdateStatus.Obsolete;
 			}
 			else
 			{
@@ -2514,11 +2516,11 @@ namespace UpdateManagerView_Forms.View
 			                    MessageBoxButtons.RetryCancel,
 			                    MessageBoxIcon.Error) == DialogResult.Retry)
 			{
-				args.Action = UriInfo.ProcessExceptionOption.ActionDTransfert;
+				args.Action = UriInfo.ProcessExceptionOption.Overwrite;
 			}
 		    else
 		    {
-		    	args.Action = UriInfo.ProcessExceptionOption.ActionCancel;
+		    	args.Action = UriInfo.ProcessExceptionOption.Cancel;
 		    }
 		}
 		/// <summary>

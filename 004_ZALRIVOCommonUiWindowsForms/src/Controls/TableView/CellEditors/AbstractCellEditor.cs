@@ -33,7 +33,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellEditors
 
 		public abstract object GetValue();
 
-		public abstract void SetBounds(Common.Interfaces.IRectangle bounds);
+		public abstract void SetBounds(IRectangle bounds);
 
 		public abstract void Focus();
 

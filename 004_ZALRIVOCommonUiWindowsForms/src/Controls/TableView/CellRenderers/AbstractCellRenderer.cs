@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using ZALRIVO.Common.Input;
-using ZALRIVO.Common.Interfaces;
 using ZALRIVO.Common.Ui.Controls;
 using ZALRIVO.Common.Ui.WindowsForms.Controls;
 using ZALRIVO.Common.Logging;
@@ -246,7 +245,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 		}
 
-		public abstract Common.Ui.CellEditors.ICellEditor StartEditing(Interfaces.IRectangle cellArea);
+		public abstract Common.Ui.CellEditors.ICellEditor StartEditing(IRectangle cellArea);
 		public abstract object ClearValue { get; }
 
 		// Passing through to Render without Background.
@@ -269,7 +268,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 		}
 
-		public bool Activate(KeyCodeEventArgs<Keys> args, Control control, string nodePath, Interfaces.IRectangle cellRectangle, Interfaces.IRectangle backgroundRectangle, CellRendererState cellRendererState)
+		public bool Activate(KeyCodeEventArgs<Keys> args, Control control, string nodePath, IRectangle cellRectangle, IRectangle backgroundRectangle, CellRendererState cellRendererState)
 		{
 			return false;
 		}

@@ -3,7 +3,6 @@ using ZALRIVO.Common.Ui.Controls;
 using System.Windows.Forms;
 using ZALRIVO.Common.Ui.CellEditors;
 using ZALRIVO.Common.Input;
-using ZALRIVO.Common.Drawing;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 {
@@ -36,7 +35,11 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
         /// </summary>
         Inert = 0,
         Activatable,
-        Editable
+        Editable,
+        /// <summary>
+        /// Rendering only; 4 keeps it clear of the bits that Mode.HasFlag tests.
+        /// </summary>
+        Render = 4
     }
 
     /// <summary>

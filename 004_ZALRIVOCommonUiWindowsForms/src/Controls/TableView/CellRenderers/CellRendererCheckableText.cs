@@ -9,6 +9,8 @@ using ZALRIVO.Common.Ui.WindowsForms.Controls;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 {
+	using Point = System.Drawing.Point;
+
 	/// <summary>
 	/// Draws a checkbox glyph followed by text. A click inside the recorded glyph rectangle toggles
 	/// Checked and raises Toggled.
@@ -68,7 +70,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 
 		private Rectangle checkBoxRectangle;
 
-		public override void Render(IRenderContext context, System.Windows.Forms.Control control, Common.Interfaces.IRectangle backgroundRectangle, Common.Interfaces.IRectangle cellRectangle, Common.Interfaces.IRectangle clipRectangle, CellRendererState rendererState)
+		public override void Render(IRenderContext context, System.Windows.Forms.Control control, IRectangle backgroundRectangle, IRectangle cellRectangle, IRectangle clipRectangle, CellRendererState rendererState)
 		{
 			// When Text is null or empty, nothing is drawn, not even the checkbox, and
 			// checkBoxRectangle keeps its last value.
@@ -116,7 +118,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 		}
 
-		public override Common.Ui.CellEditors.ICellEditor StartEditing(Interfaces.IRectangle cellArea)
+		public override Common.Ui.CellEditors.ICellEditor StartEditing(IRectangle cellArea)
 		{
 			return null;
 		}
@@ -136,7 +138,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 
 			// Don't allow cell activation, so that the row gets selected when either the cell or the contained checkbox is clicked.
-			allowedActions &= ~AllowedActions.CellActivates;
+			allowedActions &= ~AllowedActions.Activate;
 
 			return (true);
 		}

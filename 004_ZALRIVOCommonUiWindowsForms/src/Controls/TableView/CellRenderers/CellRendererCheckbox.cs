@@ -7,7 +7,6 @@ using System.Windows.Forms.VisualStyles;
 
 using ZALRIVO.Common.Ui.Controls;
 using ZALRIVO.Common.Ui.CellEditors;
-using ZALRIVO.Common.Ui.WindowsForms.Serialization;
 using ZALRIVO.Common.Resources;
 using ZALRIVO.Common;
 using ZALRIVO.Common.Input;

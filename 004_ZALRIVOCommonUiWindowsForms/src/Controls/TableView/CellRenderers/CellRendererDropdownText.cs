@@ -8,7 +8,6 @@ using System.Windows.Forms;
 
 using ZALRIVO.Common.Ui.Controls;
 using ZALRIVO.Common.Ui.CellEditors;
-using ZALRIVO.Common.Ui.WindowsForms.Serialization;
 using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellEditors;
 using ZALRIVO.Common.Tables;
 using ZALRIVO.Common;
@@ -141,7 +140,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			if (this.Mode != CellRendererMode.Editable)
 				return false;
 
-			if (this.QuickEditMode == CellRendererDropdownQuickEditMode.Off)
+			if (this.QuickEditMode == CellRendererDropdownQuickEditMode.None)
 				return false;
 
 

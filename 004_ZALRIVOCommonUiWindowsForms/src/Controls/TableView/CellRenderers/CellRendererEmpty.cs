@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using ZALRIVO.Common.Ui.Controls;
 using ZALRIVO.Common.Ui.CellEditors;
-using ZALRIVO.Common.Ui.WindowsForms.Serialization;
 
 
 #endregion

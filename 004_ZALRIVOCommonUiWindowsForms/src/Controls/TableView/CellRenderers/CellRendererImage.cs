@@ -27,7 +27,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 		}
 
-		public override void Render(IRenderContext context, System.Windows.Forms.Control control, Interfaces.IRectangle backgroundRectangle, Interfaces.IRectangle cellRectangle, Interfaces.IRectangle clipRectangle, CellRendererState rendererState)
+		public override void Render(IRenderContext context, System.Windows.Forms.Control control, IRectangle backgroundRectangle, IRectangle cellRectangle, IRectangle clipRectangle, CellRendererState rendererState)
 		{
 			if (Image != null)
 			{
@@ -37,7 +37,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 		}
 
-		public override Common.Ui.CellEditors.ICellEditor StartEditing(Interfaces.IRectangle cellArea)
+		public override Common.Ui.CellEditors.ICellEditor StartEditing(IRectangle cellArea)
 		{
 			return null;
 		}

@@ -42,7 +42,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 		}
 
-		public override void Render(IRenderContext context, Control control, Common.Interfaces.IRectangle backgroundRectangle, Common.Interfaces.IRectangle cellRectangle, Common.Interfaces.IRectangle clipRectangle, CellRendererState rendererState)
+		public override void Render(IRenderContext context, Control control, IRectangle backgroundRectangle, IRectangle cellRectangle, IRectangle clipRectangle, CellRendererState rendererState)
 		{
 			var text = ProgressName ?? Text;
 			if (!string.IsNullOrEmpty(text))
@@ -77,7 +77,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			}
 		}
 
-		public override Common.Ui.CellEditors.ICellEditor StartEditing(Interfaces.IRectangle cellArea)
+		public override Common.Ui.CellEditors.ICellEditor StartEditing(IRectangle cellArea)
 		{
 			return null;
 		}

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using ZALRIVO.Common.Interfaces;
 using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellEditors;
 using ZALRIVO.Common.Ui.Controls;
 using ZALRIVO.Common.Ui.WindowsForms.Controls;
@@ -123,7 +122,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			CellRendererHelper.GetTextContentSize(control, Text, Font, ref cellArea, out contentWidth, out contentHeight);
 		}
 
-		public override void Render(IRenderContext context, Control control, Common.Interfaces.IRectangle backgroundRectangle, Common.Interfaces.IRectangle cellRectangle, Common.Interfaces.IRectangle clipRectangle, CellRendererState rendererState, Color3b backgroundColor)
+		public override void Render(IRenderContext context, Control control, IRectangle backgroundRectangle, IRectangle cellRectangle, IRectangle clipRectangle, CellRendererState rendererState, Color3b backgroundColor)
 		{
 			Color3b color;
 			if (Color.HasValue)
@@ -147,7 +146,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			CellRendererHelper.RenderText(context, control, DisplayText, rp, backgroundRectangle, cellRectangle, clipRectangle, rendererState);
 		}
 
-		public override void Render(IRenderContext context, Control control, Common.Interfaces.IRectangle backgroundRectangle, Common.Interfaces.IRectangle cellRectangle, Common.Interfaces.IRectangle clipRectangle, CellRendererState rendererState)
+		public override void Render(IRenderContext context, Control control, IRectangle backgroundRectangle, IRectangle cellRectangle, IRectangle clipRectangle, CellRendererState rendererState)
 		{
 			// In the selected state, only SelectedColor is used, even if it is null. A null falls
 			// back to the state color rather than to Color.
@@ -166,7 +165,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			CellRendererHelper.RenderText(context, control, DisplayText, rp, backgroundRectangle, cellRectangle, clipRectangle, rendererState);
 		}
 
-		public override Common.Ui.CellEditors.ICellEditor StartEditing(Interfaces.IRectangle cellArea)
+		public override Common.Ui.CellEditors.ICellEditor StartEditing(IRectangle cellArea)
 		{
 			if (Mode == CellRendererMode.Editable)
 			{

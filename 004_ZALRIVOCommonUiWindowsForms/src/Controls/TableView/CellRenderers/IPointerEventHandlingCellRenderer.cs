@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Model;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers {
     /// <summary>

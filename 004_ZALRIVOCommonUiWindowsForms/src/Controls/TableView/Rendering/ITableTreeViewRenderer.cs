@@ -1,8 +1,6 @@
 using System.Windows.Forms;
-using ZALRIVO.Common.Drawing;
 using ZALRIVO.Common.Tables;
 using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers;
-using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Model;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Rendering {
 

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Drawing;
 using ZALRIVO.Common.Logging;
-using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Format;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Rendering
 {
@@ -477,7 +476,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Rendering
 				var dropRectangle = new MutableRectangle(nodeRectangle);
 				switch (position)
 				{
-				case RelativeTreePosition.Child:
+				case RelativeTreePosition.Into:
 					context.SetLineStyle(LineStyle.Solid);
 					context.SetColor(Color3b.Red);
 					context.SetLineWidth(1);

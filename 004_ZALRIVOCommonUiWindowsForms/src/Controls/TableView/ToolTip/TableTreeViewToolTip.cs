@@ -5,6 +5,8 @@ using ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.Rendering;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.ToolTip
 {
+	using Point = System.Drawing.Point;
+
 	/// <summary>
 	/// Hover tooltip for a tree view. It shows a separate form on MouseHover and hides it again on
 	/// mouse movement or loss of capture.

@@ -9,8 +9,6 @@ using System.Windows.Forms;
 
 using ZALRIVO.Common.Tables;
 using ZALRIVO.Common.Ui.Controls;
-using ZALRIVO.Common.Windows;
-using ZALRIVO.Common.Windows.Forms;
 
 
 #endregion
@@ -558,7 +556,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.ToolTip
 			{
 				// Reporting transparent hit-tests passes mouse input to the window underneath, so
 				// the tooltip does not steal clicks or hover.
-				case WindowMessages.WM_NCHITTEST:
+				case WindowMessageIds.WM_NCHITTTEST:
 					m.Result = new IntPtr(HitTestResults.HT_TRANSPARENT);
 					break;
 			}

@@ -43,6 +43,7 @@ namespace UpdateManager.StateMachines.Application
             AddTransition(StateIds.Background, StateIds.Foreground, new BackgroundToForegroundTransition());
 
             AddTransition(StateIds.Foreground, StateIds.Background, new ForegroundToBackgroundTransition());
+            AddTransition(StateIds.Foreground, StateIds.Foreground, new ForegroundToForegroundTransition());
         }
     }
 }

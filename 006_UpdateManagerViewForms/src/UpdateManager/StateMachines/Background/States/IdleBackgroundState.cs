@@ -73,10 +73,10 @@ namespace UpdateManager.StateMachines.Background.States
 								exception != null &&
 									exceptionHandlers.TryGetValue(exception.GetType(), out exceptionHandler))
 								exceptionHandler(exception);
-							controller.BackgroundStateMachine.SetState(BackgroundState.Idle);
-							// CancelAll stops the rest of the queued work once the state has been
+							controller.BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.Idle);
+							// Cancel stops the rest of the queued work once the state has been
 							// reset to Idle.
-							return TaskErrorResponse.CancelAll;
+							return TaskErrorResponse.Cancel;
 						},
 				};
 
@@ -85,7 +85,7 @@ namespace UpdateManager.StateMachines.Background.States
 				{
 					if (checkUpdateManagerVersionTaskFinishedEventArgs.Canceled)
 					{
-						controller.BackgroundStateMachine.SetState(BackgroundState.Idle);
+						controller.BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.Idle);
 						return;
 					}
 
@@ -180,7 +180,7 @@ namespace UpdateManager.StateMachines.Background.States
 						{
 							if (seachFilesTaskFinishedEventArgs.Canceled)
 							{
-								controller.BackgroundStateMachine.SetState(BackgroundState.Idle);
+								controller.BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.Idle);
 								return;
 							}
 
@@ -248,7 +248,7 @@ namespace UpdateManager.StateMachines.Background.States
 								new WorkerTask(
 									(task) =>
 									{
-										controller.BackgroundStateMachine.SetState(BackgroundState.Downloading);
+										controller.BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.CheckingRemoteUpdates);
 										UpdateRemote(controller);
 										controller.OnFinishedCheckingForUpdates();
 									});
@@ -285,7 +285,7 @@ namespace UpdateManager.StateMachines.Background.States
 								{
 									// Idle is set when processing ends, before treeToDataTask runs
 									// as the next step of serialTask.
-									controller.BackgroundStateMachine.SetState(BackgroundState.Idle);
+									controller.BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.Idle);
 								};
 
 							var serialTask = new SerialTaskGroup(processFileInfosTaskGroup, treeToDataTask);
@@ -295,11 +295,11 @@ namespace UpdateManager.StateMachines.Background.States
 						};
 
 						// The scanning state is set just before the scan group is queued.
-						controller.BackgroundStateMachine.SetState(BackgroundState.EnumeratingLocalHardware);
+						controller.BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.CheckingLocalFiles);
 						controller.WorkerManager.AddTask(searchFilesTaskGroup);
 					};
 
-			controller.BackgroundStateMachine.SetState(BackgroundState.CheckingForAvailableUpdates);
+			controller.BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.CheckingUpdateManagerVersion);
 			controller.WorkerManager.AddTask(checkUpdateManagerVersionTask);
 			controller.WorkerManager.LastTaskFinished +=
 				(sender, e) =>

@@ -1,0 +1,7 @@
+namespace ZALRIVO.Common.Threading {
+	/// <summary>
+	/// A task made of sub-tasks.
+	/// </summary>
+	public interface ITaskGroup : ITask {
+	}
+}

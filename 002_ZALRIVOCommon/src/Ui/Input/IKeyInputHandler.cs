@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRIVO.Common.Ui.Input
+{
+    /// <summary>
+    /// A source of key events; the platform classes declare the events themselves.
+    /// </summary>
+    public interface IKeyInputHandler : IDisposable
+    {
+    }
+}
