@@ -94,6 +94,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
             {
                 nativeFont.Dispose();
             }
+            nativeFont = newFont != null ? newFont.NativeFont as System.Drawing.Font : null;
             autoDisposeNativeFont = false;
         }
 
