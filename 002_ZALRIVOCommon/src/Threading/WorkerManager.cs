@@ -271,11 +271,13 @@ namespace ZALRIVO.Common.Threading
                     LastTaskFinished(this, EventArgs.Empty);
                 }
 
-                if (shutdown && syncEvent != null)
+                // Dispose may clear syncEvent meanwhile, so the handle is read once, as Dispose does.
+                var handle = syncEvent;
+                if (shutdown && handle != null)
                 {
                     // Setting the event releases every sleeping worker so that it sees the
                     // shutdown flag.
-                    syncEvent.Set();
+                    handle.Set();
 
                     // The while loop wait for the sleeping worker threads, so that the dispose don't happen while they are in a waitable
                     while (waitingCount > 0)
@@ -283,7 +285,7 @@ namespace ZALRIVO.Common.Threading
                         Thread.Sleep(10);
                     }
 
-                    syncEvent.Dispose();
+                    handle.Dispose();
                     syncEvent = null;
                 }
             }
