@@ -68,7 +68,9 @@ namespace UpdateService
 		public string GetSignedHash(long fileId)
 		{
 			var signedHash = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(Hash(CatalogueFile(fileId)))));
-			signedHash.ComputeSignature(new CmsSigner(_signer));
+			// Mono's signing is not safe to run on one certificate from several requests at once.
+			lock (_signer)
+				signedHash.ComputeSignature(new CmsSigner(_signer));
 			return Convert.ToBase64String(signedHash.Encode());
 		}
 

@@ -153,6 +153,8 @@ namespace UpdateManagerView_Forms
 			TextTranslations = new TextTranslations(this);
 
 			DummyForm = new Form();
+			// InvokeInMainThread can only hand work to this thread through a form with a handle.
+			var dummyFormHandle = DummyForm.Handle;
 
 			// The generator is given a predicate that is always false; the table types are object
 			// for categories and ProgressInfo.

@@ -71,8 +71,10 @@ namespace UpdateManagerView_Forms.UI.CellRenderers
                 var color = Color ?? base.GetTextColor(rendererState);
                 var font = Font ?? control.Font;
 
-                // The bar is drawn before the text so that the label sits on top of it.
-                if (ProgressName != null)
+                // The bar is drawn before the text so that the label sits on top of it. The bar
+                // renderer throws where visual styles are off (always under Mono), so it is drawn
+                // only where supported.
+                if (ProgressName != null && ProgressBarRenderer.IsSupported)
                 {
                     System.Drawing.Rectangle bounds;
                     

@@ -8,11 +8,12 @@ namespace UpdateManagerView_Forms.StateMachines.Application.States
     public class BackgroundState : AbstractApplicationState
     {
         /// <summary>
-        /// In background mode, finished work ends the application thread.
+        /// In background mode, finished work ends the application thread. The work finishes on a
+        /// worker thread; the message loop ends only when ExitThread runs on the UI thread.
         /// </summary>
         public override void OnBackgroundWorkFinished(UpdateManagerController controller)
         {
-            controller.ExitThread();
+            controller.InvokeInMainThread(controller.ExitThread);
         }
 
         public override void ReportStatusToPg5(UpdateManagerController controller)
