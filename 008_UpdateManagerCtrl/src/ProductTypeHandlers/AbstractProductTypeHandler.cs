@@ -29,7 +29,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
     /// Names (certificate common names) of the publishers whose signatures are accepted on
     /// downloaded setups and on the signed hashes of the service.
     /// </summary>
-    public static readonly string[] RequiredFileSigningSubjects = { "ElveRo Controls AG" };
+    public static readonly string[] RequiredFileSigningSubjects = { UpdateManager.Constants.ZALRIVOCompanyName, "ElveRo Controls AG" };
 
     /// <summary>
     /// Picks the handler from the product's ref_ext keys; a product with none of the known keys
