@@ -422,7 +422,7 @@ namespace UpdateManagerCtrl
 									Logger.Error("Server has return a file containing no params='updatestatus=...'");
 									continue;
 								}
-								// Only new, bugfix and change entries raise the reported severity.
+								// Only NewProduct, Update and NewLevel entries raise the reported severity.
 								if (!(us == UpdateManager.DataModel.UpdateStatus.NewProduct
 									|| us == UpdateManager.DataModel.UpdateStatus.Update
 									|| us == UpdateManager.DataModel.UpdateStatus.NewLevel

@@ -47,7 +47,7 @@ namespace UpdateManagerView_Forms
         {
             switch (updateStatus)
             {
-                // Undefined shares the up-to-date text, so an unknown state shows the same label
+                // Obsolete shares the up-to-date text, so an unknown state shows the same label
                 // as no update.
                 case UpdateStatus.Obsolete:
                     return uptodateUpdateStatusText;
@@ -57,7 +57,7 @@ namespace UpdateManagerView_Forms
                     return updateAvailableUpdateStatusText;
                 case UpdateStatus.NewProduct:
                     return newProductUpdateStatusText;
-                // Installing returns the new-product text, not the updating text loaded in
+                // NewLevel returns the new-product text, not the updating text loaded in
                 // OnViewLanguageChanged.
                 case UpdateStatus.NewLevel:
                     return newProductUpdateStatusText;

@@ -606,9 +606,9 @@ namespace UpdateManagerView_Forms
 							}
 
 
-							// Only Available, Critical and Mandatory files get a severity from the
-							// server: "1" gives Low, "2" Medium, and any other value High; every
-							// other status stays Planned.
+							// Only Update, NewLevel and NewProduct files get a severity from the
+							// server: "1" gives Optional, "2" Recommended, and any other value
+							// Important; every other status stays None.
 							var severity = UpdateSeverity.None;
 							if (updateStatus == UpdateStatus.Update || updateStatus == UpdateStatus.NewLevel || updateStatus == UpdateStatus.NewProduct)
 							{
