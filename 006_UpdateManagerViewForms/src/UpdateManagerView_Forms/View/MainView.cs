@@ -130,8 +130,8 @@ namespace UpdateManagerView_Forms.View
 				return model;
 			}
 			// The order of steps matters: detach the view, snapshot the old rows, unhook the old
-			// model and dispose its filter, swap, replay the removal, then hook the new model,
-			// build its filter, attach the view and replay the additions. Swapping before taking
+			// model and dispose its filter, swap, replay the removal, then build the new filter,
+			// hook the new model, attach the view and replay the additions. Swapping before taking
 			// the snapshot would lose the rows the UI still shows.
 			private set
 			{
@@ -176,9 +176,6 @@ namespace UpdateManagerView_Forms.View
 
 				if (model != null)
 				{
-					Model.NodesAdded += ModelOnNodesAdded;
-					Model.NodesRemoved += ModelOnNodesRemoved;
-
 					// The filter is rebuilt for every new model because it wraps that model
 					// through InternalTree. It decides visibility through TableTreeFilterFunction,
 					// which reads visibleNodeKeys.
@@ -188,6 +185,10 @@ namespace UpdateManagerView_Forms.View
 											InternalTree = model
 					                 	};
 					filteredModel.NodesModified += ModelOnNodesModified;
+					// Hooked after the filter, so the filter has taken in added nodes before
+					// HideRowsBasedOnOptions refilters them.
+					Model.NodesAdded += ModelOnNodesAdded;
+					Model.NodesRemoved += ModelOnNodesRemoved;
 
 					if (productTableTreeView != null)
 					{
