@@ -1,14 +1,17 @@
 /*
  * Stand-in for the Windows user32.dll on Linux (built as libuser32.so, loaded by Mono for
  * [DllImport("user32.dll")]). It answers the imports of 008 MainCtrl.PostMessageToSpm:
- *   FindWindow             there is no suite window on this machine: always 0 (not found)
+ *   FindWindow             the suite's main window (class Lanverex52:SpmWClass) exists only when
+ *                          SPM_WINDOW_MESSAGES names a file; any other window: 0 (not found)
  *   RegisterWindowMessage  the same id (0xC000..0xFFFF) for the same name, ignoring case
- *   PostMessage            no window can receive it: fails with ERROR_INVALID_WINDOW_HANDLE
+ *   PostMessage            to the suite's window: appends "<message name> <wParam> <lParam>" to
+ *                          that file; to any other window: fails with ERROR_INVALID_WINDOW_HANDLE
  * Each is exported under its plain name (MainCtrl's EntryPoint, strings as UTF-8 char*) and
  * with the A (char*) and W (UTF-16) suffixes Mono may probe.
  */
 #include <errno.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
@@ -29,11 +32,18 @@ static BOOL fail(uint32_t code)
 	return 0;
 }
 
+#define SPM_CLASS "Lanverex52:SpmWClass"
+#define SPM_WINDOW ((void *)0x5350) /* the suite window's handle: any value but 0 */
+
+static void *spm_window(int is_spm_class)
+{
+	return is_spm_class && getenv("SPM_WINDOW_MESSAGES") ? SPM_WINDOW : NULL;
+}
+
 void *FindWindow(const char *lpClassName, const char *lpWindowName)
 {
-	(void)lpClassName;
 	(void)lpWindowName;
-	return NULL;
+	return spm_window(lpClassName != NULL && strcmp(lpClassName, SPM_CLASS) == 0);
 }
 
 void *FindWindowA(const char *lpClassName, const char *lpWindowName)
@@ -43,9 +53,12 @@ void *FindWindowA(const char *lpClassName, const char *lpWindowName)
 
 void *FindWindowW(const WCHAR *lpClassName, const WCHAR *lpWindowName)
 {
-	(void)lpClassName;
+	size_t i = 0;
+
 	(void)lpWindowName;
-	return NULL;
+	while (lpClassName != NULL && lpClassName[i] != 0 && lpClassName[i] == (unsigned char)SPM_CLASS[i])
+		i++;
+	return spm_window(lpClassName != NULL && i == sizeof SPM_CLASS - 1 && lpClassName[i] == 0);
 }
 
 /* Registered message names; message ids are 0xC000 + index, as Windows hands them out. */
@@ -130,15 +143,27 @@ unsigned RegisterWindowMessageW(const WCHAR *lpString)
 	return register_name(name);
 }
 
-/* No window exists here, so no handle is valid; the return type is what MainCtrl declares. */
+/* Only the suite's window exists, and only while its file can be opened; the return type is what
+ * MainCtrl declares. A message that was not registered is written as its number. */
 void *PostMessage(void *hWnd, unsigned msg, void *wParam, void *lParam)
 {
-	(void)hWnd;
-	(void)msg;
-	(void)wParam;
-	(void)lParam;
-	fail(ERROR_INVALID_WINDOW_HANDLE);
-	return NULL;
+	const char *path = getenv("SPM_WINDOW_MESSAGES");
+	FILE *file;
+
+	if (hWnd != SPM_WINDOW || path == NULL || (file = fopen(path, "a")) == NULL)
+	{
+		fail(ERROR_INVALID_WINDOW_HANDLE);
+		return NULL;
+	}
+	pthread_mutex_lock(&names_lock);
+	if (msg >= 0xC000 && msg - 0xC000 < name_count)
+		fputs(names[msg - 0xC000], file);
+	else
+		fprintf(file, "%u", msg);
+	pthread_mutex_unlock(&names_lock);
+	fprintf(file, " %ld %ld\n", (long)(intptr_t)wParam, (long)(intptr_t)lParam);
+	fclose(file);
+	return (void *)1;
 }
 
 void *PostMessageA(void *hWnd, unsigned msg, void *wParam, void *lParam)
