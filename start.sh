@@ -22,6 +22,9 @@ export MONO_IOMAP=all
 # Under the C locale Mono runs in the invariant culture, for which the program has no texts.
 case "${LANG:-C}" in C | C.* | POSIX) export LANG=en_US.UTF-8 ;; esac
 export LD_LIBRARY_PATH="$PWD/stubs/WinApi/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+# The user32 stand-in stands in for the suite's window too: the messages posted to it go here.
+export SPM_WINDOW_MESSAGES="$state/suite/spm-window-messages.txt"
+echo "Messages to the suite's window: $SPM_WINDOW_MESSAGES"
 program=(mono 006_UpdateManagerViewForms/bin/Debug/UpdateManagerView_Forms.exe "/InstallDir=$state/suite" "$@")
 if [ -n "${DISPLAY:-}" ]; then
 	"${program[@]}"
