@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using UpdateManagerCtrl;
 using Xunit;
 
@@ -16,6 +17,11 @@ namespace UpdateManagerView_Forms.Tests
     public class BackgroundRunTests : IDisposable
     {
         private readonly string home = Path.Combine(Path.GetTempPath(), "um006-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// Where the user32 stand-in (stubs/WinApi) writes the messages posted to the suite's window.
+        /// </summary>
+        private string SuiteWindowMessages { get { return Path.Combine(home, "spm-window-messages.txt"); } }
 
         public void Dispose()
         {
@@ -37,6 +43,11 @@ namespace UpdateManagerView_Forms.Tests
             fileLocation.Save();
         }
 
+        private static string RepositoryDirectory([CallerFilePath] string thisFile = null)
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
+        }
+
         private int RunProgram(params string[] args)
         {
             // CodeBase, not Location: the test runner may shadow-copy the assembly alone.
@@ -48,6 +59,7 @@ namespace UpdateManagerView_Forms.Tests
                 RedirectStandardError = true,
             };
             startInfo.EnvironmentVariables["HOME"] = home;
+            startInfo.EnvironmentVariables["SPM_WINDOW_MESSAGES"] = SuiteWindowMessages;
             using (var process = Process.Start(startInfo))
             {
                 process.OutputDataReceived += (sender, e) => { };
@@ -81,6 +93,28 @@ namespace UpdateManagerView_Forms.Tests
             finally
             {
                 service.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A due check of the suite stand-in against the update service stand-in posts its status to
+        /// the suite's window: the worst severity among the files offered (3, firmware LX3.M5540)
+        /// plus 1.
+        /// </summary>
+        [Fact]
+        public void BackgroundRunWithACheckDuePostsTheStatusToTheSuite()
+        {
+            var suite = Path.Combine(home, "suite");
+            var layout = Path.Combine(RepositoryDirectory(), "stubs", "Suite", "layout.sh");
+            using (var process = Process.Start(new ProcessStartInfo("bash", "\"" + layout + "\" \"" + suite + "\"") { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+            }
+            using (var service = new global::Tests.Stubs.UpdateService.UpdateServiceFixture())
+            {
+                WriteSettings(TimeSpan.Zero, DateTimeOffset.MinValue, service.Address.Uri.AbsoluteUri);
+                RunProgram("/background", "\"/InstallDir=" + suite + "\"");
+                Assert.Equal(new[] { "Lanverex52.MsgFromUpdateManager 4 0" }, File.ReadAllLines(SuiteWindowMessages));
             }
         }
     }
