@@ -18,6 +18,10 @@ until (echo > "/dev/tcp/127.0.0.1/$port") 2> /dev/null; do
 	kill -0 $service 2> /dev/null || { echo "the update service stand-in did not start" >&2; exit 1; }
 	sleep 0.5
 done
+# The translation database (English, German) goes where the program looks for it, unless one is
+# there; the stand-in has made the folder.
+db="$HOME/ZALRIVO/PG5 Update Manager/Database"
+[ -e "$db/TextTranslate.xml" ] || cp 006_UpdateManagerViewForms/Database/TextTranslate.xml "$db/"
 export MONO_IOMAP=all
 # Under the C locale Mono runs in the invariant culture, for which the program has no texts.
 case "${LANG:-C}" in C | C.* | POSIX) export LANG=en_US.UTF-8 ;; esac
