@@ -321,9 +321,11 @@ namespace UpdateManagerView_Forms.View
 				{
 					xConstant = InsertConstant("CultureInfo", this.controller.Model.DefaultCultureInfo.Name);
 				}
-				// Only the UI thread gets this culture. A stored name that is not a valid culture
+				// The UI thread gets this culture, and the worker threads get it as their default:
+				// they send it to the service as userlang. A stored name that is not a valid culture
 				// name makes the CultureInfo constructor throw, and construction stops.
 				Thread.CurrentThread.CurrentCulture = new CultureInfo(GetConstantValue(xConstant));
+				CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture;
 			}
 
 			#endregion constant
@@ -2401,6 +2403,7 @@ namespace UpdateManagerView_Forms.View
 				// Captured before the switch, so handlers receive the previous culture.
 				var eTanslanged = new PropertyChangedEventArgs(Thread.CurrentThread.CurrentCulture);
 				Thread.CurrentThread.CurrentCulture = value;
+				CultureInfo.DefaultThreadCurrentCulture = value;
 				// The constructor always inserts this row, so it is found here. It reaches the
 				// file only when _dbManager.Save runs on closing.
 				var xCulture = SelectConstantFromName("CultureInfo");
