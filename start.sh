@@ -22,9 +22,9 @@ export MONO_IOMAP=all
 # Under the C locale Mono runs in the invariant culture, for which the program has no texts.
 case "${LANG:-C}" in C | C.* | POSIX) export LANG=en_US.UTF-8 ;; esac
 export LD_LIBRARY_PATH="$PWD/stubs/WinApi/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
-# The help (README): compiled into the update manager's common folder, where the program looks.
+# The help (README): compiled beside the program, copied into the update manager's common folder.
 (cd 006_UpdateManagerViewForms/Help && chmcmd UpdateManagerHelp.hhp > /dev/null)
-install -D -m 644 006_UpdateManagerViewForms/Help/UpdateManagerHelp_en.chm "$HOME/ZALRIVO/PG5 Update Manager/UpdateManagerHelp_en.chm"
+cp 006_UpdateManagerViewForms/bin/Debug/UpdateManagerHelp_en.chm "$HOME/ZALRIVO/PG5 Update Manager/"
 export MONO_HELP_VIEWER="$PWD/help-viewer.sh"
 program=(mono 006_UpdateManagerViewForms/bin/Debug/UpdateManagerView_Forms.exe "/InstallDir=$state/suite" "$@")
 if [ -n "${DISPLAY:-}" ]; then
