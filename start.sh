@@ -19,9 +19,9 @@ until (echo > "/dev/tcp/127.0.0.1/$port") 2> /dev/null; do
 	sleep 0.5
 done
 # The translation database (English, German) goes where the program looks for it, unless one is
-# there; the stand-in has made the folder.
-db="$HOME/ZALRIVO/PG5 Update Manager/Database"
-[ -e "$db/TextTranslate.xml" ] || cp 006_UpdateManagerViewForms/Database/TextTranslate.xml "$db/"
+# there; the stand-in has made the update manager's common folder and its Database folder.
+common="$HOME/ZALRIVO/PG5 Update Manager"
+[ -e "$common/Database/TextTranslate.xml" ] || cp 006_UpdateManagerViewForms/Database/TextTranslate.xml "$common/Database/"
 export MONO_IOMAP=all
 # Under the C locale Mono runs in the invariant culture, for which the program has no texts.
 case "${LANG:-C}" in C | C.* | POSIX) export LANG=en_US.UTF-8 ;; esac
@@ -29,6 +29,10 @@ export LD_LIBRARY_PATH="$PWD/stubs/WinApi/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PAT
 # The user32 stand-in stands in for the suite's window too: the messages posted to it go here.
 export SPM_WINDOW_MESSAGES="$state/suite/spm-window-messages.txt"
 echo "Messages to the suite's window: $SPM_WINDOW_MESSAGES"
+# The help (README): compiled beside the program, copied into the update manager's common folder.
+(cd 006_UpdateManagerViewForms/Help && chmcmd UpdateManagerHelp.hhp > /dev/null)
+cp 006_UpdateManagerViewForms/bin/Debug/UpdateManagerHelp_en.chm "$common/"
+export MONO_HELP_VIEWER="$PWD/help-viewer.sh"
 program=(mono 006_UpdateManagerViewForms/bin/Debug/UpdateManagerView_Forms.exe "/InstallDir=$state/suite" "$@")
 if [ -n "${DISPLAY:-}" ]; then
 	"${program[@]}"
