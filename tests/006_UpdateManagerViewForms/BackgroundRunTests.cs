@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using UpdateManagerCtrl;
 using Xunit;
 
@@ -41,11 +40,6 @@ namespace UpdateManagerView_Forms.Tests
             appProperties.LastCheckDatetime = lastCheck;
             appProperties.Save();
             fileLocation.Save();
-        }
-
-        private static string RepositoryDirectory([CallerFilePath] string thisFile = null)
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
         }
 
         private int RunProgram(params string[] args)
@@ -105,7 +99,7 @@ namespace UpdateManagerView_Forms.Tests
         public void BackgroundRunWithACheckDuePostsTheStatusToTheSuite()
         {
             var suite = Path.Combine(home, "suite");
-            var layout = Path.Combine(RepositoryDirectory(), "stubs", "Suite", "layout.sh");
+            var layout = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/Suite/layout.sh"));
             using (var process = Process.Start(new ProcessStartInfo("bash", "\"" + layout + "\" \"" + suite + "\"") { UseShellExecute = false }))
             {
                 process.WaitForExit();
