@@ -5,4 +5,6 @@ cd "$(dirname "$0")/.."
 make -s -C stubs/WinApi
 export MONO_IOMAP=all
 export LD_LIBRARY_PATH="$PWD/stubs/WinApi/bin${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
-xvfb-run -a dotnet test UpdateManager.slnx
+# One test collection at a time: Debian's Mono now and then crashes (SIGSEGV while loading classes)
+# when several collections load types at once, which aborts the whole run.
+xvfb-run -a dotnet test UpdateManager.slnx -- xUnit.ParallelizeTestCollections=false
