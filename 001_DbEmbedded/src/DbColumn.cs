@@ -96,14 +96,14 @@ namespace DbEmbedded
         /// <summary>
         /// Regex for default expression
         /// </summary>
-        private readonly Regex _regexDefaultExpression = new Regex(@"^((NULL)|(\d+(.\d+)?)|'(.*)'|(nexval)\('(\S+)(\.(\S+))?'\))$");
+        private readonly Regex _regexDefaultExpression = new Regex(@"^((NULL)|(\d+(.\d+)?)|'(.*)'|(nexval)\('(\S+?)(\.(\S+))?'\))$");
 
         /// <summary>
         /// The expression as a literal string. Key words like current_date, current_timestamp have be expressed between quotes
         /// This value is use in the CREATE TABLE query.
         /// </summary>
         /// <remarks>Valid only if <c>DefaultExpressionType</c> type is different that NextVal</remarks> 
-        public string DefaultExpression { get { return GetDefaultExpression(this.DefaultExpressionType, this._defaultExpressionValue, DefaultExpressionUseDbSequence); } }
+        public string DefaultExpression { get { return GetDefaultExpression(this.DefaultExpressionType, this._defaultExpressionValue, DefaultExpressionUseDbSequence, this.ParentDbTable.ParentDbSchema); } }
 
         /// <summary>
         /// The default expression's value
@@ -150,6 +150,7 @@ namespace DbEmbedded
             if (  xDbColumn   == null
                || parentDbTable == null) {
                 // Either argument being null throws, with no parameter name given.
+                GC.SuppressFinalize(this);
                 throw new ArgumentNullException();
             }
 
@@ -755,8 +756,9 @@ namespace DbEmbedded
         /// current_user where the expression need to be expressed in quote. see the CREATE TABLE
         /// to get more information</param>
         /// <param name="dbSequence">Use only with nexval option. The reference Sequence defined the PrimaryKey column's value</param>
+        /// <param name="dbSchema">Use only with nexval option. The schema of the column's table</param>
         /// <returns>Default text expression to use in the query: CREATE TABLE</returns>
-        private static string GetDefaultExpression(DefaultExpressionTypeOption defaultExpressionType, string defaultExpressionValue, DbSequence dbSequence)
+        private static string GetDefaultExpression(DefaultExpressionTypeOption defaultExpressionType, string defaultExpressionValue, DbSequence dbSequence, DbSchema dbSchema)
         {
             // Default expression with "'" and without semicolon around
 
@@ -769,14 +771,18 @@ namespace DbEmbedded
 
                 case DefaultExpressionTypeOption.Text:
                     // Text is wrapped in single quotes: toto gives 'toto'. Quotes inside the value
-                    // are not escaped here.
-                    return "'" + defaultExpressionValue + "'";
+                    // are doubled.
+                    return "'" + defaultExpressionValue.Replace("'", "''") + "'";
 
                 default:
                     // Every type other than Null, Numerique and Text falls here and needs a
-                    // non-null sequence. Only the sequence name is emitted, e.g. nexval('seq_id'),
-                    // with no schema part.
-                    return string.Format("nexval('{0}')", dbSequence.Name);
+                    // non-null sequence. A sequence in the table's own schema is emitted by name
+                    // alone, e.g. nexval('seq_id'), one in another schema with its schema, e.g.
+                    // nexval('schema.seq_id').
+                    if (dbSequence.ParentDbSchema == dbSchema) {
+                        return string.Format("nexval('{0}')", dbSequence.Name);
+                    }
+                    return string.Format("nexval('{0}.{1}')", dbSequence.ParentDbSchema.Name, dbSequence.Name);
             }
         }
         
@@ -897,6 +903,8 @@ namespace DbEmbedded
                         this.XDbColumn.SetAttributeValue("sequence", this.DefaultExpressionUseDbSequence.Oid); 
                         break;
                 }
+
+                this.XDbColumn.SetAttributeValue("default", this.DefaultExpressionType == DefaultExpressionTypeOption.Text ? "'" + this._defaultExpressionValue + "'" : this.DefaultExpression);
 
                 // Sent event
                 if ( this.DefaultChanged != null ) {
