@@ -89,6 +89,7 @@ namespace DbEmbedded
             // resolves the column names.
             if(xDbConstraint==null || parentDbTable==null)
             {
+                GC.SuppressFinalize(this);
                 throw new ArgumentNullException();
             }
 
@@ -212,6 +213,16 @@ namespace DbEmbedded
             //Se è una chiave primaria, devo assegnarmi alle colonne referenziate
             if(ConstraintType==ConstraintTypeOption.Primary)
             {
+                // Every column is checked before any is changed, so a rejected key leaves no
+                // column marked. A column named twice in KEYS is rejected here as well.
+                foreach(var dbColumn in _listDbColumn)
+                {
+                    if(dbColumn.XDbColumn.Attribute("PRIMARY_KEY")!=null ||
+                       _listDbColumn.Count(c => c==dbColumn)>1)
+                    {
+                        throw new ConstraintException();
+                    }
+                }
                 foreach(var dbColumn in _listDbColumn)
                 {
                     // Primary key columns are forced to NOT NULL. If the column refuses the
@@ -225,8 +236,7 @@ namespace DbEmbedded
                     }
 
                     // A column can belong to at most one primary key. The PRIMARY_KEY attribute
-                    // written below marks ownership, so a column named twice in KEYS also fails
-                    // here on its second pass.
+                    // written below marks ownership.
                     if(dbColumn.XDbColumn.Attribute("PRIMARY_KEY")!=null)
                     {
                         throw new ConstraintException();
@@ -240,26 +250,6 @@ namespace DbEmbedded
             //Se è una chiave esterna, devo assegnarmi alle colonne referenziate
             if(ConstraintType==ConstraintTypeOption.Foreign)
             {
-                //Assegno il riferimento alle varie colonne
-                foreach(var dbColumn in _listDbColumn)
-                {
-                    //Recupero il riferimento alle chiavi esterne della cella
-                    var foreignKeys = dbColumn.XDbColumn.Attribute("FOREIGN_KEY");
-                    // FOREIGN_KEY holds a space-separated list of the OIDs of every foreign key
-                    // that uses the column. For example, a column with "12" gets "12 17" when
-                    // constraint 17 is added.
-                    if(foreignKeys==null)
-                    {
-                        //Primo foreign key
-                        dbColumn.XDbColumn.SetAttributeValue("FOREIGN_KEY", Oid);
-                    }
-                    else
-                    {
-                        //Aggiunta foreign key
-                        foreignKeys.SetValue(String.Format("{0} {1}", (string)foreignKeys, Oid));
-                    }
-                }
-
                 //Leggo le impostazioni di integrità referenziali (in assenza vale FULL)
                 var match = (string)XDbConstraint.Attribute("MATCH");
                 // A missing MATCH counts as FULL, and any casing is accepted. For example,
@@ -321,6 +311,26 @@ namespace DbEmbedded
                 {
                     //La repository è caricata, attivo sull'elemento remoto l'evento di rimozione
                     SetReferenceRemovingEvent();
+                }
+
+                //Assegno il riferimento alle varie colonne
+                foreach(var dbColumn in _listDbColumn)
+                {
+                    //Recupero il riferimento alle chiavi esterne della cella
+                    var foreignKeys = dbColumn.XDbColumn.Attribute("FOREIGN_KEY");
+                    // FOREIGN_KEY holds a space-separated list of the OIDs of every foreign key
+                    // that uses the column. For example, a column with "12" gets "12 17" when
+                    // constraint 17 is added.
+                    if(foreignKeys==null)
+                    {
+                        //Primo foreign key
+                        dbColumn.XDbColumn.SetAttributeValue("FOREIGN_KEY", Oid);
+                    }
+                    else
+                    {
+                        //Aggiunta foreign key
+                        foreignKeys.SetValue(String.Format("{0} {1}", (string)foreignKeys, Oid));
+                    }
                 }
             }
 
@@ -417,7 +427,11 @@ namespace DbEmbedded
                 if(ConstraintType==ConstraintTypeOption.Foreign)
                 {
                     // This undoes the Removing subscription made in SetReferenceRemovingEvent.
-                    Reference.Removing-=OnDbReferenceRemoving;
+                    RootDbRepository.RepositoryLoaded-=OnRepositoryLoaded;
+                    if(Reference!=null)
+                    {
+                        Reference.Removing-=OnDbReferenceRemoving;
+                    }
                 }
 
                 //Libero i vettori
