@@ -182,6 +182,8 @@ namespace DbEmbedded
                 }
             }
             DataTypeSet = dataTypeSet;
+            this.name = name;
+            this.baseType = baseDataType;
         }
 
         /// <summary>
@@ -1208,9 +1210,9 @@ namespace DbEmbedded
                         {
                             return false;
                         }
-                        // totalDigits is compared only for positive values; zero and negatives
-                        // skip this test.
-                        if (num.Value.Sign > 0)
+                        // totalDigits is compared for positive and negative values; zero skips
+                        // this test.
+                        if (num.Value.Sign != 0)
                         {
                             if (totalDigits.Value < num.Value.TotalDigits())
                             {
@@ -1279,6 +1281,8 @@ namespace DbEmbedded
                             break;
                         case VarietyChoice.List:
                             throw new NotImplementedException();
+                        case VarietyChoice.Union:
+                            break;
                         default:
                             throw new InvalidConstraintException();
                     }
@@ -1340,7 +1344,7 @@ namespace DbEmbedded
             {
                 if (!num.HasValue)
                 {
-                    num = (BigDecimal)value;
+                    num = (BigDecimal)(BigInteger)value;
                 }
                 str = num.Value.ToString();
             }
@@ -1512,7 +1516,7 @@ namespace DbEmbedded
             }
             else if (t == typeof(BigInteger))
             {
-                num = (BigDecimal)value;
+                num = (BigDecimal)(BigInteger)value;
             }
             else if (t == typeof(decimal))
             {
