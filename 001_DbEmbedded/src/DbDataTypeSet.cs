@@ -109,9 +109,11 @@ namespace DbEmbedded
             DbDataType baseDbDataType;
             if (!_dicoNameToDbDataType.TryGetValue(baseName, out baseDbDataType))
                 throw new ConstraintException(string.Format("Type '{0}' already present into DataTypeSet", baseName));
-            // The type is not stored in the dictionary and no event is raised here. The returned
-            // type is only given a reference to this set.
-            return new DbDataType(name, baseDbDataType, this);
+            // The type is stored in the dictionary, but no event is raised here. The returned
+            // type is given a reference to this set.
+            var newDataType = new DbDataType(name, baseDbDataType, this);
+            _dicoNameToDbDataType.Add(name, newDataType);
+            return newDataType;
         }
 
         public DbDataType AddSimpleType(XElement xDataType)
@@ -202,6 +204,8 @@ namespace DbEmbedded
                     }
                     if (xSimpleTypeParentPresent == null)
                     {
+                        foreach (var newDbDataType in newDbDataTypes)
+                            _dicoNameToDbDataType.Remove(newDbDataType.Name);
                         // If the missing base is inside the waiting chain, the types depend on
                         // each other in a loop and cannot be ordered.
                         for (int i = 0; i <= c; i++)
@@ -219,7 +223,8 @@ namespace DbEmbedded
                 {
                     // Before rethrowing, this removes the types that this call has already
                     // registered, so a failed load does not leave a partial set.
-                    _dicoNameToDbDataType.Remove(typeName);
+                    if (newDbDataTypes.Any(t => t.Name == typeName))
+                        _dicoNameToDbDataType.Remove(typeName);
                     foreach (var newDbDataType in newDbDataTypes)
                         _dicoNameToDbDataType.Remove(newDbDataType.Name);
                     throw;
