@@ -40,7 +40,10 @@ namespace DbEmbedded
             // Checked before anything subscribes, so a bad argument leaves no handler attached to
             // the repository.
             if (xDbDatabase == null || dbRepository == null)
+            {
+                GC.SuppressFinalize(this);
                 throw new ArgumentNullException();
+            }
 
             // shortcut definitions
             RootDbRepository = dbRepository;
@@ -81,6 +84,7 @@ namespace DbEmbedded
             // The storage tablespace must exist in the repository, just like the owner.
             Tablespace = RootDbRepository.Tablespace(tablespaceOid);
             if (Tablespace == null) throw new ConstraintException();
+            Tablespace.Removing += OnDbTablespaceRemoving;
 
             // Database data
             XDataDatabase = Tablespace.XLocation.Element(Name);
@@ -201,9 +205,10 @@ namespace DbEmbedded
                 if (OnDisposing != null) OnDisposing(this, new EventArgs());
 
                 RootDbRepository.OnDisposed -= OnRootDbRepositoryDisposed;
-                Owner.Removing -= OnDbOwnerRemoving;
-                Tablespace.Removing -= OnDbTablespaceRemoving;
-                DefaultTablespace.Removing -= OnDefaultTablespaceRemoving;
+                // A constructor that failed can leave the owner and the tablespaces null.
+                if (Owner != null) Owner.Removing -= OnDbOwnerRemoving;
+                if (Tablespace != null) Tablespace.Removing -= OnDbTablespaceRemoving;
+                if (DefaultTablespace != null) DefaultTablespace.Removing -= OnDefaultTablespaceRemoving;
                 foreach (DbSchema dbSchema in _dicoNameToDbSchema.Select((KeyValuePair<string, DbSchema> kvp) => { return kvp.Value; }))
                 {
                     dbSchema.Removing -= OnDbSchemaRemoving;
@@ -263,6 +268,7 @@ namespace DbEmbedded
             }
 
             XDbDatabase.Remove();
+            XDataDatabase.Remove();
 
             if (Removed != null) Removed(this, new PropertyChangedEventArgs(this));
 
@@ -314,7 +320,8 @@ namespace DbEmbedded
 
                 PropertyChangedEventArgs eventargs2 = new PropertyChangedEventArgs(Name);
                 Name = name;
-                XDbDatabase.SetAttributeValue("Name", Name);
+                XDbDatabase.SetAttributeValue("name", Name);
+                XDataDatabase.Name = Name;
                 if (NameChanged != null) NameChanged(this, eventargs2);
             }
             return true;
@@ -350,7 +357,9 @@ namespace DbEmbedded
                 }
 
                 PropertyChangedEventArgs eventargs2 = new PropertyChangedEventArgs(Owner);
+                Owner.Removing -= OnDbOwnerRemoving;
                 Owner = owner;
+                Owner.Removing += OnDbOwnerRemoving;
                 XDbDatabase.SetAttributeValue("OWNER", Owner.Oid);
                 if (OwnerChanged != null) OwnerChanged(this, eventargs2);
             }
@@ -396,8 +405,10 @@ namespace DbEmbedded
                 }
 
                 PropertyChangedEventArgs eventargs2 = new PropertyChangedEventArgs(Tablespace);
+                Tablespace.Removing -= OnDbTablespaceRemoving;
                 Tablespace = tablespace;
-                XDbDatabase.SetAttributeValue("Tablespace", Tablespace.Oid);
+                Tablespace.Removing += OnDbTablespaceRemoving;
+                XDbDatabase.SetAttributeValue("TABLESPACE", Tablespace.Oid);
                 if (TablespaceChanged != null) TablespaceChanged(this, eventargs2);
             }
             return true;
@@ -475,7 +486,9 @@ namespace DbEmbedded
                 }
 
                 PropertyChangedEventArgs eventargs2 = new PropertyChangedEventArgs(DefaultTablespace);
+                DefaultTablespace.Removing -= OnDefaultTablespaceRemoving;
                 DefaultTablespace = defaultTablespace;
+                DefaultTablespace.Removing += OnDefaultTablespaceRemoving;
                 XDbDatabase.SetAttributeValue("DefaultTablespace", DefaultTablespace.Oid);
                 if (DefaultTablespaceChanged != null) DefaultTablespaceChanged(this, eventargs2);
             }
@@ -520,7 +533,9 @@ namespace DbEmbedded
                 }
 
                 PropertyChangedEventArgs eventargs2 = new PropertyChangedEventArgs(DefaultSchema);
+                DefaultSchema.Removing -= OnDefaultSchemaRemoving;
                 DefaultSchema = defaultSchema;
+                DefaultSchema.Removing += OnDefaultSchemaRemoving;
                 XDbDatabase.SetAttributeValue("DefaultSchema", DefaultSchema.Oid);
                 if (DefaultDefaultSchemaChanged != null) DefaultDefaultSchemaChanged(this, eventargs2);
             }
@@ -626,6 +641,7 @@ namespace DbEmbedded
             if(_dicoNameToDbSchema.Count == 1)
             {
                 DefaultSchema = _dicoNameToDbSchema.First().Value;
+                DefaultSchema.Removing += OnDefaultSchemaRemoving;
                 XDbDatabase.SetAttributeValue("DefaultSchema", DefaultSchema.Oid);
             }
 
@@ -712,6 +728,7 @@ namespace DbEmbedded
                 if (_dicoNameToDbSchema.Count != 0)
                 {
                     DefaultSchema = _dicoNameToDbSchema.First().Value;
+                    DefaultSchema.Removing += OnDefaultSchemaRemoving;
                     XDbDatabase.SetAttributeValue("DefaultSchema", DefaultSchema.Oid);
                 }
             }
