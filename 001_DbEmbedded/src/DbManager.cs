@@ -342,7 +342,7 @@ namespace DbEmbedded
 
             XAttribute systemOid = dataBase.Attribute("systemOID");
 			if ( systemOid == null )
-				xDocument.Root.Add( systemOid = new XAttribute( "systemOID", "0" ) );
+				dataBase.Add( systemOid = new XAttribute( "systemOID", "0" ) );
 
 			Dictionary<long, long> resetOid = new Dictionary<long, long>();
 			long maxOid = 0;
@@ -1146,6 +1146,7 @@ namespace DbEmbedded
                     bool bNeedSemiColonAlterTable = false;
                     foreach (XElement xConstraint in xTable.Elements("constraints").Elements())
                     {
+                        bNeedSemiColonAlterTable = false;
                         string sConstraintName = (string)xConstraint.Attribute("name");
                         string sConstraintComment = (string)xConstraint.Attribute("COMMENT");
 
@@ -1288,8 +1289,8 @@ namespace DbEmbedded
 
                         if (sConstraintComment != null)
                         {
-                            // A constraint comment is written as an SQL line comment.
-                            sbDdl.AppendFormat(" -- COMMENT '{0}'", sConstraintComment.Replace("'", "\\'"));
+                            // A constraint comment is written as an SQL block comment.
+                            sbDdl.AppendFormat(" /* COMMENT '{0}' */", sConstraintComment.Replace("'", "\\'"));
                         }
                     }
                     #endregion Constraint
@@ -1367,7 +1368,7 @@ namespace DbEmbedded
                                 if (bFirst)
                                     bFirst = false;
                                 else
-                                    if (sInsert.Length > 0x200000 || nbByte >= 0x4001)
+                                    if (sbInsert.Length > 0x200000 || nbByte >= 0x4001)
                                     {
                                         nbByte = 0;
                                         sbInsert.Append(";\r\n");
@@ -1749,7 +1750,7 @@ namespace DbEmbedded
 						defaultExpression = "DbColumn.DefaultExpressionTypeOption.Null";
 					else if ( defaultExpression[0] == '"' || defaultExpression[0] == '\'' )
 					{
-						defaultValue = defaultExpression;
+						defaultValue = defaultExpression[0] == '\'' ? "\"" + defaultExpression.Substring( 1, defaultExpression.Length - 2 ) + "\"" : defaultExpression;
 						defaultExpression = "DbColumn.DefaultExpressionTypeOption.Text";
 					}
 					else if ( defaultExpression.StartsWith( "nexval" ) )
@@ -2633,9 +2634,9 @@ namespace DbEmbedded
                     else
                     {
                         if ( ascendant )
-                            ixOrderTuple = ixOrderTuple.OrderBy( x => BigInteger.Parse( (string)x.Attribute( name ) ) );
+                            ixOrderTuple = ixOrderTuple.ThenBy( x => BigInteger.Parse( (string)x.Attribute( name ) ) );
                         else
-                            ixOrderTuple = ixOrderTuple.OrderByDescending( x => BigInteger.Parse( (string)x.Attribute( name ) ) );
+                            ixOrderTuple = ixOrderTuple.ThenByDescending( x => BigInteger.Parse( (string)x.Attribute( name ) ) );
                     }
                     break;
 
