@@ -188,7 +188,10 @@ namespace DbEmbedded
 
         ~DbRepository()
         {
-            this.Dispose();
+            if (this._dicoNameToDbDatabase != null)
+            {
+                this.Dispose();
+            }
         }
 
         public event PropertyChangingCancelEventHandler OnDisposing;
@@ -238,7 +241,7 @@ namespace DbEmbedded
                     kvp.Value.NameChanged -= OnDbDatabaseNameChanged;
                 }
 
-                this.XDbRepository.RemoveAnnotations(typeof(DbDatabase));
+                this.XDbRepository.RemoveAnnotations(typeof(DbRepository));
 
                 _dicoOidToDbRole.Clear();
                 _dicoNameToDbRole.Clear();
