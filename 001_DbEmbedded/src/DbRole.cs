@@ -36,6 +36,7 @@ namespace DbEmbedded
     {
       if (xDbRole == null || dbRepository == null)
       {
+        GC.SuppressFinalize(this);
         throw new ArgumentNullException();
       }
       RootDbRepository = dbRepository;
@@ -178,14 +179,14 @@ namespace DbEmbedded
         throw new ApplicationException("Object Disposed");
       }
 
-      foreach (var xMemberOf in XDbRole.Elements("member_of"))
+      foreach (var xMemberOf in XDbRole.Elements("member_of").ToList())
       {
         XAttribute aMemberOf = xMemberOf.Attribute("OIDREF");
         var memberOfOid = (long) aMemberOf;
         DbRole dbMemberOf = RootDbRepository.Role(memberOfOid);
         if (memberOfOid == Oid || dbMemberOf == null)
         {
-          aMemberOf.Remove();
+          xMemberOf.Remove();
           continue;
         }
         _memberOf.Add(dbMemberOf);
@@ -218,13 +219,16 @@ namespace DbEmbedded
       RootDbRepository.OnDisposed -= OnRootDbRepositoryDisposed;
       RootDbRepository.RepositoryLoaded -= OnRepositoryLoaded;
 
-      foreach (var dbMemberOf in _memberOf)
+      if (_memberOf != null)
       {
-        dbMemberOf.Removing  -=  OnMemberOfRemovingFromRepository;
-        dbMemberOf.Removed  -=  OnMemberOfRemovedFromRepository;
+        foreach (var dbMemberOf in _memberOf)
+        {
+          dbMemberOf.Removing  -=  OnMemberOfRemovingFromRepository;
+          dbMemberOf.Removed  -=  OnMemberOfRemovedFromRepository;
+        }
+        _memberOf.Clear();
       }
       XDbRole.RemoveAnnotations<DbRole>();
-      _memberOf.Clear();
       XDbRole = null;
       RootDbRepository = null;
       _memberOf = null;
@@ -716,7 +720,7 @@ namespace DbEmbedded
       {
         return;
       }
-      var cancelargs = new CollectionChangingCancelEventArgs(NotifyCollectionChangedAction.Remove, new []{this});
+      var cancelargs = new CollectionChangingCancelEventArgs(NotifyCollectionChangedAction.Remove, new []{(DbRole) sender});
       MemberOfChanging(this, cancelargs);
       args.Cancel |= cancelargs.Cancel;
     }
@@ -738,7 +742,7 @@ namespace DbEmbedded
       xMemberOf121.First().Remove();
       if (MemberOfChanged != null)
       {
-        MemberOfChanged(this, new CollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new[]{this}));
+        MemberOfChanged(this, new CollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new[]{dbMemberOf}));
       }
     }
 
