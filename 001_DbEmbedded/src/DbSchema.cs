@@ -204,10 +204,11 @@ namespace DbEmbedded
 
                 #region detach event
 
-                ParentDbDatabase.OnDisposed -= OnParentDbDatabaseDisposed;
+                if (ParentDbDatabase != null) { ParentDbDatabase.OnDisposed -= OnParentDbDatabaseDisposed; }
 
-                Owner.Removing -= OnDbOwnerRemoving;
+                if (Owner != null) { Owner.Removing -= OnDbOwnerRemoving; }
 
+                if (this._dicoOidToDbSequence != null)
                 foreach (DbSequence dbSequence in this._dicoOidToDbSequence.Select<KeyValuePair<long, DbSequence>, DbSequence>(kvp => kvp.Value))
                 {
                     dbSequence.Removing -= OnDbSequenceRemoving;
@@ -217,6 +218,7 @@ namespace DbEmbedded
                     dbSequence.NameChanged -= OnDbSequenceNameChanged;
                 }
 
+                if (this._dicoOidToDbTable != null)
                 foreach (DbTable dbTable in this._dicoOidToDbTable.Select<KeyValuePair<long, DbTable>, DbTable>(kvp => kvp.Value))
                 {
                     dbTable.Removing -= OnDbTableRemoving;
@@ -228,13 +230,13 @@ namespace DbEmbedded
 
                 #endregion
 
-                this.XDbSchema.RemoveAnnotations(typeof(DbSchema));
+                if (this.XDbSchema != null) { this.XDbSchema.RemoveAnnotations(typeof(DbSchema)); }
 
-                this._dicoOidToDbSequence.Clear();
-                this._dicoNameToDbSequence.Clear();
+                if (this._dicoOidToDbSequence != null) { this._dicoOidToDbSequence.Clear(); }
+                if (this._dicoNameToDbSequence != null) { this._dicoNameToDbSequence.Clear(); }
 
-                this._dicoOidToDbTable.Clear();
-                this._dicoNameToDbTable.Clear();
+                if (this._dicoOidToDbTable != null) { this._dicoOidToDbTable.Clear(); }
+                if (this._dicoNameToDbTable != null) { this._dicoNameToDbTable.Clear(); }
                 
                 this.XDbSchema = null;
                 this.RootDbRepository = null;
@@ -286,6 +288,7 @@ namespace DbEmbedded
             }
 
             this.XDbSchema.Remove();
+            this.XDataSchema.Remove();
 
             if (this.Removed != null) { this.Removed(this, new PropertyChangedEventArgs(this)); }
 
@@ -340,6 +343,7 @@ namespace DbEmbedded
                 // old entry.
                 PropertyChangedEventArgs args = new PropertyChangedEventArgs(this.Name);
 
+                this.XDataSchema.Name = name;
                 this.Name = name;
                 this.XDbSchema.SetAttributeValue("name", this.Name);
 
@@ -379,7 +383,9 @@ namespace DbEmbedded
 
                 PropertyChangedEventArgs args = new PropertyChangedEventArgs(this.Owner);
 
+                this.Owner.Removing -= OnDbOwnerRemoving;
                 this.Owner = owner;
+                this.Owner.Removing += OnDbOwnerRemoving;
                 this.XDbSchema.SetAttributeValue("OWNER", this.Owner.Oid);
 
                 if (this.OwnerChanged != null) { this.OwnerChanged(this, args); }
