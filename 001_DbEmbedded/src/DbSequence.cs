@@ -27,6 +27,7 @@ namespace DbEmbedded {
 
         public DbSequence(XElement xDbSequence, DbSchema parentDbSchema) {
             if (xDbSequence == null || parentDbSchema == null) {
+                GC.SuppressFinalize(this);
                 throw new ArgumentNullException();
             }
 
@@ -112,7 +113,7 @@ namespace DbEmbedded {
             if (xCurrent == null) {
                 this.Current = this.Start;
                 // 최초 current 값 증가 시 오버프로우 방지
-                if (this.Increment < 0 && this.Start >= long.MaxValue - this.Increment) {
+                if (this.Increment < 0 && this.Start >= long.MaxValue + this.Increment) {
                     this.Current += this.Increment;
                 }
                 if (this.Increment > 0 && this.Start <= long.MinValue + this.Increment) {
@@ -168,6 +169,9 @@ namespace DbEmbedded {
                 this.XDbSequence = null;
                 this.RootDbRepository = null;
                 this.ParentDbSchema = null;
+                if (this.Owner != null) {
+                    this.Owner.Removing -= OnDbOwnerRemoving;
+                }
                 this.Owner = null;
 
                 this.IsDisposed = true;
@@ -255,7 +259,9 @@ namespace DbEmbedded {
                 }
                 PropertyChangedEventArgs args2 = new PropertyChangedEventArgs(this.Owner);
 
+                this.Owner.Removing -= OnDbOwnerRemoving;
                 this.Owner = owner;
+                this.Owner.Removing += OnDbOwnerRemoving;
                 this.XDbSequence.SetAttributeValue("OWNER", this.Owner.Oid);
 
                 if (this.OwnerChanged != null) this.OwnerChanged(this, args2);
