@@ -130,9 +130,9 @@ namespace DbEmbedded
         column.NameChanging += OnDbColumnNameChanging;
         column.NameChanged += OnDbColumnNameChanged;
 
-        // A column at or past the current count is appended. Otherwise it goes before the first
-        // loaded column with a larger stored position.
-        if (column.Position >= _listDbColumn.Count)
+        // A column whose stored position is not below the last loaded one is appended. Otherwise
+        // it goes before the first loaded column with a larger stored position.
+        if (_listDbColumn.Count == 0 || column.Position >= _listDbColumn[_listDbColumn.Count - 1].Position)
           _listDbColumn.Add(column);
         else
         {
@@ -306,6 +306,7 @@ namespace DbEmbedded
       // The definition leaves the XML only after listeners agree. Removed is raised before
       // Dispose, so handlers can still read the table.
       XDbTable.Remove();
+      XDataTable.Remove();
 
       if (Removed != null)
         Removed(this, new PropertyChangedEventArgs(this));
@@ -354,7 +355,8 @@ namespace DbEmbedded
         PropertyChangedEventArgs eventargs = new PropertyChangedEventArgs(Name);
 
         Name = name;
-        XDbTable.SetAttributeValue("Name", Name);
+        XDbTable.SetAttributeValue("name", Name);
+        XDataTable.Name = Name;
 
         if (NameChanged != null)
           NameChanged(this, eventargs);
@@ -389,7 +391,9 @@ namespace DbEmbedded
 
         PropertyChangedEventArgs eventargs = new PropertyChangedEventArgs(Owner);
 
+        Owner.Removing -= OnDbOwnerRemoving;
         Owner = owner;
+        Owner.Removing += OnDbOwnerRemoving;
         XDbTable.SetAttributeValue("OWNER", Owner.Oid);
 
         if (OwnerChanged != null)
@@ -584,10 +588,13 @@ namespace DbEmbedded
           if (dbSequence == null)
             throw new ArgumentNullException();
           // The sequence must belong to the same database as this table, though it may sit in
-          // another schema.
+          // another schema, which is then named before it.
           if (dbSequence.ParentDbSchema.ParentDbDatabase != ParentDbSchema.ParentDbDatabase)
             throw new ArgumentException("Sequence need to be located into the same DbDatabase");
-          xElement.Add(new XAttribute("default", String.Format("nexval('{0}')", dbSequence.Name)));
+          if (dbSequence.ParentDbSchema == ParentDbSchema)
+            xElement.Add(new XAttribute("default", String.Format("nexval('{0}')", dbSequence.Name)));
+          else
+            xElement.Add(new XAttribute("default", String.Format("nexval('{0}.{1}')", dbSequence.ParentDbSchema.Name, dbSequence.Name)));
           break;
       }
       if (comment != null)
@@ -611,6 +618,10 @@ namespace DbEmbedded
       // The XML and the lookups change only after the veto has passed.
       XDbColumns.Add(xElement);
       _listDbColumn.Insert(column.Position, column);
+      _positionChanging = true;
+      for (int I = column.Position + 1; I < _listDbColumn.Count; I++)
+        _listDbColumn[I].SetPosition((byte) I);
+      _positionChanging = false;
       _dicoNameToDbColumn.Add(column.Name, column);
 
       column.Removing += OnDbColumnRemoving;
@@ -694,6 +705,8 @@ namespace DbEmbedded
         return;
 
       _positionChanging = true;
+      _listDbColumn.RemoveAt((byte)eventargs.OldValue);
+      _listDbColumn.Insert((sender as DbColumn).Position, sender as DbColumn);
       // Starts at the smaller of the old position and one past the new one, then gives each column
       // its list index. A move from 5 to 2 renumbers from index 3 to the end.
       for (byte I = Math.Min((byte)eventargs.OldValue, (byte)((sender as DbColumn).Position + 1)); I < _listDbColumn.Count; I++)
@@ -747,6 +760,10 @@ namespace DbEmbedded
 
       // The list index is taken from the column's position, so positions must match list order.
       _listDbColumn.RemoveAt(column.Position);
+      _positionChanging = true;
+      for (int I = column.Position; I < _listDbColumn.Count; I++)
+        _listDbColumn[I].SetPosition((byte) I);
+      _positionChanging = false;
       _dicoNameToDbColumn.Remove(column.Name);
 
       // Removing a column also strips its attribute from every stored row.
