@@ -78,15 +78,14 @@ namespace DbEmbedded
       // Both the catalog element and the repository are required. The attributes read below must
       // be present and valid, or the constructor throws.
       if (xDbTablespace == null || dbRepository == null)
+      {
+        GC.SuppressFinalize(this);
         throw new ArgumentNullException();
+      }
 
       RootDbRepository = dbRepository;
-      RootDbRepository.OnDisposed += OnRootDbRepositoryDisposed;
 
       XDbTablespace = xDbTablespace;
-      // The wrapper is attached to its catalog element as an annotation so the element can lead
-      // back to it. Dispose removes every DbTablespace annotation again.
-      XDbTablespace.AddAnnotation(this);
 
       // The explicit cast to Int64 throws if the attribute is missing or is not a number.
       Oid = (Int64)XDbTablespace.Attribute("OID");
@@ -101,8 +100,6 @@ namespace DbEmbedded
       if (owner == null)
         throw new ConstraintException();
       Owner = owner;
-      // While this tablespace exists, every attempt to remove its owner role is cancelled.
-      Owner.Removing += OnDbOwnerRemoving;
 
       string location = (string)XDbTablespace.Attribute("LOCATION");
       // A separate LOCATION is only valid when the manager itself is bound to a file.
@@ -156,6 +153,15 @@ namespace DbEmbedded
       // back into the manager.
       RootDbRepository.Manager.UriLocationChanging += OnManagerUriLocationChanging;
       RootDbRepository.Manager.UriLocationChanged += OnManagerUriLocationChanged;
+
+      RootDbRepository.OnDisposed += OnRootDbRepositoryDisposed;
+
+      // The wrapper is attached to its catalog element as an annotation so the element can lead
+      // back to it. Dispose removes every DbTablespace annotation again.
+      XDbTablespace.AddAnnotation(this);
+
+      // While this tablespace exists, every attempt to remove its owner role is cancelled.
+      Owner.Removing += OnDbOwnerRemoving;
     }
 
     /// <summary>
@@ -197,7 +203,9 @@ namespace DbEmbedded
       RootDbRepository.Manager.UriLocationChanging -= OnManagerUriLocationChanging;
       RootDbRepository.Manager.UriLocationChanged -= OnManagerUriLocationChanged;
 
-      Owner.Removing -= OnDbOwnerRemoving;
+      // Owner is still null when the constructor failed before resolving it.
+      if (Owner != null)
+        Owner.Removing -= OnDbOwnerRemoving;
 
       XDbTablespace.RemoveAnnotations(typeof(DbTablespace));
 
@@ -346,7 +354,9 @@ namespace DbEmbedded
         }
 
         PropertyChangedEventArgs eventarg = new PropertyChangedEventArgs(Owner);
+        Owner.Removing -= OnDbOwnerRemoving;
         Owner = owner;
+        Owner.Removing += OnDbOwnerRemoving;
 
         XDbTablespace.SetAttributeValue("OWNER", Owner.Oid);
 
@@ -397,6 +407,10 @@ namespace DbEmbedded
       if (location == RootDbRepository.Manager.UriLocation)
         location = null;
 
+      // A separate location is only valid when the manager itself is bound to a file.
+      if (location != null && RootDbRepository.Manager.UriLocation == null)
+        throw new ConstraintException();
+
       if (location != UriLocation)
       {
         // Load location data
@@ -428,7 +442,7 @@ namespace DbEmbedded
         }
 
         // Show error if load file already incorrect or something else
-        if (element.Elements().Any())
+        if (location != null && element.Elements().Any())
           throw new ConstraintException();
 
 
