@@ -45,9 +45,8 @@ namespace DbEmbedded
         return true;
       }
 
-      // The guard tests dbl rather than str, so a caller that passes dbl without str reaches the
-      // parse with str null.
-      if (dbl == null) NeedString(value, ref str, ref num, ref dbl);
+      // The string form is obtained whenever the caller has not supplied one.
+      if (str == null) NeedString(value, ref str, ref num, ref dbl);
       try
       {
         // Parsing through XAttribute uses XML float rules, so "INF", "-INF" and "NaN" succeed; any
