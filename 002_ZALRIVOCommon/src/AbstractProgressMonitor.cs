@@ -63,10 +63,12 @@ namespace ZALRIVO.Common {
 		/// hand out a live id.
 		/// </summary>
 		protected uint GetNextProgressId() {
-			// The increment happens outside the lock; concurrent calls can race on it.
-			uint result = nextProgressId++;
+			// The increment happens inside the lock, so concurrent calls get distinct ids.
+			uint result;
 
 			lock (progressInfosById) {
+				result = nextProgressId++;
+
 				if (progressInfosById.ContainsKey(result)) {
 					do {
 						result = nextProgressId++;
