@@ -22,7 +22,7 @@ namespace ZALRIVO.Common.Collections
 
 		private static bool CompareNonClassType(T a, T b)
 		{
-			return a.Equals(b);
+			return EqualityComparer<T>.Default.Equals(a, b);
 		}
 
 		#endregion
