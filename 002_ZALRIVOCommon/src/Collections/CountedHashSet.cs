@@ -133,7 +133,7 @@ namespace ZALRIVO.Common.Collections
         protected bool RemoveInternalWithoutRemovingOnCountZero(T item)
         {
             int count;
-            if(data.TryGetValue(item, out count))
+            if(data.TryGetValue(item, out count) && count > 0)
             {
                 // Removing from an item at the maximum may lower the maximum, and finding the new
                 // holder needs a scan, so the cache is dropped.
