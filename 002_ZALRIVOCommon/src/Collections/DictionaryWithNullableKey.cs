@@ -66,7 +66,7 @@ namespace ZALRIVO.Common.Collections
             public int GetHashCode(TKey obj)
             {
                 // Null keys hash to 0, consistent with Equals treating any two nulls as equal.
-                return TypeHelpers.IsNull(obj) ? 0 : obj.GetHashCode();
+                return TypeHelpers.IsNull(obj) ? 0 : innerComparer.GetHashCode(obj);
             }
         }
 
