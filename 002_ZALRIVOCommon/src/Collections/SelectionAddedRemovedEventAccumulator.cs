@@ -130,14 +130,15 @@ namespace ZALRIVO.Common.Collections
 			// to Empty and report no change.
 			if (primarySelectionHasChanged)
 			{
+				primarySelectionHasChanged = false;
 				// The accumulator's equality comparer is not passed here, so the event info
 				// compares selections with the item type's default comparer.
 				return new SelectionAddedRemovedEventInfo<TItem>(addedItems, removedItems, oldPrimarySelection, newPrimarySelection);
 			}
 			else
 			{
-				// primarySelectionHasChanged and the stored selections are never reset in this
-				// class, so a change recorded once is reported again in every later event.
+				// primarySelectionHasChanged is cleared once a change is reported, so a recorded
+				// change appears in one event only.
 				return new SelectionAddedRemovedEventInfo<TItem>(addedItems, removedItems);
 			}
 		}
