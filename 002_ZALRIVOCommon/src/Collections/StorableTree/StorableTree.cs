@@ -10,6 +10,7 @@ namespace ZALRIVO.Common.Collections.StorableTree
   {
     private readonly Dictionary<TKey, List<TKey>> groups;
     private readonly Dictionary<TKey, TValue> entries;
+    private readonly List<TKey> rootGroup = new List<TKey>();
 
     public StorableTree()
       : this(null)
@@ -33,7 +34,9 @@ namespace ZALRIVO.Common.Collections.StorableTree
       entries.Add(nodeKey, entry);
 
       List<TKey> groupList;
-      if (groups.TryGetValue(parentNodeKey, out groupList)) {
+      if (parentNodeKey == null) {
+        rootGroup.Add(nodeKey);
+      } else if (groups.TryGetValue(parentNodeKey, out groupList)) {
         groupList.Add(nodeKey);
       } else {
         groupList = new List<TKey> { nodeKey };
@@ -65,7 +68,8 @@ namespace ZALRIVO.Common.Collections.StorableTree
     {
       List<TKey> entryKeys;
       // A parent with no recorded children yields an empty sequence rather than throwing.
-      if (!groups.TryGetValue(parentNodeKey, out entryKeys)) yield break;
+      if (parentNodeKey == null) entryKeys = rootGroup;
+      else if (!groups.TryGetValue(parentNodeKey, out entryKeys)) yield break;
 
       foreach (var entryKey in entryKeys) {
         yield return entryKey;
