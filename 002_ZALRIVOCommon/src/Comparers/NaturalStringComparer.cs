@@ -192,9 +192,9 @@ namespace ZALRIVO.Common.Comparers
 					if (leadingZerosCountDiff != 0)
 						return leadingZerosCountDiff;
 
-					// Runs with equal digit counts compare by value: "12" against "15" gives -3.
-					// Equal runs continue the scan past the number.
-					var valueDiff = valueX - valueY;
+					// Runs with equal digit counts compare digit by digit: "12" against "15" gives a
+					// negative result. Equal runs continue the scan past the number.
+					var valueDiff = string.CompareOrdinal(x, indexX - leadingZerosCountX, y, indexY - leadingZerosCountY, leadingZerosCountX);
 					if (valueDiff != 0)
 						return valueDiff;
 				}
@@ -398,7 +398,7 @@ namespace ZALRIVO.Common.Comparers
 					if (leadingZerosCountDiff != 0)
 						return leadingZerosCountDiff;
 
-					var valueDiff = valueX - valueY;
+					var valueDiff = string.CompareOrdinal(x, indexX - leadingZerosCountX, y, indexY - leadingZerosCountY, leadingZerosCountX);
 					if (valueDiff != 0)
 						return valueDiff;
 				}
