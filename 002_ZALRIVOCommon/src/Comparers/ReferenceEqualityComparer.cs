@@ -25,7 +25,7 @@ namespace ZALRIVO.Common.Comparers
 			// Identical references always share a hash, so any GetHashCode keeps the Equals
 			// contract. Null hashes to 0.
 			if (obj != null)
-				return obj.GetHashCode();
+				return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
 			else
 				return 0;
 		}
