@@ -81,6 +81,7 @@ namespace ZALRIVO.Common.Data {
 						// the last, full-path node.
 						if(!displayNameElementTree.ContainsKey(displayNamePath)) {
 							this.displayNameElementTree.AddNodeWithKey(parentDisplayNameElementPath,displayNamePath,new object[1]);
+							parentDisplayNameElementPath=displayNamePath;
 							while(elementEnumerator.MoveNext()) {
 								displayNameElement=elementEnumerator.Current;
 								keyBuilder.Append(displayNameElement);
@@ -136,7 +137,7 @@ namespace ZALRIVO.Common.Data {
 			if(this.displayNamesByValue.TryGetValue(value,out displayNames)&&displayNames.Length>0) {
 				return displayNames[0];
 			}
-			return value.ToString();
+			return useToStringAsDefaultValue ? value.ToString() : null;
 		}
 
 		public bool GetValue(string displayName,out TValue value) {
