@@ -17,10 +17,9 @@ namespace ZALRIVO.Common.Diagnostics
         #region Fields
 
         /// <summary>
-        /// Stays null until Initialize runs. Until then the lock statements throw on a null
-        /// monitor.
+        /// Created before first use, so the lock statements always have a monitor.
         /// </summary>
-        private static Dictionary<Type, uint> numberOfInstancesPerType;
+        private static Dictionary<Type, uint> numberOfInstancesPerType = new Dictionary<Type, uint>();
 
         private static readonly HashSet<Type> callStackTrackingInstanceTypes = new HashSet<Type>();
         private static readonly Dictionary<Type, Dictionary<object, string>> callStacksByType = new Dictionary<Type, Dictionary<object, string>>();
