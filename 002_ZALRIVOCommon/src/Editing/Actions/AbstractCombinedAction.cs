@@ -51,8 +51,8 @@ namespace ZALRIVO.Common.Editing.Actions
 		{
 			foreach (var innerAction in actions)
 			{
-				// Redo runs Do again on each sub-action, in the original order.
-				switch (innerAction.Do(actionManager))
+				// Redo runs Redo on each sub-action, in the original order.
+				switch (innerAction.Redo(actionManager))
 				{
 					case ActionResult.Success: break;
 					case ActionResult.Skipped: return ActionResult.Skipped;
