@@ -29,6 +29,14 @@ namespace ZALRIVO.Common.FileFormats.Csv
 			return line.Split(Separators);
 		}
 
+		private string TrimLine(string line)
+		{
+			int start = 0, end = line.Length;
+			while (start < end && char.IsWhiteSpace(line[start]) && line[start] != Separator) start++;
+			while (end > start && char.IsWhiteSpace(line[end - 1]) && line[end - 1] != Separator) end--;
+			return line.Substring(start, end - start);
+		}
+
 		public bool Load(IContext context, string filePath, ICsvDataModelBuilder builder, System.Text.Encoding encoding = null)
 		{
 			// A missing file returns false before any progress step is begun.
@@ -58,7 +66,7 @@ namespace ZALRIVO.Common.FileFormats.Csv
 					{
 						// Lines are trimmed, so a comment prefix after leading whitespace is still
 						// recognised.
-						line = line.Trim();
+						line = TrimLine(line);
 						if (line.Length > 0)
 						{
 							if (line[0] == CommentPrefix)
