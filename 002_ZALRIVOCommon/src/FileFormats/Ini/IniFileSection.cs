@@ -168,15 +168,15 @@ namespace ZALRIVO.Common.FileFormats.Ini
 			string strValue;
 			if( this.contents.TryGetValue( key, out strValue ) )
 			{
-				// NumberStyles.None rejects signs, whitespace and thousand separators, so "-5" and
-				// " 5" count as bad format.
-				var numberStyle = NumberStyles.None;
+				// Only a leading sign is allowed; whitespace and thousand separators are rejected, so
+				// " 5" counts as bad format.
+				var numberStyle = NumberStyles.AllowLeadingSign;
 				if ( strValue.StartsWith( "0x", StringComparison.InvariantCultureIgnoreCase ) )
 				{
 					// Example: "0x1F" loses its prefix and parses as hex to 31. A value without
 					// the prefix is parsed as decimal.
 					strValue = strValue.Substring( 2 );
-					numberStyle |= NumberStyles.AllowHexSpecifier;
+					numberStyle = NumberStyles.AllowHexSpecifier;
 				}
 				// A fresh NumberFormatInfo is culture-invariant, so the result does not depend on
 				// the user's locale.
