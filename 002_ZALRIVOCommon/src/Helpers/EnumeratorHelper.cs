@@ -335,9 +335,9 @@ namespace ZALRIVO.Common.Helpers
         /// </summary>
         public static void ApplyEnumerableDeltas<T>(List<T> list, List<Tuple<int, T>> addedElements, List<int> removedElementIndices)
         {
-            // Removals are applied in the order given by removedElementIndices, against the list
-            // as it is after each earlier removal.
-            foreach (var index in removedElementIndices)
+            // Removals are applied from the highest index down, so each index refers to a
+            // position in the list as it was before any removal.
+            foreach (var index in removedElementIndices.OrderByDescending(x => x))
             {
                 list.RemoveAt(index);
             }
