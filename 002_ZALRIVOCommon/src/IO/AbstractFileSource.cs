@@ -31,10 +31,10 @@ public abstract class AbstractFileSource<TFileSource> : AbstractExtendedDisposab
 
     public bool IncludeSubdirectories
     {
-        get { return directoryWatcher.IncludeSubdirectories; }
+        get { return directoryWatcher == null || directoryWatcher.IncludeSubdirectories; }
         set
         {
-            if (directoryWatcher.IncludeSubdirectories == value) return;
+            if (directoryWatcher == null || directoryWatcher.IncludeSubdirectories == value) return;
             directoryWatcher.IncludeSubdirectories = value;
         }
     }
