@@ -2,6 +2,7 @@ namespace ZALRIVO.Common.Memory
 {
     using System;
     using System.Collections.Generic;
+    using ZALRIVO.Common.Comparers;
 
     /// <summary>
     /// Central type pool so that objects of the same type can be released and re-assigned as needed.
@@ -57,7 +58,7 @@ namespace ZALRIVO.Common.Memory
                     return instance;
                 }
 
-                retained.Add(type, new HashSet<object> { instance });
+                retained.Add(type, new HashSet<object>(ReferenceEqualityComparer<object>.Instance) { instance });
                 return instance;
             }
         }
