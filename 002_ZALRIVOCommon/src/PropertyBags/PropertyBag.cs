@@ -552,10 +552,10 @@ namespace ZALRIVO.Common.PropertyBags
                             // When a value handler exists, it decides how the value is stored and
                             // what is returned. Validation and the stored dictionary below are
                             // skipped.
-                            return valueHandler.Set(propertyName, value, descriptor, this);
+                            return valueHandler.Set(propertyName, value, descriptor, propertyGroup);
                         }
 
-                        PropertyValidationResult result = descriptor.Validate(value, this);
+                        PropertyValidationResult result = descriptor.Validate(value, propertyGroup);
 
                         // Only a NotPossible result blocks the write. Weaker results are stored
                         // anyway and returned, so a non-null return does not always mean the value
@@ -709,10 +709,10 @@ namespace ZALRIVO.Common.PropertyBags
 
                         if (valueHandler != null)
                         {
-                            return valueHandler.Set(propertyName, value, descriptor, this);
+                            return valueHandler.Set(propertyName, value, descriptor, propertyGroup);
                         }
 
-                        PropertyValidationResult result = descriptor.Validate(value, this);
+                        PropertyValidationResult result = descriptor.Validate(value, propertyGroup);
 
                         if (result != null && result.Flags.HasFlag(PropertyValidationResultFlags.NotPossible))
                         {
@@ -803,12 +803,12 @@ namespace ZALRIVO.Common.PropertyBags
                 if (descriptor != null)
                 {
                     // An incoming bag is not stored as it is. Its values are copied into a new bag
-                    // that uses this bag's descriptor, so later changes to the caller's instance
+                    // that uses the property's group descriptor, so later changes to the caller's instance
                     // do not reach this bag.
                     PropertyBag clonedBag = value as PropertyBag;
                     if (clonedBag != null)
                     {
-                        value = new PropertyBag(this.Descriptor, clonedBag);
+                        value = new PropertyBag(descriptor as PropertyBagDescriptor, clonedBag);
                     }
 
                     IPropertyValueHandler valueHandler = descriptor.ValueHandler;
