@@ -55,9 +55,18 @@ namespace ZALRIVO.Common.PropertyBags
             if (newMinCount > newMaxCount && newMaxCount > 0)
                 throw new ArgumentException("Minimum entry count can't be greater than maximum entry count");
 
+            if (newMaxCount != MaxCount)
+            {
+                // A zero maximum never trims. With five entries, a new maximum of 3 removes the
+                // two entries at indices 3 and 4.
+                if (newMaxCount > 0 && newMaxCount < propertyBags.Count)
+                    propertyBags.RemoveRange((int)newMaxCount, (int)(propertyBags.Count - newMaxCount));
+                MaxCount = newMaxCount;
+            }
+
             if (newMinCount != MinCount)
             {
-                // Growth runs under the old MaxCount, which is updated only afterwards, and stops
+                // Growth runs under the new MaxCount, which is updated just above, and stops
                 // early once CreateEntry refuses.
                 while (propertyBags.Count < newMinCount)
                 {
@@ -66,22 +75,13 @@ namespace ZALRIVO.Common.PropertyBags
                 }
                 MinCount = newMinCount;
             }
-
-            if (newMaxCount != MaxCount)
-            {
-                // A zero maximum never trims. With five entries, a new maximum of 3 removes the
-                // two entries at indices 3 and 4.
-                if (newMaxCount < propertyBags.Count)
-                    propertyBags.RemoveRange((int)newMaxCount, (int)(propertyBags.Count - newMaxCount));
-                MaxCount = newMaxCount;
-            }
         }
 
         public bool RemoveValue(uint index, string propertyPath)
         {
             if (propertyBags.Count > index && propertyBags[(int)index].RemoveValue(propertyPath))
             {
-                EmitRemoved(index);
+                EmitModified(index);
                 return true;
             }
             return false;
