@@ -104,15 +104,16 @@ namespace ZALRIVO.Common.PropertyBags
                 // revalidated when the validator actually changes.
                 if (value != validator)
                 {
-                    // The field is assigned before the check, so when the exception is thrown the
-                    // rejected validator stays in place.
-                    validator = value;
+                    // The field is assigned after the check, so when the exception is thrown the
+                    // previous validator stays in place.
 
                     // we need to ensure the default value is a valid value if we are assigning a validator
-                    if (validator != null && validator.Validate(Default, this, null) != null)
+                    if (value != null && value.Validate(Default, this, null) != null)
                     {
                         throw new PropertyBagException("Invalid default value");
                     }
+
+                    validator = value;
                 }
             }
         }
