@@ -40,9 +40,9 @@ namespace ZALRIVO.Common.PropertyBags.Validators
             // test for correct type
             if (!(value is TValue))
             {
-                // This type failure is not flagged NotPossible, so the value handler still assigns
+                // This type failure is flagged NotPossible, so the value handler does not assign
                 // the value.
-                return new PropertyValidationResult("invalid value type", PropertyValidationResultFlags.None);
+                return new PropertyValidationResult(PropertyValidationResult.INVALID_PROPERTY_VALUE_TYPE, PropertyValidationResultFlags.NotPossible) { Message = "invalid value type" };
             }
 
             var typedValue = (TValue)value;
