@@ -51,6 +51,11 @@ namespace ZALRIVO.Common.Resources
     {
       using ( Stream stream = OpenStream( type, resourceName ) )
       {
+        if ( stream == null )
+        {
+          return null;
+        }
+
         using ( var mem = new MemoryStream() )
         {
           const int bufferSize = 4096;
