@@ -13,10 +13,10 @@ namespace ZALRIVO.Common.Tables
     public abstract class AbstractTableCollection<TKey> : AbstractExtendedDisposable, ITableCollection<TKey>
     {
         /// <summary>
-        /// The lock starts without recursion support, so a thread holding the write lock that calls
-        /// LockRead throws LockRecursionException.
+        /// The lock supports recursion, so a thread holding the write lock may call
+        /// LockRead.
         /// </summary>
-        private ReaderWriterLockSlim readWriteLock = new ReaderWriterLockSlim();
+        private ReaderWriterLockSlim readWriteLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
         /// <summary>
         /// Creates a new instance of TableCollection
