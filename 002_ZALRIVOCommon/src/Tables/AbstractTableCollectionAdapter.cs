@@ -128,8 +128,12 @@ namespace ZALRIVO.Common.Tables
 		}
 		protected override void Dispose(bool disposing)
 		{
-			// Only the reference to the wrapped table is dropped here; its event handlers stay
-			// attached.
+			// The event handlers are detached from the wrapped table and the reference to it is
+			// dropped.
+			if (this.internalCollection != null)
+			{
+				TableCollectionHelper<TInternalKey>.UnregisterTableCollectionEvents(this.internalCollection, new EventHandler<TableModelNodeEventArgs<TInternalKey>>(this.InternalCollectionOnNodesAdded), new EventHandler<TableModelNodeEventArgs<TInternalKey>>(this.InternalCollectionOnNodesModified), new EventHandler<TableModelNodeEventArgs<TInternalKey>>(this.InternalCollectionOnNodesWillBeRemoved), new EventHandler<TableModelNodesRemovedEventArgs<TInternalKey>>(this.InternalCollectionOnNodesRemoved), null, null, null, null);
+			}
 			this.internalCollection = null;
 		}
 		public event EventHandler EventsSuspended;
@@ -424,10 +428,10 @@ namespace ZALRIVO.Common.Tables
 		}
 		public IEnumerable<TKey> EnumerateKeys(bool reverse)
 		{
-			// The reverse flag is not passed on; keys come out in the wrapped table's forward
-			// order.
+			// The reverse flag is passed on; keys come out in the wrapped table's order for that
+			// flag.
 			return 
-				from k in this.InternalCollection.EnumerateKeys()
+				from k in this.InternalCollection.EnumerateKeys(reverse)
 				select this.ConvertInternalKeyToAdapterKey(k);
 		}
 	}
