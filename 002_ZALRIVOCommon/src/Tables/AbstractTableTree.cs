@@ -864,11 +864,15 @@ namespace ZALRIVO.Common.Tables
 				// NullKey names the root, which has no parent, so it reports false with NullKey as
 				// the out value instead of looking up a node.
 				if (!TableModelHelper.IsNullKey(this.KeyGenerator, nodeKey)) {
-					// For any other key GetNode is used, so an unknown key is not turned into
-					// false here.
-					Node node = this.GetNode(nodeKey);
-					parentKey = node.ParentNodeKey;
-					return true;
+					// For any other key TryGetNode is used, so an unknown key reports false with
+					// NullKey as the out value.
+					Node node;
+					if (this.TryGetNode(nodeKey, out node)) {
+						parentKey = node.ParentNodeKey;
+						return true;
+					}
+					parentKey = this.NullKey;
+					return false;
 				}
 				else {
 					parentKey = this.NullKey;
