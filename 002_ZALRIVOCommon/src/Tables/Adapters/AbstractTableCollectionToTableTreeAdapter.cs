@@ -142,12 +142,7 @@ namespace ZALRIVO.Common.Tables.Adapters {
 							OnInternalCollectionRowsWillBeRemoved,
 							OnInternalCollectionRowsRemoved,
 							OnInternalCollectionRowsReordered,
-							delegate(object collection, TableModelNodeKeysChangedEventArgs<TKey> oldAndNewRowKeys) {
-								OnInternalCollectionRowKeysChanged(
-									collection,
-									oldAndNewRowKeys
-								);
-							},
+							OnInternalCollectionRowKeysChanged,
 							OnBeginInternalModification,
 							OnEndInternalModification
 						);
