@@ -111,6 +111,18 @@ namespace ZALRIVO.Common.Tables.Adapters {
 				e(this, new TableModelNodesRemovedEventArgs<TKey>(nodeKeys, nodeValues));
 		}
 
+		protected void EmitRowsReordered(TableCollectionNodesReorderedEventArgs<TKey> args) {
+			var e = RowsReordered;
+			if(e != null)
+				e(this, args);
+		}
+
+		protected void EmitRowKeysChanged(TableModelNodeKeysChangedEventArgs<TKey> args) {
+			var e = RowKeysChanged;
+			if(e != null)
+				e(this, args);
+		}
+
 		#endregion
 
 		#region ITableModel<TKey> Members
