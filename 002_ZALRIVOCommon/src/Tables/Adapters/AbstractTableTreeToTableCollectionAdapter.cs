@@ -71,10 +71,9 @@ namespace ZALRIVO.Common.Tables.Adapters
 
           if( internalTree != null )
           {
-            // The new tree's existing top-level keys are reported as added before subscribing, so
-            // the mirror starts full. Only EnumerateKeys() is used here, which covers root
-            // children only.
-            OnInternalTreeNodesAdded( internalTree, new TableModelNodeEventArgs<TKey>( internalTree.EnumerateKeys() ) );
+            // All of the new tree's existing nodes, nested ones included, are reported as added
+            // before subscribing, so the mirror starts full, matching the nodes reported on removal.
+            OnInternalTreeNodesAdded( internalTree, new TableModelNodeEventArgs<TKey>( internalTree.EnumerateKeysRecursiveRootToLeaves() ) );
             internalTree.NodesAdded += OnInternalTreeNodesAdded;
             internalTree.NodesModified += OnInternalTreeNodesModified;
             internalTree.NodesRemoved += OnInternalTreeNodesRemoved;
