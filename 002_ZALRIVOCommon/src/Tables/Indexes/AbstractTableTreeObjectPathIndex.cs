@@ -427,6 +427,7 @@ namespace ZALRIVO.Common.Tables.Indexes
         if (!otherNodeKeys.Remove(nodeKey) && GetGroupNode(nodeKey, out subGroupNode))
         {
           RemoveSubNodes(subGroupNode.NamesByNodeKey.Keys);
+          RemoveOtherSubNodes(nodeKey);
           groupNodesByNodeKey.Remove(nodeKey);
         }
       }
@@ -446,16 +447,33 @@ namespace ZALRIVO.Common.Tables.Indexes
         if (!otherNodeKeys.Remove(nodeKey) && GetGroupNode(nodeKey, out groupNode))
         {
           RemoveSubNodes(groupNode.NamesByNodeKey.Keys);
+          RemoveOtherSubNodes(nodeKey);
           groupNodesByNodeKey.Remove(nodeKey);
         }
       }
     }
 
+    private void RemoveOtherSubNodes(TKey groupNodeKey)
+    {
+      var comparer = parentNodeKeysByNodeKey.Comparer;
+      var subNodeKeys = otherNodeKeys.Where(k =>
+      {
+        TKey parentNodeKey;
+        return parentNodeKeysByNodeKey.TryGetValue(k, out parentNodeKey) && comparer.Equals(parentNodeKey, groupNodeKey);
+      }).ToList();
+      foreach (var subNodeKey in subNodeKeys)
+      {
+        otherNodeKeys.Remove(subNodeKey);
+        parentNodeKeysByNodeKey.Remove(subNodeKey);
+      }
+    }
+
     /// <summary>
-    /// otherNodeKeys is not cleared here.
+    /// otherNodeKeys is cleared as well.
     /// </summary>
     public virtual void Clear()
     {
+      this.otherNodeKeys.Clear();
       this.groupNodesByNodeKey.Clear();
       this.parentNodeKeysByNodeKey.Clear();
       this.rootGroupNode.NamesByNodeKey.Clear();
@@ -485,7 +503,7 @@ namespace ZALRIVO.Common.Tables.Indexes
         GroupNode groupNode;
         if (!GetGroupNode(parentNodeKey, out groupNode))
           break;
-        pathElements.Add(groupNode.NamesByNodeKey[nodeKey]);
+        pathElements.Add(groupNode.GetName(nodeKey));
         nodeKey = parentNodeKey;
         if (TableModelHelper.IsNullKey(Tree.KeyGenerator, nodeKey))
           break;
@@ -549,12 +567,16 @@ namespace ZALRIVO.Common.Tables.Indexes
               GroupNode groupNode;
               if (GetGroupNode(nodeKey2, out groupNode))
               {
-                var r = GetNodeKey(nodeKey2, pathElements, pathElementIndex, out nodeKey);
+                TKey branchNodeKey;
+                var r = GetNodeKey(nodeKey2, pathElements, pathElementIndex, out branchNodeKey);
                 switch (r)
                 {
                   case GetTreeNodeByPathResult.Exists:
                     if (!foundNodeKey)
+                    {
                       foundNodeKey = true;
+                      nodeKey = branchNodeKey;
+                    }
                     else
                       return GetTreeNodeByPathResult.Ambiguous;
                     break;
@@ -608,12 +630,16 @@ namespace ZALRIVO.Common.Tables.Indexes
               GroupNode groupNode;
               if (GetGroupNode(nodeKey2, out groupNode))
               {
-                var r = GetNodeKey(nodeKey2, pathElements, pathElementIndex, typeId, out nodeKey);
+                TKey branchNodeKey;
+                var r = GetNodeKey(nodeKey2, pathElements, pathElementIndex, typeId, out branchNodeKey);
                 switch (r)
                 {
                   case GetTreeNodeByPathResult.Exists:
                     if (!foundNodeKey)
+                    {
                       foundNodeKey = true;
+                      nodeKey = branchNodeKey;
+                    }
                     else
                       return GetTreeNodeByPathResult.Ambiguous;
                     break;
