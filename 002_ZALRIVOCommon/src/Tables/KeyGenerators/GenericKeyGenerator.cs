@@ -26,12 +26,12 @@ public class GenericKeyGenerator<TKey> : ITableModelKeyGenerator<TKey>, IEqualit
     }
 
     /// <summary>
-    /// Hashing uses obj.GetHashCode rather than comparer, so hashes are consistent with Equals only
-    /// when the comparer uses default equality. A null key throws.
+    /// Hashing uses comparer, so hashes are consistent with Equals. Whether a null key throws
+    /// depends on comparer.
     /// </summary>
     public int GetHashCode(TKey obj)
     {
-        return obj.GetHashCode();
+        return this.comparer.GetHashCode(obj);
     }
 
     public TKey NullKey => default(TKey);
