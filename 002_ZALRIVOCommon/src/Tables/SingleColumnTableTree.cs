@@ -570,8 +570,8 @@ namespace ZALRIVO.Common.Tables
 
         /// <summary>
         /// Yields post-order, children before their parent, so removal listeners see leaves first.
-        /// For the null key it walks every key from EnumerateKeys. This can include a record and
-        /// also its sub-records reached through it, so repeats are possible.
+        /// For the null key it walks the top-level records from EnumerateKeys, so every record is
+        /// yielded once.
         /// </summary>
         protected virtual IEnumerable<Tuple<TKey, object[]>> EnumerateAllNodeTuplesForRemoval(TKey nodeKey)
         {
@@ -930,7 +930,10 @@ namespace ZALRIVO.Common.Tables
                         {
                             var key = nodeTuple.Item1;
                             var values = nodeTuple.Item2;
-                            processedNodeKeys.Add(key);
+                            if (!processedNodeKeys.Add(key))
+                            {
+                                continue;
+                            }
                             allNodeKeys.Add(key);
                             allNodeValues.Add(values);
                         }
