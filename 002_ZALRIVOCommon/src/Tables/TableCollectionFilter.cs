@@ -233,7 +233,7 @@ namespace ZALRIVO.Common.Tables {
                   hideNodes = new HashSet<TKey>();
                   newOrder = new List<TKey>();
 
-                  foreach(var rowKey in nodes.Keys) {
+                  foreach(var rowKey in order) {
                      if(!FilterRow(this, rowKey)) {
                         hideNodes.Add(rowKey);
                      } else {
@@ -384,9 +384,8 @@ namespace ZALRIVO.Common.Tables {
          order.Clear();
          order.AddRange(newOrder);
 
-         // Listeners get the source's ordered key list from the event args, not the filtered
-         // newOrder.
-         OnNodesReordered(e.GetEnumerableOrderedSubNodeKeys());
+         // Listeners get the filtered newOrder, limited to the rows this view shows.
+         OnNodesReordered(newOrder);
       }
 
       private void OnInternalCollectionRowKeysChanged(object sender, TableModelNodeKeysChangedEventArgs<TKey> e) {
@@ -401,8 +400,11 @@ namespace ZALRIVO.Common.Tables {
                // A linear search is done for each change. Keys not in the view are ignored.
                var i = order.IndexOf(oldKey);
                if(i >= 0) {
-                  keyChanges.Add(new Tuple<TKey, TKey>(newKey, oldKey));
+                  keyChanges.Add(new Tuple<TKey, TKey>(oldKey, newKey));
                   order[i] = newKey;
+                  var values = nodes[oldKey];
+                  nodes.Remove(oldKey);
+                  nodes[newKey] = values;
                }
             }
 
@@ -419,6 +421,9 @@ namespace ZALRIVO.Common.Tables {
                var i = order.IndexOf(oldKey);
                if(i >= 0) {
                   order[i] = newKey;
+                  var values = nodes[oldKey];
+                  nodes.Remove(oldKey);
+                  nodes[newKey] = values;
                }
             }
          }
