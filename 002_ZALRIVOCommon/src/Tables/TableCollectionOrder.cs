@@ -454,9 +454,9 @@ namespace ZALRIVO.Common.Tables {
                         var indexOf = this.order.IndexOf(oldNodeKey);
                         if (indexOf >= 0) {
                             this.order[indexOf] = newNodeKey;
-                            // Each changed pair is stored with the new key first and the old key
+                            // Each changed pair is stored with the old key first and the new key
                             // second.
-                            changedNodes.Add(new Tuple<TKey, TKey>(newNodeKey, oldNodeKey));
+                            changedNodes.Add(new Tuple<TKey, TKey>(oldNodeKey, newNodeKey));
                         } 
                     }    
                 }
