@@ -448,6 +448,10 @@ namespace ZALRIVO.Common.Tables {
 							removedEntries.Add(key, pair.Item2);
 						}
 					}
+				} else {
+					foreach (var key in e.EnumerateNodeKeys()) {
+						tempContainedNodeKeys.Remove(key);
+					}
 				}
 				try {
 					readWriteLock.EnterWriteLock();
@@ -489,18 +493,18 @@ namespace ZALRIVO.Common.Tables {
 			if (handler!=null) {
 				List<Tuple<TKey, TKey>> updatedRowKeys = new List<Tuple<TKey, TKey>>();
 				try {
-					readWriteLock.EnterReadLock();
+					readWriteLock.EnterWriteLock();
 					foreach (var keys in e.EnumerateOldAndNewNodeKeys()) {
 						TKey oldRowKey = keys.Item1;
 						TKey newRowKey = keys.Item2;
 						var index = order.IndexOf(oldRowKey);
 						if (index>=0) {
 							order[index] = newRowKey;
-							updatedRowKeys.Add(new Tuple<TKey, TKey>(newRowKey, oldRowKey));
+							updatedRowKeys.Add(new Tuple<TKey, TKey>(oldRowKey, newRowKey));
 						}
 					}
 				} finally {
-					readWriteLock.ExitReadLock();
+					readWriteLock.ExitWriteLock();
 				}
 				if (updatedRowKeys.Count>0) {
 					EventInvocationHandler(() => {
@@ -511,7 +515,7 @@ namespace ZALRIVO.Common.Tables {
 				}
 			} else {
 				try {
-					readWriteLock.EnterReadLock();
+					readWriteLock.EnterWriteLock();
 					foreach (var keys in e.EnumerateOldAndNewNodeKeys()) {
 						TKey oldRowKey = keys.Item1;
 						TKey newRowKey = keys.Item2;
@@ -521,7 +525,7 @@ namespace ZALRIVO.Common.Tables {
 						}
 					}
 				} finally {
-					readWriteLock.ExitReadLock();
+					readWriteLock.ExitWriteLock();
 				}
 			}
 		}
