@@ -353,10 +353,11 @@ namespace ZALRIVO.Common.Tables
 			ITableCollection<TKey> collection = model as ITableCollection<TKey>;
 			if (collection != null)
 			{
-				if (collection.Count > nodeIndex && collection.GetNodeKeyAtIndex(nodeIndex, out nodeKey))
+				uint deltaIdx = nodeIndex - currentNodeIndex;
+				if (collection.Count > deltaIdx && collection.GetNodeKeyAtIndex(deltaIdx, out nodeKey))
 				{
-					// Sets the counter absolutely rather than adding, so this overload treats the
-					// collection as starting at index 0 whatever currentNodeIndex held.
+					// The row is looked up at its offset from currentNodeIndex; setting the counter
+					// to nodeIndex equals adding that offset.
 					currentNodeIndex = nodeIndex;
 					return true;
 				}
