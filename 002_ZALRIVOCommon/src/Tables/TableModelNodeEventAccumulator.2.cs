@@ -261,10 +261,12 @@ namespace ZALRIVO.Common.Tables
         modifyHandler.Invoke(Sender, new TableModelNodeEventArgs<TKey>(modifiedNodes));
 
       var internalModificationFinishedHandler = InternalModificationFinished;
+      var finishedCount = internalModificationFinishedCount;
+      internalModificationFinishedCount = 0;
       if (internalModificationFinishedHandler != null)
       {
-        // The count is not reset here; only ClearEvents sets it to zero.
-        for (int i = 0; i < internalModificationFinishedCount; ++i)
+        // The count is taken and reset before the finished handlers run.
+        for (int i = 0; i < finishedCount; ++i)
           internalModificationFinishedHandler(this, EventArgs.Empty);
       }
     }
