@@ -419,7 +419,7 @@ namespace ZALRIVO.Common.Tables
 						}
 						// A key already collected as a descendant of an earlier key is skipped, so
 						// a subtree is never removed twice. A descendant given before its
-						// ancestor, however, will be collected again with the ancestor's subtree.
+						// ancestor is not collected again with the ancestor's subtree.
 						if (removedKeysHashSet.Contains(nodeKey))
 						{
 							continue;
@@ -430,7 +430,10 @@ namespace ZALRIVO.Common.Tables
 						{
 							TKey key = tuple.Item1;
 							object[] values = tuple.Item2;
-							removedKeysHashSet.Add(key);
+							if (!removedKeysHashSet.Add(key))
+							{
+								continue;
+							}
 							removedKeysList.Add(key);
 							removedValuesList.Add(values);
 						}
