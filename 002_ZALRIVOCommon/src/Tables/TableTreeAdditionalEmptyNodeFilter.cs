@@ -442,9 +442,9 @@ namespace ZALRIVO.Common.Tables
                 return true;
             }
 
-            // Comparer<object>.Default needs the values to implement IComparable, or both to be
-            // null. Otherwise the comparison throws.
-            if (Comparer<object>.Default.Compare(value, emptyNodeValues[columnIndex]) == 0)
+            // Values are matched by equality, so values of different or non-comparable types
+            // simply do not match.
+            if (Equals(value, emptyNodeValues[columnIndex]))
             {
                 nodeKey = emptyNodeKey;
                 return true;
@@ -457,10 +457,9 @@ namespace ZALRIVO.Common.Tables
         {
             if (KeyGenerator.Equals(nodeKey, emptyNodeKey))
             {
-                // This uses this filter's GetChildCount, which already adds one for the empty row.
-                // It therefore differs from the index that GetChildIndex and GetNodePath report
-                // for the same row.
-                return (int) GetChildCount(KeyGenerator.NullKey);
+                // This uses the wrapped tree's root child count, which matches the index that
+                // GetChildIndex and GetNodePath report for the same row.
+                return (int) InternalTree.GetChildCount(KeyGenerator.NullKey);
             }
             return InternalTree.GetNodeIndex(nodeKey);
         }
