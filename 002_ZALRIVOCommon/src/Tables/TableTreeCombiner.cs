@@ -311,7 +311,11 @@ namespace ZALRIVO.Common.Tables
       foreach (TKey nodeKey in e.EnumerateNodeKeys())
       {
         TKey parentKey = GetNode(nodeKey).ParentNodeKey;
-        GetNode(parentKey).RemoveChildKey(nodeKey, KeyGenerator);
+        Node parentNode;
+        if (TryGetNode(parentKey, out parentNode))
+        {
+          parentNode.RemoveChildKey(nodeKey, KeyGenerator);
+        }
         Nodes.Remove(nodeKey);
       }
       OnNodesRemoved(e.EnumerateNodeKeys(), e.EnumerateValues());
@@ -369,10 +373,9 @@ namespace ZALRIVO.Common.Tables
         {
           Node node = kvpNode.Value;
           object[] values = node.Values;
-          // Values are compared by reference equality of object, so boxed value types never match
-          // even when equal.
+          // Values are compared with object.Equals, so equal boxed value types match.
           if (values != null && values.Length > columnIndex &&
-            node.Values[columnIndex] == value)
+            Equals(node.Values[columnIndex], value))
           {
             nodeKey = kvpNode.Key;
             return true;
