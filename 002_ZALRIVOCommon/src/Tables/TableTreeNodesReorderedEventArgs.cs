@@ -66,7 +66,7 @@ namespace ZALRIVO.Common.Tables
         public IEnumerable<TKey> GetEnumerableOrderedSubNodeKeys(TKey parentNodeKey)
         {
             TKey[] nodeKeys;
-            if (this.reorderedNodeKeysByParentNodeKey.TryGetValue(parentNodeKey, out nodeKeys) && nodeKeys != null)
+            if (this.reorderedNodeKeysByParentNodeKey != null && this.reorderedNodeKeysByParentNodeKey.TryGetValue(parentNodeKey, out nodeKeys) && nodeKeys != null)
             {
                 return EnumeratorHelper.EnumerateEnumerable(nodeKeys);
             }
@@ -78,6 +78,7 @@ namespace ZALRIVO.Common.Tables
         {
             TKey[] nodeKeys;
             return 
+                this.reorderedNodeKeysByParentNodeKey != null &&
                 this.reorderedNodeKeysByParentNodeKey.TryGetValue(parentNodeKey, out nodeKeys) && 
                 nodeKeys != null;
         }
@@ -85,7 +86,7 @@ namespace ZALRIVO.Common.Tables
         public IEnumerable<TKey> EnumerateOrderedSubNodeKeys(TKey parentNodeKey)
         {
             TKey[] nodeKeys;
-            if (this.reorderedNodeKeysByParentNodeKey.TryGetValue(parentNodeKey, out nodeKeys))
+            if (this.reorderedNodeKeysByParentNodeKey != null && this.reorderedNodeKeysByParentNodeKey.TryGetValue(parentNodeKey, out nodeKeys))
             {
                 if (nodeKeys != null)
                 {
@@ -99,13 +100,13 @@ namespace ZALRIVO.Common.Tables
 
 
         /// <summary>
-        /// When the stored order is null, falls back to the tree's current child keys; a parent
-        /// that is absent from the map yields nothing.
+        /// When the stored order is null, or the args hold only parent keys, falls back to the
+        /// tree's current child keys; a parent that is absent from the map yields nothing.
         /// </summary>
         public IEnumerable<TKey> EnumerateOrderedSubNodeKeys(TKey parentNodeKey, ITableTree<TKey> internalTableTree)
         {
-            TKey[] nodeKeys;
-            if (this.reorderedNodeKeysByParentNodeKey.TryGetValue(parentNodeKey, out nodeKeys))
+            TKey[] nodeKeys = null;
+            if (this.reorderedNodeKeysByParentNodeKey == null || this.reorderedNodeKeysByParentNodeKey.TryGetValue(parentNodeKey, out nodeKeys))
             {
                 if (nodeKeys != null)
                 {
