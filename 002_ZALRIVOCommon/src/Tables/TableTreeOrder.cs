@@ -265,8 +265,8 @@ namespace ZALRIVO.Common.Tables
 								var parentKey = pair.Key;
 								var toInsert = pair.Value;
 								// Keys are inserted in ascending index order, one at a time,
-								// without shifting the later indices. Each index only positions
-								// its key relative to the siblings that were there before.
+								// each index shifted by the keys already inserted. Each index only
+								// positions its key relative to the siblings that were there before.
 								// List.Sort is not stable, so keys that share an index may end up
 								// in any order.
 								toInsert.Sort((tuple1, tuple2) => Comparer<uint>.Default.Compare(tuple1.Item2, tuple2.Item2));
@@ -280,9 +280,11 @@ namespace ZALRIVO.Common.Tables
 								}
 								
 								var parentNode = GetNode(parentKey);
+								var insertedCount = 0;
 								foreach (var nodeInfo in toInsert) {
 									var nodeKey = nodeInfo.Item1;
-									parentNode.InsertSubNode((int) nodeInfo.Item2, nodeKey);
+									parentNode.InsertSubNode((int) nodeInfo.Item2 + insertedCount, nodeKey);
+									insertedCount++;
 								}
 							}
 						}
@@ -370,15 +372,16 @@ namespace ZALRIVO.Common.Tables
 
 		protected override void OnInternalTreeNodesRemoved(object tree, TableModelNodesRemovedEventArgs<TKey> e)
 		{
-			// When everything is removed, the map is emptied entirely, root entry included.
-			// GetNode(NullKey) will throw until new nodes are added.
+			// When everything is removed, the map is emptied and only the root entry is put back,
+			// so GetNode(NullKey) keeps working.
 			if (e.AllNodesRemoved) {
-				LockReadInternal();
+				LockWrite();
 				try {
 					nodes.Clear();
+					nodes.Add(NullKey, new Node(NullKey));
 				}
 				finally {
-					UnlockReadInternal();
+					UnlockWrite();
 				}
 				if (e.Count > 0) {
 					OnNodesRemoved(e.EnumerateNodeKeys(), e.EnumerateValues());
@@ -455,7 +458,12 @@ namespace ZALRIVO.Common.Tables
 				try {
 					// The moved keys are grouped by new parent so that each group can be handed to
 					// AddWithActiveUserModificationBlock as one batch.
-					var newParentKeyCache = new Dictionary<TKey, List<TKey>>();
+					IDictionary<TKey, List<TKey>> newParentKeyCache;
+					if (TypeHelpers.IsNullableType(typeof(TKey))) {
+						newParentKeyCache = new DictionaryWithNullableKey<TKey, List<TKey>>();
+					} else {
+						newParentKeyCache = new Dictionary<TKey, List<TKey>>();
+					}
 					foreach (var nodeKey in e.EnumerateNodeKeys()) {
 						var node = GetNode(nodeKey);
 						TKey newParentNodeKey, oldParentNodeKey;
@@ -500,8 +508,14 @@ namespace ZALRIVO.Common.Tables
 		protected override void OnInternalTreeNodesReordered(object sender, TableTreeNodesReorderedEventArgs<TKey> e)
 		{
 			if (CompareFunction == null) {
-				var visitor = new CopyNodeOrderVisitor(InternalTree, this);
-				TableTreeHelper.Traverse(InternalTree, InternalTree.NullKey, visitor);
+				LockWrite();
+				try {
+					var visitor = new CopyNodeOrderVisitor(InternalTree, this);
+					TableTreeHelper.Traverse(InternalTree, InternalTree.NullKey, visitor);
+				}
+				finally {
+					UnlockWrite();
+				}
 				EmitNodesReordered(NullKey, null);
 			} else {
 				base.OnInternalTreeNodesReordered(sender, e);
@@ -927,9 +941,8 @@ namespace ZALRIVO.Common.Tables
 				try {
 					var count = (uint) nodes.Count;
 					// Leaves out the root entry. Example: a root plus 3 rows gives 4 entries and a
-					// Count of 3. With more than one entry the root is still counted, so the
-					// result is one higher than the number of rows.
-					if (count == 1 && TableModelHelper.IsNullKey(KeyGenerator, nodes.Keys.First())) {
+					// Count of 3.
+					if ((count == 1 && TableModelHelper.IsNullKey(KeyGenerator, nodes.Keys.First())) || (count > 1 && nodes.ContainsKey(NullKey))) {
 						return count - 1;
 					}
 					return count;
