@@ -1050,18 +1050,26 @@ namespace ZALRIVO.Common.Tables
                     }
                     else
                     {
-                        // Without a filter, the keys are neither added to containedNodeKeys nor
-                        // added under the write lock.
+                        // Without a filter, every added key goes into containedNodeKeys and the
+                        // list under the write lock.
                         addedNodeKeys = e.EnumerateNodeKeys().ToCollection();
 
-                        if (preserveOrder)
+                        LockWrite();
+                        try
                         {
-                            this.order = null;
+                            foreach (var nodeKey in addedNodeKeys)
+                                containedNodeKeys.Add(nodeKey);
+
+                            if (preserveOrder)
+                            {
+                                this.order = null;
+                            }
+                            else
+                            {
+                                this.order.AddRange(addedNodeKeys);
+                            }
                         }
-                        else
-                        {
-                            this.order.AddRange(addedNodeKeys);
-                        }
+                        finally { UnlockWrite(); }
 
                         if (addedNodeKeys.Count > 0)
                             EmitNodesAdded(addedNodeKeys);
@@ -1111,9 +1119,8 @@ namespace ZALRIVO.Common.Tables
                     foreach (var tuple in EnumeratorHelper.EnumerateTuples(
                         e.EnumerateNodeKeys(), e.EnumerateValues()))
                     {
-                        // Keys are removed from the set while only the upgradeable lock is held,
-                        // before the write lock is taken.
-                        if (containedNodeKeys.Remove(tuple.Item1))
+                        // Keys are only collected here; they leave the set under the write lock.
+                        if (containedNodeKeys.Contains(tuple.Item1))
                         {
                             removedNodeKeys.Add(tuple.Item1);
                             removedValues.Add(tuple.Item2);
@@ -1127,7 +1134,10 @@ namespace ZALRIVO.Common.Tables
                         {
                             // List.Remove is linear, so removing k keys from n rows costs O(k·n).
                             foreach (var nodeKey in removedNodeKeys)
+                            {
+                                containedNodeKeys.Remove(nodeKey);
                                 order.Remove(nodeKey);
+                            }
                         }
                         finally { UnlockWrite(); }
 
