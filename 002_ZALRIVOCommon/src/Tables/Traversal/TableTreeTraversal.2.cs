@@ -36,9 +36,9 @@ public class TableTreeTraversal<TKey> : AbstractTraversal<ITableTreeTraverser<TK
     #region ITableTreeTraversal implementation
 
     /// <summary>
-    /// Runs the single steps in order: VisitSingle, then EnterSingle, TraverseSubNodes and
-    /// LeaveSingle. The TryGetValue result is not checked, so a missing value reaches the steps as
-    /// whatever the tree put in the out parameter.
+    /// Runs the single steps in order: VisitSingle, then EnterSingle, TraverseSingle,
+    /// TraverseSubNodes and LeaveSingle. The TryGetValue result is not checked, so the start node
+    /// is walked even without a value, as the null root has none.
     /// </summary>
     public void Traverse(ITableTree<TKey> tableTree, TKey nodeKey, ITableTreeVisitor<TKey> visitor)
     {
@@ -58,6 +58,11 @@ public class TableTreeTraversal<TKey> : AbstractTraversal<ITableTreeTraverser<TK
             {
                 // LeaveSingle runs only when EnterSingle returned true, which keeps every
                 // PushObject matched by a PopObject.
+                if (theObject != null)
+                {
+                    TraverseSingle(tableTree, nodeKey, theObject, visitor);
+                }
+
                 TraverseSubNodes(tableTree, nodeKey, visitor);
                 LeaveSingle(tableTree, nodeKey, theObject, visitor);
             }
@@ -233,8 +238,8 @@ public class TableTreeTraversal<TKey> : AbstractTraversal<ITableTreeTraverser<TK
 
                     foreach (var objectModifier in objectModifiers)
                     {
-                        // Modifiers receive the parent's nodeKey here, not childNodeKey.
-                        objectModifier.Modify(this, tableTree, nodeKey, theObject);
+                        // Modifiers receive the child's own key.
+                        objectModifier.Modify(this, tableTree, childNodeKey, theObject);
                     }
                 }
             }
@@ -288,9 +293,9 @@ public class TableTreeTraversal<TKey> : AbstractTraversal<ITableTreeTraverser<TK
                                     this.PushObject(tableTree, childNodeKey, theObject);
                                     foreach (var objectTraverser in objectTraversers)
                                     {
-                                        // Child traversers are given a null visitor even when one
-                                        // is active. Only the root overload passes it on.
-                                        objectTraverser.TraverseObjects(this, null, tableTree, childNodeKey, theObject);
+                                        // Child traversers are given the active visitor, as at
+                                        // the root.
+                                        objectTraverser.TraverseObjects(this, visitor, tableTree, childNodeKey, theObject);
                                     }
 
                                     if (this.TraverseSubNodesInternal(tableTree, childNodeKey, visitor) == TraversalControlCommand.Abort)
@@ -334,10 +339,10 @@ public class TableTreeTraversal<TKey> : AbstractTraversal<ITableTreeTraverser<TK
                     }
 
                     // Also reached when the visitor did not set Visit or declined to enter.
-                    // Modifiers get the parent's nodeKey.
+                    // Modifiers get the child's own key.
                     foreach (var objectModifier in objectModifiers)
                     {
-                        objectModifier.Modify(this, tableTree, nodeKey, theObject);
+                        objectModifier.Modify(this, tableTree, childNodeKey, theObject);
                     }
                 }
                 else
