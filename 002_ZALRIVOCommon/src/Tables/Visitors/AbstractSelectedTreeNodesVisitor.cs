@@ -35,19 +35,24 @@ public abstract class AbstractSelectedTreeNodesVisitor<TKey> : ITableTreeVisitor
 
     public bool Enter(ITableTreeTraversal<TKey> traversal, ITableTree<TKey> tableTree, TKey nodeKey, object enteredObject)
     {
-        // Pushed before any early return so the matching Leave always has an entry to pop.
+        // Pushed before any early return so the matching Leave has an entry to pop; popped here
+        // again when entry is refused, since no Leave follows.
         this.selectedStack.Push(this.selected);
 
         if (selected)
         {
-            return this.EnterSelected(traversal, tableTree, nodeKey, enteredObject, false);
+            bool enteredSelected = this.EnterSelected(traversal, tableTree, nodeKey, enteredObject, false);
+            if (!enteredSelected) this.selected = this.selectedStack.Pop();
+            return enteredSelected;
         }
 
         this.selected = this.selectedNodeKeys.Contains(nodeKey);
 
         // Unselected nodes are entered unconditionally; for a newly selected node, EnterSelected
         // decides, with firstSelected true.
-        return !this.selected || this.EnterSelected (traversal, tableTree, nodeKey, enteredObject, true);
+        bool enteredNode = !this.selected || this.EnterSelected (traversal, tableTree, nodeKey, enteredObject, true);
+        if (!enteredNode) this.selected = this.selectedStack.Pop();
+        return enteredNode;
     }
 
     public void Leave(ITableTreeTraversal<TKey> traversal, ITableTree<TKey> tableTree, TKey nodeKey, object leftObject)
