@@ -259,10 +259,23 @@ namespace ZALRIVO.Common.Text.Expressions
 						operationArguments = parentOperationArgumentsTuple.Item2;
 						Tuple<string, AbstractMathExpressionTreeNode> intermediateNode = new Tuple<string, AbstractMathExpressionTreeNode>(parentOperationArgumentsTuple.Item1, combinedNode);
 
-						operationArguments.Add(intermediateNode);
+						// The empty top-level list takes the closed group as its first operand. A
+						// parent list that holds operands gets the closed group back as its pending
+						// operand, and the current operator is compared again against the parent
+						// list's operator, which may close that list too.
+						if (operationArguments.Count == 0 ||
+							this.expressionDescriptor.GetOperatorPriority(parentOperationArgumentsTuple.Item1, out blockNode1NextOperatorPriority) == false)
+						{
+							operationArguments.Add(intermediateNode);
 
-						blockNode1 = blockNode2;
-						blockNode1NextOperatorPriority = newNextOperatorPriority;
+							blockNode1 = blockNode2;
+							blockNode1NextOperatorPriority = newNextOperatorPriority;
+						}
+						else
+						{
+							blockNode1 = intermediateNode;
+							i--;
+						}
 					}
 					else
 					{
@@ -394,7 +407,13 @@ namespace ZALRIVO.Common.Text.Expressions
 							}
 
 							resolvedBlockNodes.Add(new Tuple<string, AbstractMathExpressionTreeNode>(operatorString, bracketNode));
+							operatorStringBuilder.Clear();
 							lastCharacterWasOperator = false;
+						}
+						else
+						{
+							blockNodes = null;
+							return false;
 						}
 					}
 					else if (this.operatorCharacters.Contains(currentCharacter) == true)
