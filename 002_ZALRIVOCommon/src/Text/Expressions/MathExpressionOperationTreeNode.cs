@@ -102,6 +102,7 @@ namespace ZALRIVO.Common.Text.Expressions
 				{
 					Tuple<string, AbstractMathExpressionTreeNode> operationTuple = this.subNodes[i];
 					int subValue;
+					int operationResult;
 
 					if (operationTuple.Item2.GetValue(context, out subValue) == false)
 					{
@@ -110,7 +111,11 @@ namespace ZALRIVO.Common.Text.Expressions
 
 					// The descriptor's operator is tried first. The switch is used only when the
 					// descriptor does not define that operator.
-					if (context.GetBinaryOperatorResult(operationTuple.Item1, value, subValue, out value) == false)
+					if (context.GetBinaryOperatorResult(operationTuple.Item1, value, subValue, out operationResult) == true)
+					{
+						value = operationResult;
+					}
+					else
 					{
 						switch (operationTuple.Item1)
 						{
