@@ -64,6 +64,22 @@ namespace ZALRIVO.Common.Traversal {
 		private void ClearVisitorCache() => visitorCache.Clear();
 
 		/// <summary>
+		/// Removes every cached type that objectType is assignable from, as RemoveTraverserCache does.
+		/// </summary>
+		private static void RemoveAssignableCache<T>(Dictionary<Type, T> cache, Type objectType) {
+			
+			var removeList = new List<Type>();
+			
+			foreach (Type cachedType in cache.Keys)
+				if(objectType.IsAssignableFrom(cachedType))
+					removeList.Add(cachedType);
+
+			foreach (Type type in removeList)
+				cache.Remove(type);
+			
+		}
+
+		/// <summary>
 		/// Throws ArgumentException if a traverser is already registered for the type. Only one
 		/// traverser is allowed per type.
 		/// </summary>
@@ -102,16 +118,15 @@ namespace ZALRIVO.Common.Traversal {
 			
 			visitorList.Add(visitor);
 			
-			// Only the entry for this exact type is removed. Cached entries for derived types
-			// still hold the old visitor list until ClearVisitors runs.
-			visitorCache.Remove(objectType);
+			// Cached entries for this type and its subclasses and implementers are removed.
+			RemoveAssignableCache(visitorCache, objectType);
 			
 		}
 
 		public void RemoveVisitors(Type objectType) {
 
 			visitors.Remove(objectType);
-			visitorCache.Remove(objectType);
+			RemoveAssignableCache(visitorCache, objectType);
 			
 		}
 		
@@ -133,9 +148,9 @@ namespace ZALRIVO.Common.Traversal {
 			
 			modifierList.Add(modifier);
 			
-			// As with visitors, only the exact type's cache entry is dropped. There is no modifier
-			// removal or clear, and modifierCache is never fully cleared.
-			modifierCache.Remove(objectType);
+			// As with visitors, cache entries for this type and its subclasses and implementers are
+			// dropped. There is no modifier removal or clear, and modifierCache is never fully cleared.
+			RemoveAssignableCache(modifierCache, objectType);
 			
 		}
 
