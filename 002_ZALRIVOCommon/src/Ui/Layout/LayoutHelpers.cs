@@ -92,12 +92,30 @@ namespace ZALRIVO.Common.Ui.Layout
 
                                 uint sizeToShrink = (uint)Math.Ceiling(tmpTotalShrinkNeeded * shrinkFactor);
                                 // The subtraction is unsigned, so a share larger than the
-                                // section's request wraps around instead of stopping at zero.
+                                // section's request is limited to that request and stops at zero.
+                                sizeToShrink = Math.Min(sizeToShrink, tmpwidths[i]);
                                 tmpwidths[i] -= sizeToShrink;
                                 remainingTotalSize += (int)sizeToShrink;
                                 lastShrinkedSectionIndex = i;
                             }
                             ++i;
+                        }
+                        // Any share a section could not give fully is taken from the other
+                        // shrinkable sections in order.
+                        if (remainingTotalSize < 0) {
+                            i = 0;
+                            foreach (ILayoutSection s in sectionList) {
+                                if (remainingTotalSize < 0 && s.Flags.HasFlag(LayoutFlags.Shrink)) {
+                                    uint extra = Math.Min(tmpwidths[i], (uint)(-remainingTotalSize));
+                                    tmpwidths[i] -= extra;
+                                    remainingTotalSize += (int)extra;
+                                }
+                                ++i;
+                            }
+                            if (remainingTotalSize < 0) {
+                                widths = null;
+                                return false;
+                            }
                         }
                         // Add remainder size to last shrinked item in list
                         tmpwidths[lastShrinkedSectionIndex] += (uint)remainingTotalSize;
