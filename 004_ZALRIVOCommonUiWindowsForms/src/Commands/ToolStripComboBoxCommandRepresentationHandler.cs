@@ -77,8 +77,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Commands
                         if (tool.Items.Count > 0)
                         {
                             // Clearing the items also clears the selection, so a changed option
-                            // list is always followed by setting SelectedItem again when the
-                            // selection differs.
+                            // list is always followed by setting SelectedItem again.
                             tool.Items.Clear();
                         }
 
@@ -96,7 +95,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Commands
                     }
 
                     // Update selected option
-                    if (selectedOptionChanged)
+                    if (optionsChanged || selectedOptionChanged)
                     {
                         // A value that is not among the items leaves nothing selected.
                         tool.SelectedItem = commandInfo.SelectedOption;
