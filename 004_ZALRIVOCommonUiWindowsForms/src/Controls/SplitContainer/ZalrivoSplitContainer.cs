@@ -45,8 +45,13 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.SplitContainer
             }
             else // Horizontal
             {																
-                // Horizontal splits need AddButton to have been called before the first paint,
-                // since buttonList is read here.
+                // Horizontal splits read buttonList here, so until AddButton has been called
+                // this waits for a later paint.
+                if (buttonList == null)
+                {
+                    Paint += SetSplitterBehaviorAfterPaint;
+                    return;
+                }
                 SplitterDistance = buttonList.Height;
                 FixedPanel = FixedPanel.Panel1;
                 IsSplitterFixed = true;
