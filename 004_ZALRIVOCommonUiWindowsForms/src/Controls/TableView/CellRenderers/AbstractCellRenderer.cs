@@ -238,7 +238,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			// Each handler receives its own new args instance.
 			if (editingFinishedHandlers != null)
 			{
-				foreach (var handler in editingFinishedHandlers)
+				foreach (var handler in editingFinishedHandlers.ToList())
 				{
 					handler(this, new CellRendererEditingFinishedEventArgs(canceled, newValue, causingEventArgs));
 				}
