@@ -234,8 +234,8 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 
 		public bool Find(string searchString)
 		{
-			// This throws if DisplayText and Text are both null.
-			return (DisplayText.IndexOf(searchString, StringComparison.InvariantCultureIgnoreCase) >= 0);
+			// A cell with neither DisplayText nor Text never matches.
+			return (DisplayText != null && DisplayText.IndexOf(searchString, StringComparison.InvariantCultureIgnoreCase) >= 0);
 		}
 
 		public bool Replace(string searchString, string replaceString)
@@ -244,7 +244,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 			{
 				// The match test ignores case, but string.Replace is ordinal. A case-only match
 				// therefore gives an unchanged result, and the method returns false.
-				if (DisplayText.IndexOf(searchString, StringComparison.InvariantCultureIgnoreCase) >= 0)
+				if (DisplayText != null && DisplayText.IndexOf(searchString, StringComparison.InvariantCultureIgnoreCase) >= 0)
 				{
 					var result = DisplayText.Replace(searchString, replaceString);
 					if (!StringComparer.Ordinal.Equals(result, DisplayText))
