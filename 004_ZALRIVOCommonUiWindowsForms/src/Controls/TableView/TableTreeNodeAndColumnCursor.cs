@@ -46,12 +46,16 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
       if (visibleColumnIndex == 0)
       {
         // then try to move the column index to the previous node
-        if (base.MovePrevious())
+        while (base.MovePrevious())
         {
-          // and if this could be done successfully, set 
+          // and if this could be done successfully and the previous node has visible columns, set
           // the column index to the last visible column of the previous node
-          this.ColumnIndex = GetVisibleColumnCount(this.NodeKey) - 1;
-          return true;
+          var previousColumnCount = GetVisibleColumnCount(this.NodeKey);
+          if (previousColumnCount > 0)
+          {
+            this.ColumnIndex = previousColumnCount - 1;
+            return true;
+          }
         }
         // but if this failed, do nothing at all because this cursor is already at the first node.
         return false;
@@ -61,6 +65,11 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
       // counts as a successful move.
       if (visibleColumnIndex >= visibleColumnIndexCount)
       {
+        if (visibleColumnIndexCount == 0)
+        {
+          this.ColumnIndex = 0;
+          return this.MovePrevious();
+        }
         this.ColumnIndex = visibleColumnIndexCount - 1;
         return true;
       }
