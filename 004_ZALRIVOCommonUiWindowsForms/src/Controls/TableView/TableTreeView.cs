@@ -855,8 +855,8 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 		protected void OnButtonReleased(object sender, ButtonEventArgs args)
 		{
-			long x = args.X;
-			long y = args.Y;
+			long x = args.X - AutoScrollPosition.X;
+			long y = args.Y - AutoScrollPosition.Y;
 
 			// A renderer that grabbed the pointer on press receives the release first. The grab is
 			// always released, even when that renderer handles the event.
