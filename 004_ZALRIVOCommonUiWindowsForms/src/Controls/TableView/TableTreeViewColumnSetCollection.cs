@@ -111,8 +111,10 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 				columnSet.ColumnWidthRequestChanged -= this.ColumnSetOnColumnWidthRequestChanged;
 				columnSet.RedrawHeaderRequest -= this.ColumnSetOnRedrawHeaderRequest;
 
-				// SetRemoved is not raised here, unlike SetAdded in AddSet.
-				return this.sets.Remove(nodeTypeId);
+				// SetRemoved is raised after the set has left the dictionary, like SetAdded in AddSet.
+				this.sets.Remove(nodeTypeId);
+				this.EmitSetRemoved(nodeTypeId, columnSet);
+				return true;
 			}
 
 			return false;
