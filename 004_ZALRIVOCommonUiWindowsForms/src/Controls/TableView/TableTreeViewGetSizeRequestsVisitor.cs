@@ -238,8 +238,11 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 				                                      (int)totalNodeHeight);
 				columnWidthCache.RequestedMaximumNodeHeight = nodeTypeInfo.MaximumHeight;
 
-				// Only the fixed total node height is added; without a fixed height this adds
-				// zero.
+				// The fixed total node height is added; without a fixed height the measured row
+				// height is added.
+				if (fixedHeight == null) {
+					totalNodeHeight2 = totalNodeHeight;
+				}
 				columnWidthCache.RequestedTotalHeight += (int)totalNodeHeight2;
 
 				++nodeCount;
