@@ -330,7 +330,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
                 var renderer = buttonDownColumn.HeaderCellRenderer as Controls.TableView.CellRenderers.IClickableCellRenderer;
                 if (renderer != null)
                 {
-                    long relativeX = args.X - bounds.X;
+                    long relativeX = x - bounds.X;
                     long relativeY = args.Y - bounds.Y;
                     if (renderer.OnButtonClickEvent(sender, args, null, Rectangle.Empty, relativeX, relativeY))
                     {
@@ -344,7 +344,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
                     if (renderer2 != null)
                     {
                         AllowedActions allowedActions = AllowedActions.All;
-                        if (renderer2.OnButtonClicked(treeListView, bounds, null, (int)args.X, (int)args.Y, ref allowedActions))
+                        if (renderer2.OnButtonClicked(treeListView, bounds, null, (int)(x - bounds.X), (int)(args.Y - bounds.Y), ref allowedActions))
                         {
                             Invalidate();
                             return;
