@@ -235,7 +235,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
       var nodeType = treeView.GetNodeType(nodeKey);
       var columnSet = treeView.ColumnSets.Get(nodeType);
       if ((columnSet != null) && treeView.ColumnSelection.GetSelectedIndex((uint)nodeType, out index))
-        return (column = columnSet.GetColumn(index)) != null;
+        return (column = columnSet.GetVisibleColumn(index)) != null;
       column = default(TableTreeViewColumn<TKey>);
       index = 0;
       return false;
