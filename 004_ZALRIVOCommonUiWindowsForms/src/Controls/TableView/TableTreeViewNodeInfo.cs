@@ -147,12 +147,12 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
                     {
                         if (tvColumn.Visible)
                         {
-                            // textWidth is shared across the column's renderers, so a later
-                            // renderer without its own width gets the last positive width set
-                            // before it.
+                            // textWidth is reset for each renderer, so a renderer without its own
+                            // width does not take one from an earlier renderer.
                             var textWidth = -1;
                             foreach (var cellRenderer in tvColumn.EnumerateCellRenderers())
                             {
+                                textWidth = -1;
                                 cellRenderer.Width = 0;
                                 if (tvColumn.UpdateCellRenderer(cellRenderer, nodeInfo, model, nodeKey))
                                 {
