@@ -1058,7 +1058,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
             }
             set
             {
-                if (!ReferenceEquals(value, keyEqualityComparer))
+                if (keyEqualityComparer == null || !ReferenceEquals(value, keyEqualityComparer))
                 {
                     keyEqualityComparer = value ?? EqualityComparer<TKey>.Default;
                     HashSet<TKey> oldSelectedKeys = selectedKeys;
