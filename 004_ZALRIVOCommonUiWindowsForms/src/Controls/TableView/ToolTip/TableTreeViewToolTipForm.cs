@@ -167,6 +167,12 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.ToolTip
 				if (this.textMonospaceFont != value)
 				{
 					this.textMonospaceFont = value;
+					if (this.currentFont != null)
+					{
+						this.currentFont.Release();
+						this.currentFont = null;
+					}
+					this.toolTipText = null;
 					this.UpdateFonts();
 				}
 			}
