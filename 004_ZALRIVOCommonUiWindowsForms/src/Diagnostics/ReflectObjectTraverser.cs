@@ -153,9 +153,17 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
                             // because calling them has no arguments to supply.
                             if ((!MethodsToSkip.Contains(methodInfo.Name)) && !TypesToSkip.Contains(methodInfo.ReturnType) && (typeof(System.Collections.IEnumerable).IsAssignableFrom(methodInfo.ReturnType)) && (methodInfo.GetParameters().Length == 0))
                             {
-                                // Unlike fields and properties, an exception from this call is not
-                                // caught and ends the enumeration.
-                                System.Collections.IEnumerable value = (System.Collections.IEnumerable)methodInfo.Invoke(container, new object[0]);
+                                // As with fields and properties, a method that cannot be called is
+                                // still yielded, with a null value.
+                                System.Collections.IEnumerable value = null;
+                                try
+                                {
+                                    value = (System.Collections.IEnumerable)methodInfo.Invoke(container, new object[0]);
+                                }
+                                catch (Exception)
+                                {
+                                    // do nothing...
+                                }
                                 yield return new ReflectObjectTraversalNode(string.Format("{0}()", methodInfo.Name), methodInfo.ReturnType, value);
                             }
                         }
