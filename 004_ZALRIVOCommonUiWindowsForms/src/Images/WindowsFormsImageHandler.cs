@@ -77,12 +77,10 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Images
             {
                 try
                 {
-                    // Image.FromStream needs its stream for the whole life of the image, yet this
-                    // MemoryStream is disposed once the image is wrapped.
-                    using (MemoryStream ms = new MemoryStream(data))
-                    {
-                        return new WindowsFormsImage(Image.FromStream(ms), true);
-                    }
+                    // Image.FromStream needs its stream for the whole life of the image, so this
+                    // MemoryStream is left open and stays with the image.
+                    MemoryStream ms = new MemoryStream(data);
+                    return new WindowsFormsImage(Image.FromStream(ms), true);
                 }
                 catch (Exception exception)
                 {
