@@ -62,6 +62,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Input {
 			if (disposing) {
 				MdiHostForm = null;
 			}
+			base.Dispose(disposing);
 		}
 
 		#region methods form base class FocusMonitor
