@@ -145,13 +145,12 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Input
             switch(count)
             {
                 case 1:
-                    // The stored position includes the offsets, while move events compare it with
-                    // raw control coordinates. With nonzero offsets the drag threshold check is
-                    // shifted by that amount.
+                    // The stored position is in raw control coordinates, matching what move and
+                    // release events compare it with; only the emitted press includes the offsets.
                     long rootX = mouseEventArgs.X + OffsetX;
                     long rootY = mouseEventArgs.Y + OffsetY;
 
-                    PressedButtons.Add(buttonId, new ButtonPressInfo(rootX, rootY, count));
+                    PressedButtons.Add(buttonId, new ButtonPressInfo(mouseEventArgs.X, mouseEventArgs.Y, count));
                     return EmitButtonPress(GetGenericButtonId(mouseEventArgs.Button), rootX, rootY, count, mouseEventArgs);
 
                 case 2:
