@@ -412,10 +412,10 @@ namespace ZALRIVO.Common.Ui.WindowsForms
         /// </summary>
         public override void DrawArc(double centerX, double centerY, double radius, double angle1, double angle2)
         {
-            // The centre and radius arguments are passed through as the top-left corner and the
+            // The centre and radius arguments are converted to the top-left corner and the
             // bounding box of the GDI+ arc. The angles are in degrees, and angle2 is taken as a
             // sweep. No offset is applied.
-            context.DrawArc(Pen, (float)centerX, (float)centerY, (float)(radius * 2.0), (float)(radius * 2.0), (float)angle1, (float)angle2);
+            context.DrawArc(Pen, (float)(centerX - radius), (float)(centerY - radius), (float)(radius * 2.0), (float)(radius * 2.0), (float)angle1, (float)angle2);
         }
 
         /// <summary>
@@ -423,7 +423,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
         /// </summary>
         public override void FillArc(double centerX, double centerY, double radius, double angle1, double angle2)
         {
-            context.FillPie(Brush, (float)centerX, (float)centerY, (float)(radius * 2.0), (float)(radius * 2.0), (float)angle1, (float)angle2);
+            context.FillPie(Brush, (float)(centerX - radius), (float)(centerY - radius), (float)(radius * 2.0), (float)(radius * 2.0), (float)angle1, (float)angle2);
         }
 
         /// <summary>
