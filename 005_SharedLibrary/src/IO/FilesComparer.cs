@@ -68,6 +68,17 @@ namespace SharedLibrary.IO
         /// </summary>
         internal class FilesComparerBinary : FilesComparer
         {
+            private static int ReadFull(System.IO.Stream stream, byte[] buffer)
+            {
+                int total = 0;
+                int read;
+                while (total < buffer.Length && (read = stream.Read(buffer, total, buffer.Length - total)) > 0)
+                {
+                    total += read;
+                }
+                return total;
+            }
+
             public override bool Equals(object x, object y)
             {
                 // Reference equality first, which also makes two nulls equal.
@@ -189,11 +200,11 @@ namespace SharedLibrary.IO
                         // stops it if a file keeps growing while being read.
                         while (size <= x.Length)
                         {
-                            int length1 = fs1.Read(buffer1, 0, buffer1.Length);
-                            int length2 = fs2.Read(buffer2, 0, buffer1.Length);
+                            int length1 = ReadFull(fs1, buffer1);
+                            int length2 = ReadFull(fs2, buffer2);
 
-                            // Reads may return fewer bytes than asked. The check requires both
-                            // streams to return the same count each round.
+                            // Reads may return fewer bytes than asked, so each buffer is filled
+                            // until full or the end of its stream before the counts are compared.
                             if (length1 != length2)
                             {
                                 return false;
