@@ -1004,7 +1004,10 @@ namespace SharedLibrary.IO {
                 // in that special case. If we use always the stream property, it's very slow for big file.
                 if(pStream.CanSeek) bIO = new byte[pStream.Length];
                 else bIO = new byte[ui.Length];
-                pStream.Read(bIO, 0, bIO.Length);
+                // A stream may return fewer bytes than asked, so reading goes on until the buffer
+                // is full or the stream ends.
+                int iRead, iTotal = 0;
+                while(iTotal < bIO.Length && (iRead = pStream.Read(bIO, iTotal, bIO.Length - iTotal)) > 0) iTotal += iRead;
                 return Parse(encoding.GetString(bIO), duplicateNameAction, nameCaseSensitive, unescapeChar, spacePreserve, propertyAcceptComment, commentSeparator);
             } finally {
                 // The stream goes back through ui.Close whether reading and parsing succeed or
@@ -2232,13 +2235,13 @@ namespace SharedLibrary.IO {
                 var bSameComment = comment == null && _comment == null || (comment != null && _comment != null && _comment.Equals(comment, StringComparison.Ordinal));
                 // Nothing changes, so this returns true without raising events.
                 if(bSameText && bSameComment) return true;
-                if(bSameText && OnValueChanging != null) {
+                if(!bSameText && OnValueChanging != null) {
                     var oE = new PropertyChangingCancelEventArgs(text);
                     OnValueChanging(this, oE);
                     if(oE.Cancel) return false;
                 }
-                if(bSameComment && OnCommentChanging != null) {
-                    var oE = new PropertyChangingCancelEventArgs(text);
+                if(!bSameComment && OnCommentChanging != null) {
+                    var oE = new PropertyChangingCancelEventArgs(comment);
                     OnCommentChanging(this, oE);
                     if(oE.Cancel) return false;
                 }
