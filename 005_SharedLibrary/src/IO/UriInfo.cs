@@ -340,8 +340,8 @@ namespace SharedLibrary.IO
 				case "file":
 					SchemeType = Scheme.File;
 					IsDirectory = GetDirectorySeparatorChar(SchemeType).Contains(cLast);
-					if (IsDirectory) _dir = new DirectoryInfo(Uri.UnescapeDataString(baseUri.AbsolutePath));
-					else _file = new FileInfo(Uri.UnescapeDataString(baseUri.AbsolutePath));
+					if (IsDirectory) _dir = new DirectoryInfo(baseUri.LocalPath);
+					else _file = new FileInfo(baseUri.LocalPath);
 					break;
 				case "http":
 				case "https":
@@ -410,6 +410,20 @@ namespace SharedLibrary.IO
 		{
 			DelayToEvent = baseUri.DelayToEvent;
 			BufferSize = baseUri.BufferSize;
+		}
+
+		/// <summary>
+		/// Like the constructor with a relative URI, but resolved against the absolute URI of
+		/// baseUri: Mono reads a relative URI against a base made from a local path as a path and
+		/// escapes its escapes again.
+		/// </summary>
+		private static UriInfo Combine(UriInfo baseUri, string relativeUri)
+		{
+			return new UriInfo(new Uri(new Uri(baseUri.Uri.AbsoluteUri), relativeUri))
+			{
+				DelayToEvent = baseUri.DelayToEvent,
+				BufferSize = baseUri.BufferSize
+			};
 		}
 
 		~UriInfo()
@@ -894,7 +908,7 @@ namespace SharedLibrary.IO
 						if (sq <= 0) throw new InternalErrorException();
 						int ei = Uri.AbsoluteUri.LastIndexOf('/', sq - 1);
 						if (ei < 0) throw new InternalErrorException();
-						return new UriInfo(Uri.AbsoluteUri.Substring(0, ei));
+						return new UriInfo(Uri.AbsoluteUri.Substring(0, ei + 1));
 				}
 			}
 		}
@@ -1243,12 +1257,13 @@ namespace SharedLibrary.IO
 					default:
 						throw CreateNotSupportedException("Load");
 				}
-				im = new byte[ir];
+				MemoryStream ms = new MemoryStream(Math.Max(ir, 0));
 
-				ir = rs.Read(im, 0, im.Length);
+				rs.CopyTo(ms);
 				rs.Close();
 				rs = null;
-				return encoding.GetString(im, 0, ir);
+				im = ms.ToArray();
+				return encoding.GetString(im, 0, im.Length);
 			}
 			catch (Exception e)
 			{
@@ -1543,7 +1558,7 @@ namespace SharedLibrary.IO
 			try
 			{
 				if (target.IsDirectory == IsDirectory) CopyMove(this, target, ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
-				else CopyMove(this, new UriInfo(target, Name), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
+				else CopyMove(this, Combine(target, Uri.EscapeDataString(Name)), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
 				if (processEventArgs.SkipCancel == ProcessAction.Cancel && OnProcessEvent != null)
 				{
 					processEventArgs.CurrentStat = ProcessStat.Canceled;
@@ -1635,8 +1650,8 @@ namespace SharedLibrary.IO
 						if (IsDescendantOrEqual(source))
 						{
 							ProcessExceptionEventArgs exceptionContainer;
-							if (source.IsDirectory) exceptionContainer = new ProcessExceptionEventArgs(new PathConflictException(new UriInfo(source), new UriInfo(this, SetAsDirectory(source.Name, SchemeType)), processEventArgs.CurrentCount, "Can't move to subdirectory or over it self", null), (ProcessExceptionOption)dirOption);
-							else exceptionContainer = new ProcessExceptionEventArgs(new PathConflictException(new UriInfo(source), new UriInfo(this, source.Name), processEventArgs.CurrentCount, "Can't move to subdirectory or over it self", null), (ProcessExceptionOption)fileOption);
+							if (source.IsDirectory) exceptionContainer = new ProcessExceptionEventArgs(new PathConflictException(new UriInfo(source), Combine(this, SetAsDirectory(Uri.EscapeDataString(source.Name), SchemeType)), processEventArgs.CurrentCount, "Can't move to subdirectory or over it self", null), (ProcessExceptionOption)dirOption);
+							else exceptionContainer = new ProcessExceptionEventArgs(new PathConflictException(new UriInfo(source), Combine(this, Uri.EscapeDataString(source.Name)), processEventArgs.CurrentCount, "Can't move to subdirectory or over it self", null), (ProcessExceptionOption)fileOption);
 							for (;;)
 							{
 								if (OnProcessExceptionEvent == null) throw exceptionContainer.Exception;
@@ -1680,10 +1695,11 @@ namespace SharedLibrary.IO
 							}
 							continue;
 						}
-						if (source.IsDirectory) CopyMove(source, new UriInfo(this, SetAsDirectory(source.Name, SchemeType)), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
-						else CopyMove(source, new UriInfo(this, source.Name), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
+						if (source.IsDirectory) CopyMove(source, Combine(this, SetAsDirectory(Uri.EscapeDataString(source.Name), SchemeType)), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
+						else CopyMove(source, Combine(this, Uri.EscapeDataString(source.Name)), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
 						if (processEventArgs.SkipCancel == ProcessAction.Cancel) break;
 					}
+					if (processEventArgs.CurrentStat == ProcessStat.Start) processEventArgs.CurrentStat = ProcessStat.Ended;
 					goto End;
 				}
 				processEventArgs.CurrentStat = ProcessStat.Start;
@@ -2517,8 +2533,8 @@ namespace SharedLibrary.IO
 				bool skipAny = false;
 				foreach (UriInfo innerUriInfo in source.EnumerateUriInfos())
 				{
-					if (innerUriInfo.IsDirectory) CopyMove(innerUriInfo, new UriInfo(target, SetAsDirectory(innerUriInfo.Name, target.SchemeType)), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
-					else CopyMove(innerUriInfo, new UriInfo(target, innerUriInfo.Name), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
+					if (innerUriInfo.IsDirectory) CopyMove(innerUriInfo, Combine(target, SetAsDirectory(Uri.EscapeDataString(innerUriInfo.Name), target.SchemeType)), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
+					else CopyMove(innerUriInfo, Combine(target, Uri.EscapeDataString(innerUriInfo.Name)), ref dirOption, ref fileOption, ref buffer, ref processEventArgs, toMove);
 					if (processEventArgs.SkipCancel == ProcessAction.Cancel) break;
 					skipAny |= processEventArgs.SkipCancel == ProcessAction.Skip;
 				}
@@ -2854,6 +2870,7 @@ namespace SharedLibrary.IO
 
 				Exception lte = null;
 				List<UriInfo> targetUriInfos = new List<UriInfo>();
+				List<UriInfo> httpUriInfos = new List<UriInfo>();
 				List<UriInfo> currentUriInfos;
 				IEnumerator<FileSystemInfo> enumerator = null;
 				UriInfo current = null;
@@ -2890,6 +2907,8 @@ namespace SharedLibrary.IO
 										{
 											UriInfo uriInfoSubSub = new UriInfo(uriSubSub);
 											if (uriInfoSubSub.IsDirectory && _enumerateUriInfosHttpCache == null) _enumerateUriInfosHttpCache = new List<UriInfo>();
+											if (uriInfoSubSub.IsDirectory) _enumerateUriInfosHttpCache.Add(uriInfoSubSub);
+											httpUriInfos.Add(uriInfoSubSub);
 										}
 										break;
 									}
@@ -2992,6 +3011,10 @@ namespace SharedLibrary.IO
 					}
 				Continue:
 					current = null;
+				}
+				foreach (UriInfo httpUriInfo in httpUriInfos)
+				{
+					if (pattern == null || pattern.IsMatch(patternOnFullName ? httpUriInfo.FullName : httpUriInfo.Name)) yield return httpUriInfo;
 				}
 				if (_enumerateUriInfosHttpCache == null)
 				{
