@@ -208,7 +208,7 @@ namespace SharedLibrary.Tool
         /// <summary>
         /// Output has the same "arch-set/set" form that Parse accepts.
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             return string.Format("{0}-{1}", _architecture, string.Join(@"/", _instructionSets));
         }
