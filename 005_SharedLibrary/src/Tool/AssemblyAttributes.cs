@@ -464,10 +464,10 @@ namespace SharedLibrary.Tool
         /// <exception cref="Exception">If attribute is not found</exception>
         public static string Version(object @object)
         {
-            Attribute attribute = Attribute.GetCustomAttribute(GetAssembly(@object), typeof(AssemblyVersionAttribute));
+            var version = GetAssembly(@object).GetName().Version;
 
-            if (attribute != null)
-                return ((AssemblyVersionAttribute)attribute).Version;
+            if (version != null)
+                return version.ToString();
 
             throw new Exception("Attribute not found");
         }
