@@ -40,10 +40,9 @@ namespace SharedLibrary.Tool
                 eventHandler == innerLoopDetectEventArgs.EventHandler) { return true; }
             // End of the chain without a match.
             if (innerLoopDetectEventArgs.InnerLoopDetectEventArgs == null) { return false; }
-            // Moves one link inward, now comparing that link with the one it wraps. A match is
-            // found only between a link and the link directly inside it. Recursion depth equals
-            // chain length.
-            return IsLooping(innerLoopDetectEventArgs.InnerLoopDetectEventArgs, innerLoopDetectEventArgs.Sender, innerLoopDetectEventArgs.EventHandler);
+            // Moves one link inward, still comparing the same sender and handler with each link
+            // further in. Recursion depth equals chain length.
+            return IsLooping(innerLoopDetectEventArgs.InnerLoopDetectEventArgs, sender, eventHandler);
         }
 
     }
