@@ -701,10 +701,9 @@ namespace SharedLibrary.Tool
             //セパレータつきの場合はそのまま
             if (0 < dependability)
             {
-                // Parses with the captured separator and the current culture. A match ending in
-                // its separator, such as "1.", leaves an empty last part and throws
-                // FormatException.
-                return Parse(numberMatch.Value, numberMatch.Groups[2].Value[0]);
+                // Parses with the captured separator and the current culture. Trailing
+                // separators, such as in "1.", are dropped first.
+                return Parse(numberMatch.Value.TrimEnd(numberMatch.Groups[2].Value[0]), numberMatch.Groups[2].Value[0]);
             }
 
             //長さに意味が有る場合
@@ -753,7 +752,7 @@ namespace SharedLibrary.Tool
             // null maps to null.
             if (value == null) { return null; }
 
-            return new Version((UInt32)value.Major, (UInt32)value.Minor, (UInt32)value.Build, (UInt32)value.Revision);
+            return new Version((UInt32)value.Major, (UInt32)value.Minor, (UInt32)Math.Max(value.Build, 0), (UInt32)Math.Max(value.Revision, 0));
         }
     }
 }
