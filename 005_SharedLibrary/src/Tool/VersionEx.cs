@@ -1009,7 +1009,7 @@ namespace SharedLibrary.Tool
 
             // Parses with the separator the regex captured, read in the current culture.
             if (max_matchRank > 0)
-                return Parse(max_match.Value, max_match.Groups[2].Value[0]);
+                return Parse(max_match.Value.TrimEnd(max_match.Groups[2].Value[0]), max_match.Groups[2].Value[0]);
             
             // A bare run of six or more digits is split into 2 to 4 equal fields, trying the
             // narrowest width first. Six digits give three fields of 2 ("010203" gives 1.2.3), and
