@@ -1326,6 +1326,10 @@ namespace SharedLibrary.Tool.XmlToolFormat
                             endTagFind = true;
                             break;
                         }
+                        if (c == ']')
+                        {
+                            pos -= 2;
+                        }
                     }
                 }
                 if (isFirstChar)
@@ -1422,6 +1426,10 @@ namespace SharedLibrary.Tool.XmlToolFormat
                         {
                             parentNode.Add(new XComment(text.Substring(startPos, pos - startPos - 3)));
                             return false;
+                        }
+                        if (c == '-')
+                        {
+                            pos -= 2;
                         }
                         if (xml10 != null)
                         {
