@@ -425,26 +425,9 @@ namespace SharedLibrary.XmlDataType
                     long translatedTicks = dateTime.Ticks;
                     dateTime = new DateTime(year, 1, 1, 0, 0, 0);
                     dateTime = new DateTime(translatedTicks + dateTime.Ticks + remain);
-                    // For negative ticks, the weekday of the rebuilt positive date goes through a
-                    // fixed reflection, w to 1 − w modulo 7: Monday and Sunday swap, and Thursday
-                    // maps to itself.
-                    switch (dateTime.DayOfWeek) {
-                        case DayOfWeek.Monday:
-                            return DayOfWeek.Sunday;
-                        case DayOfWeek.Tuesday:
-                            return DayOfWeek.Saturday;
-                        case DayOfWeek.Wednesday:
-                            return DayOfWeek.Friday;
-                        case DayOfWeek.Thursday:
-                            return DayOfWeek.Thursday;
-                        case DayOfWeek.Friday:
-                            return DayOfWeek.Wednesday;
-                        case DayOfWeek.Saturday:
-                            return DayOfWeek.Tuesday;
-                        case DayOfWeek.Sunday:
-                            return DayOfWeek.Monday;
-                    }
-                    throw new ApplicationException();
+                    // For negative ticks, whole days are counted back from tick 0, which is a
+                    // Monday, so the weekday moves forward with time.
+                    return (DayOfWeek)(int)((remain / 864000000000L % 7 + 8) % 7);
                 } else {
                     DateTime dateTime = new DateTime(remain);
                     return dateTime.DayOfWeek;
@@ -485,7 +468,7 @@ namespace SharedLibrary.XmlDataType
                         up = up - (BigDecimal.Truncate(up / 3029467392000000000L) * 3029467392000000000L);
                     }
                     int year = new DateTime((long)up).Year;
-                    if (up != new DateTime(year, 1, 1, 0, 0, 0).Ticks)
+                    if (up != new DateTime(year, 1, 1, 0, 0, 0).Ticks && (local != this._localTicks || BigDecimal.Truncate(this._localTicks) != this._localTicks))
                     {
                         local = local - 864000000000L;
                     }
@@ -672,7 +655,7 @@ namespace SharedLibrary.XmlDataType
             }
             // This constructor takes only whole milliseconds, so the sub-millisecond ticks are
             // added back to the new copy below.
-            BigDateTimeOffset newDateTimeOffset = new BigDateTimeOffset(newYear, (int)month, this.Day, this.Hour, this.Minute, this.Second, this.Millisecond, this.Offset)
+            BigDateTimeOffset newDateTimeOffset = new BigDateTimeOffset(newYear, (int)month, Math.Min(this.Day, DaysInMonthOfYear(newYear, (int)month)), this.Hour, this.Minute, this.Second, this.Millisecond, this.Offset)
             {
                 XsType = this.XsType,
                 XsTypeWithOffset = this.XsTypeWithOffset
@@ -688,6 +671,13 @@ namespace SharedLibrary.XmlDataType
             return newDateTimeOffset;
         }
 
+        private static int DaysInMonthOfYear(BigInteger year, int month)
+        {
+            // Negative years and years beyond 9600 use the same calendar year as the constructors.
+            BigInteger y = (BigInteger.Abs(year) - 1) % 9600 + 1;
+            return global::System.DateTime.DaysInMonth((int)y, month);
+        }
+
         public BigDateTimeOffset AddYears(BigInteger years)
         {
             BigInteger year = this.Year;
@@ -701,7 +691,7 @@ namespace SharedLibrary.XmlDataType
             {
                 newYear = newYear + 1;
             }
-            BigDateTimeOffset newBigDateTimeOffset = new BigDateTimeOffset(newYear, this.Month, this.Day, this.Hour, this.Minute, this.Second, this.Millisecond, this.Offset)
+            BigDateTimeOffset newBigDateTimeOffset = new BigDateTimeOffset(newYear, this.Month, Math.Min(this.Day, DaysInMonthOfYear(newYear, this.Month)), this.Hour, this.Minute, this.Second, this.Millisecond, this.Offset)
             {
                 XsType = this.XsType,
                 XsTypeWithOffset = this.XsTypeWithOffset
@@ -772,6 +762,7 @@ namespace SharedLibrary.XmlDataType
             }
 
             // Parse as XsType
+            try {
             if (match.Groups[2].Success) {
                 if (!datePresent) {
                     // No zone in the text, so the local zone's offset for 0001-01-03 is used. That
@@ -902,14 +893,14 @@ namespace SharedLibrary.XmlDataType
                     };
 
             }
+            } catch (ArgumentOutOfRangeException) {
+                bigDateTimeOffset = default(BigDateTimeOffset);
+                return false;
+            }
             return true;
         }
 
-        /// <summary>
-        /// Declared with new, so calls made through object, such as string concatenation or
-        /// String.Format, reach the inherited ToString instead.
-        /// </summary>
-        public new string ToString() {
+        public override string ToString() {
             if (XsType == XsTypeOption.Datetime) {
                 if (!XsTypeWithOffset) {
                     return this.ToStringDateTime();
@@ -1206,14 +1197,17 @@ namespace SharedLibrary.XmlDataType
         
         public override int GetHashCode()
         {
-            return ((((this._localTicks.GetHashCode() * 0x18d) ^ this._offset.GetHashCode()) * 0x18d) ^ this.XsType.GetHashCode()) * 0x18d ^ this.XsTypeWithOffset.GetHashCode();
+            return this.UtcTicks.GetHashCode();
         }
         public BigDateTimeOffset ToLocalTime()
         {
             // The ticks are reduced by whole 9600-year cycles so the platform can find the local
-            // offset for an equivalent date inside DateTime's range. The shift itself is applied
-            // to the full value.
-            DateTimeOffset dateTimeOffset = new DateTimeOffset((long)((BigInteger)this._localTicks % 3029467392000000000L), this.Offset).ToLocalTime();
+            // offset for an equivalent date inside DateTime's range. Negative ticks and the first
+            // day, whose UTC time may fall before year 1, are moved up by one cycle. The shift
+            // itself is applied to the full value.
+            long cycleTicks = (long)((BigInteger)this._localTicks % 3029467392000000000L);
+            if (cycleTicks < 864000000000L) { cycleTicks += 3029467392000000000L; }
+            DateTimeOffset dateTimeOffset = new DateTimeOffset(cycleTicks, this.Offset).ToLocalTime();
             return new BigDateTimeOffset(this._localTicks - this._offset + dateTimeOffset.Offset.Ticks, dateTimeOffset.Offset);
         }
         public BigDateTimeOffset ToOffset(TimeSpan offset)
