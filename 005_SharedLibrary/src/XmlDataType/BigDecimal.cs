@@ -2261,7 +2261,9 @@ namespace SharedLibrary.XmlDataType
         {
             unchecked
             {
-                return (_mantis.GetHashCode() * 397) ^ _scale.GetHashCode();
+                var value = this;
+                value.Optimize();
+                return (value._mantis.GetHashCode() * 397) ^ value._scale.GetHashCode();
             }
         }
 
