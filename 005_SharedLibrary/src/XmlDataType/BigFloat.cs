@@ -1492,6 +1492,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>64bit符号付き整数型の値</returns>
         public static explicit operator long(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (long)value._value;
         }
 
@@ -1502,6 +1504,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>64bit符号無し整数型の値</returns>
         public static explicit operator ulong(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (ulong)value._value;
         }
 
@@ -1512,6 +1516,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>32bit符号付き整数型の値</returns>
         public static explicit operator int(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (int)value._value;
         }
 
@@ -1522,6 +1528,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>32bit符号無し整数型の値</returns>
         public static explicit operator uint(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (uint)value._value;
         }
 
@@ -1532,6 +1540,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>16bit符号付き整数型の値</returns>
         public static explicit operator short(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (short)value._value;
         }
 
@@ -1542,6 +1552,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>16bit符号無し整数型の値</returns>
         public static explicit operator ushort(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (ushort)value._value;
         }
 
@@ -1552,6 +1564,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>8bit符号付き整数型の値</returns>
         public static explicit operator sbyte(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (sbyte)value._value;
         }
 
@@ -1562,6 +1576,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>8bit符号無し整数型の値</returns>
         public static explicit operator byte(BigFloat value)
         {
+            if (value._stat != StatOption.Normal)
+                throw new InvalidCastException();
             return (byte)value._value;
         }
 
