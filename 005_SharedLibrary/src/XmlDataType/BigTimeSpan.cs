@@ -305,11 +305,7 @@ namespace SharedLibrary.XmlDataType
                 bigTimeSpan = new BigTimeSpan(ticks);
             return true;
         }
-        /// <summary>
-        /// This uses 'new', which hides object.ToString instead of overriding it, so it is only
-        /// called when the static type is BigTimeSpan.
-        /// </summary>
-        public new string ToString()
+        public override string ToString()
         {
             return ToStringYearMonthDayTime();
         }
@@ -345,6 +341,8 @@ namespace SharedLibrary.XmlDataType
                 stringBuilder.Append(value);
                 stringBuilder.Append('M');
             }
+            if (stringBuilder[stringBuilder.Length - 1] == 'P')
+                stringBuilder.Append("0M");
 
             return stringBuilder.ToString();
         }
