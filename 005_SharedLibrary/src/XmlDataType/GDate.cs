@@ -284,27 +284,9 @@ namespace SharedLibrary.XmlDataType
                     long ticks = dateTime.Ticks;
                     dateTime = new DateTime(year1, 1, 1, 0, 0, 0);
                     dateTime = new DateTime(ticks + dateTime.Ticks + num);
-                    // The mirrored encoding runs days backwards, so the weekday found is reflected
-                    // around Thursday.
-                    switch (dateTime.DayOfWeek)
-                    {
-                        case DayOfWeek.Monday:
-                            return DayOfWeek.Sunday;
-                        case DayOfWeek.Tuesday:
-                            return DayOfWeek.Saturday;
-                        case DayOfWeek.Wednesday:
-                            return DayOfWeek.Friday;
-                        case DayOfWeek.Thursday:
-                            return DayOfWeek.Thursday;
-                        case DayOfWeek.Friday:
-                            return DayOfWeek.Wednesday;
-                        case DayOfWeek.Saturday:
-                            return DayOfWeek.Tuesday;
-                        case DayOfWeek.Sunday:
-                            return DayOfWeek.Monday;
-                        default:
-                            throw new ApplicationException();
-                    }
+                    // The encoding runs days forward, and the cycle is whole weeks, so shifting by
+                    // one cycle gives a positive tick count with the same weekday.
+                    return new DateTime(num + 3029467392000000000L).DayOfWeek;
                 }
                 else
                 {
@@ -464,8 +446,7 @@ namespace SharedLibrary.XmlDataType
 		
         public GDate AddMonths(BigInteger months)
         {
-            // The day is kept as is, so a day the target month lacks, such as 31 in April, makes
-            // DateTime throw.
+            // A day the target month lacks, such as 31 in April, becomes its last day.
             BigInteger year = this.Year;
             BigInteger month = this.Month + months;
             BigInteger bigInteger = year;
@@ -488,20 +469,20 @@ namespace SharedLibrary.XmlDataType
                 if (year < 0 && bigInteger >= 0)
                     ++bigInteger;
             }
-            return new GDate(this.Offset, (BigInteger)bigInteger, (int)month, this.Day) { XsTypeWithOffset = this.XsTypeWithOffset };
+            return new GDate(this.Offset, (BigInteger)bigInteger, (int)month, Math.Min(this.Day, GDateTime.DaysInMonth(bigInteger, (int)month))) { XsTypeWithOffset = this.XsTypeWithOffset };
         }
         
         public GDate AddYears(BigInteger years)
         {
             // There is no year 0, so going back one year from 1 gives -1. February 29 moved to a
-            // year without it makes DateTime throw.
+            // year without it becomes February 28.
             BigInteger year1 = this.Year;
             BigInteger year2 = year1 + (BigInteger)years;
             if (year1 > 0 && year2 <= 0)
                 --year2;
             else if (year1 < 0 && year2 >= 0)
                 ++year2;
-            return new GDate(this.Offset, year2, this.Month, this.Day) { XsTypeWithOffset = this.XsTypeWithOffset };
+            return new GDate(this.Offset, year2, this.Month, Math.Min(this.Day, GDateTime.DaysInMonth(year2, this.Month))) { XsTypeWithOffset = this.XsTypeWithOffset };
         }
 		
         public static GDate Parse(string input)
@@ -567,7 +548,14 @@ namespace SharedLibrary.XmlDataType
                     // used and the value is marked as having no offset.
                     if (!flag1)
                         offset = DateTimeOffset.Parse("0001-01-03").Offset;
-                    bigDateTimeOffset = new GDate(offset, BigInteger.Parse(match.Groups[17].Value), int.Parse(match.Groups[19].Value), int.Parse(match.Groups[20].Value)) { XsTypeWithOffset = flag1 };
+                    try
+                    {
+                        bigDateTimeOffset = new GDate(offset, BigInteger.Parse(match.Groups[17].Value), int.Parse(match.Groups[19].Value), int.Parse(match.Groups[20].Value)) { XsTypeWithOffset = flag1 };
+                    }
+                    catch (ArgumentOutOfRangeException)
+                    {
+                        return false;
+                    }
 		    return true;
 		}
                 else
@@ -575,7 +563,7 @@ namespace SharedLibrary.XmlDataType
             }
         }
 		
-        public string ToString()
+        public override string ToString()
         {
             // The offset is written only when the value was built or parsed with one.
             if (this.XsTypeWithOffset)
@@ -889,14 +877,14 @@ namespace SharedLibrary.XmlDataType
 
         public override int GetHashCode()
         {
-            return (this._localTicks.GetHashCode() * 397 ^ this._offset.GetHashCode()) * 397 ^ this.XsTypeWithOffset.GetHashCode();
+            return (this._localTicks - (BigInteger)this._offset).GetHashCode();
         }
 		
         public GDateTime ToLocalTime()
         {
 	        // The machine's offset is looked up at a date folded into one 9600-year cycle. The
 	        // result is the same instant shown at that offset.
-	        DateTimeOffset dateTimeOffset = new DateTimeOffset((long)(this._localTicks % (BigInteger) 3029467392000000000), this.Offset).ToLocalTime();
+	        DateTimeOffset dateTimeOffset = new DateTimeOffset((long)((this._localTicks % (BigInteger) 3029467392000000000 + (BigInteger) 3029467392000000000) % (BigInteger) 3029467392000000000), this.Offset).ToLocalTime();
 	        return new GDateTime((BigDecimal)(this._localTicks - (BigInteger)this._offset + (BigInteger)dateTimeOffset.Offset.Ticks), dateTimeOffset.Offset);
         }
 		
