@@ -31,8 +31,8 @@ namespace SharedLibrary.XmlDataType
 
         /// <summary>
         /// Decides whether ToString writes the offset. Parsing text without an offset sets it
-        /// false, while the constructors set it true. It counts in EqualsExact and GetHashCode but
-        /// not in == or CompareTo.
+        /// false, while the constructors set it true. It counts in EqualsExact but not in ==,
+        /// CompareTo or GetHashCode.
         /// </summary>
         public bool XsTypeWithOffset;
 
@@ -596,30 +596,9 @@ namespace SharedLibrary.XmlDataType
                     long yearTicks = tempDateTime.Ticks;
                     tempDateTime = new DateTime(yearBase, 1, 1, 0, 0, 0);
                     tempDateTime = new DateTime(yearTicks + tempDateTime.Ticks + tempTicks);
-                    // For negative ticks, the weekday of the same date in positive year yearBase
-                    // is mapped as (1 - weekday) mod 7. Tuesday (2) gives -1 mod 7 = 6, Saturday,
-                    // and Thursday maps to itself.
-                    switch (tempDateTime.DayOfWeek)
-                    {
-                        case DayOfWeek.Monday:
-                            return DayOfWeek.Sunday;
-                        case DayOfWeek.Tuesday:
-                            return DayOfWeek.Saturday;
-                        case DayOfWeek.Wednesday:
-                            return DayOfWeek.Friday;
-                        case DayOfWeek.Thursday:
-                            return DayOfWeek.Thursday;
-                        case DayOfWeek.Friday:
-                            return DayOfWeek.Wednesday;
-                        case DayOfWeek.Saturday:
-                            return DayOfWeek.Tuesday;
-                        case DayOfWeek.Sunday:
-                            return DayOfWeek.Monday;
-                        // DateTime.DayOfWeek yields only the seven named values, so this branch is
-                        // not reached.
-                        default:
-                            throw new ApplicationException();
-                    }
+                    // Negative ticks run forward like positive ones, and the cycle is whole weeks,
+                    // so shifting by one cycle gives a positive tick count with the same weekday.
+                    return new DateTime(tempTicks + 3029467392000000000L).DayOfWeek;
                 }
                 else
                 {
@@ -917,6 +896,13 @@ namespace SharedLibrary.XmlDataType
             #endregion
         }
 
+        internal static int DaysInMonth(BigInteger year, int month)
+        {
+            // Leap years repeat every 400 years, and a negative year uses the calendar of the
+            // positive year of the same number.
+            return global::System.DateTime.DaysInMonth((int)(BigInteger.Abs(year - year.Sign) % 400) + 1, month);
+        }
+
         /// <summary>
         /// Rebuilds the value from Year, Month, Day and the time fields, down to whole
         /// milliseconds, then adds back the sub-millisecond part.
@@ -954,7 +940,7 @@ namespace SharedLibrary.XmlDataType
                     ++resultYear;
                 }
             }
-            GDateTime resultDateTime = new GDateTime(Offset, resultYear, (int)newMonth, Day, Hour, Minute, Second, Millisecond)
+            GDateTime resultDateTime = new GDateTime(Offset, resultYear, (int)newMonth, Math.Min(Day, DaysInMonth(resultYear, (int)newMonth)), Hour, Minute, Second, Millisecond)
             {
                 XsTypeWithOffset = XsTypeWithOffset,
             };
@@ -988,7 +974,7 @@ namespace SharedLibrary.XmlDataType
             {
                 ++newYear;
             }
-            GDateTime resultDateTime = new GDateTime(Offset, newYear, Month, Day, Hour, Minute, Second, Millisecond)
+            GDateTime resultDateTime = new GDateTime(Offset, newYear, Month, Math.Min(Day, DaysInMonth(newYear, Month)), Hour, Minute, Second, Millisecond)
             {
                 XsTypeWithOffset = XsTypeWithOffset,
             };
@@ -1109,10 +1095,18 @@ namespace SharedLibrary.XmlDataType
                 int milliseconds = (int)BigDecimal.Truncate(decSeconds);
                 decSeconds = (decSeconds - milliseconds) * 10000;
 
-                bigDateTimeOffset = new GDateTime(offset, BigInteger.Parse(match.Groups[3].Value), int.Parse(match.Groups[5].Value), int.Parse(match.Groups[6].Value), int.Parse(match.Groups[7].Value), int.Parse(match.Groups[8].Value), seconds, milliseconds, decSeconds)
+                try
                 {
-                    XsTypeWithOffset = hasOffset,
-                };
+                    bigDateTimeOffset = new GDateTime(offset, BigInteger.Parse(match.Groups[3].Value), int.Parse(match.Groups[5].Value), int.Parse(match.Groups[6].Value), int.Parse(match.Groups[7].Value), int.Parse(match.Groups[8].Value), seconds, milliseconds, decSeconds)
+                    {
+                        XsTypeWithOffset = hasOffset,
+                    };
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    bigDateTimeOffset = default(GDateTime);
+                    return false;
+                }
                 return true;
             }
 
@@ -1122,11 +1116,7 @@ namespace SharedLibrary.XmlDataType
             #endregion
         }
 
-        /// <summary>
-        /// Declared with new, not override, so calls through object, string.Format or concatenation
-        /// still reach the inherited ToString.
-        /// </summary>
-        public new string ToString()
+        public override string ToString()
         {
             #region コードには影響を及ぼさないドキュメントコメントを表示します
 
@@ -1716,7 +1706,7 @@ namespace SharedLibrary.XmlDataType
         {
             #region コードには影響を及ぼさないドキュメントコメントを表示します
 
-            return (((_localTicks.GetHashCode() * 397) ^ _offset.GetHashCode()) * 397) ^ XsTypeWithOffset.GetHashCode();
+            return (_localTicks - _offset).GetHashCode();
 
             #endregion
         }
@@ -1727,7 +1717,7 @@ namespace SharedLibrary.XmlDataType
 
             // Looks up the local offset for the wall clock reduced modulo 9600 years, then keeps
             // the instant and moves the wall clock to that offset.
-            DateTimeOffset tempDateTimeOffset = new DateTimeOffset((long)((BigInteger)_localTicks % 3029467392000000000L), Offset);
+            DateTimeOffset tempDateTimeOffset = new DateTimeOffset((long)(((BigInteger)_localTicks % 3029467392000000000L + 3029467392000000000L) % 3029467392000000000L), Offset);
             tempDateTimeOffset = tempDateTimeOffset.ToLocalTime();
             return new GDateTime(_localTicks - _offset + tempDateTimeOffset.Offset.Ticks, tempDateTimeOffset.Offset);
 
