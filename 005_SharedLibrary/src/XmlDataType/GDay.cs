@@ -11,7 +11,7 @@ namespace SharedLibrary.XmlDataType
     /// <summary>
     /// Day-of-month value with an optional zone offset. Every constructor leaves _localTicks on a
     /// local midnight boundary. Ordering and == work on UTC ticks (local minus offset), while
-    /// ToString, EqualsExact and GetHashCode also read XsTypeWithOffset. default(GDay) is midnight
+    /// ToString and EqualsExact also read XsTypeWithOffset. default(GDay) is midnight
     /// of 0001-01-01 with offset zero and the flag false.
     /// </summary>
     [Serializable]
@@ -288,28 +288,9 @@ namespace SharedLibrary.XmlDataType
                     long diff = dt.Ticks;
                     dt = new DateTime(AbsoluteYear, 1, 1, 0, 0, 0);
                     dt = new DateTime(diff + dt.Ticks + small);
-                    // The date is built by reflection, as in Day, so the weekday order runs
-                    // backwards: each weekday maps to its mirror and Thursday stays put.
-                    switch (dt.DayOfWeek)
-                    {
-                        case System.DayOfWeek.Monday:
-                            return System.DayOfWeek.Sunday;
-                        case System.DayOfWeek.Tuesday:
-                            return System.DayOfWeek.Saturday;
-                        case System.DayOfWeek.Wednesday:
-                            return System.DayOfWeek.Friday;
-                        case System.DayOfWeek.Thursday:
-                            return System.DayOfWeek.Thursday;
-                        case System.DayOfWeek.Friday:
-                            return System.DayOfWeek.Wednesday;
-                        case System.DayOfWeek.Saturday:
-                            return System.DayOfWeek.Tuesday;
-                        case System.DayOfWeek.Sunday:
-                            return System.DayOfWeek.Monday;
-                        default:
-                            // Unrecognized DayOfWeek value.
-                            throw new ApplicationException();
-                    }
+                    // Negative ticks run forward like positive ones, and the cycle is whole weeks,
+                    // so shifting by one cycle gives a positive tick count with the same weekday.
+                    return new DateTime(small + 3029467392000000000L).DayOfWeek;
                 }
                 dt = new DateTime(small);
                 return dt.DayOfWeek;
@@ -496,7 +477,7 @@ namespace SharedLibrary.XmlDataType
                     newYear++;
                 }
             }
-            var dt = new GDateTime(Offset, newYear, (int) calendarMonth, Day, Hour, Minute, Second, Millisecond)
+            var dt = new GDateTime(Offset, newYear, (int) calendarMonth, Math.Min(Day, GDateTime.DaysInMonth(newYear, (int) calendarMonth)), Hour, Minute, Second, Millisecond)
                 {XsTypeWithOffset = XsTypeWithOffset};
             // The component constructor takes nothing below a millisecond, so the remainder below
             // one millisecond is carried over and added back. A negative remainder is moved into
@@ -620,11 +601,7 @@ namespace SharedLibrary.XmlDataType
 
         #region ToStrings
 
-        /// <summary>
-        /// Declared with new, not override, so calls through object or an interface run the
-        /// inherited ToString instead.
-        /// </summary>
-        public new string ToString()
+        public override string ToString()
         {
             // Day 5 at +02:00 gives "---05+02:00"; without the flag it gives "---05".
             if (XsTypeWithOffset)
@@ -943,7 +920,7 @@ namespace SharedLibrary.XmlDataType
 
         public override int GetHashCode()
         {
-            return ((_localTicks.GetHashCode()*397) ^ _offset.GetHashCode())*397 ^ XsTypeWithOffset.GetHashCode();
+            return (_localTicks - _offset).GetHashCode();
         }
 
         #endregion
@@ -954,7 +931,10 @@ namespace SharedLibrary.XmlDataType
         {
             // The ticks are reduced modulo 9600 years only to ask the local zone for its offset.
             // The result is built from the full UTC ticks plus that offset.
-            var localTime = new DateTimeOffset((long) (_localTicks%3029467392000000000L), Offset).ToLocalTime();
+            BigInteger reducedUtcTicks = (_localTicks - _offset)%3029467392000000000L;
+            if (reducedUtcTicks < TimeSpan.TicksPerDay)
+                reducedUtcTicks += 3029467392000000000L;
+            var localTime = new DateTimeOffset((long) reducedUtcTicks, TimeSpan.Zero).ToLocalTime();
             return new GDateTime(_localTicks - _offset + localTime.Offset.Ticks, localTime.Offset);
         }
 
