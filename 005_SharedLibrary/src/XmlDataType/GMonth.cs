@@ -237,9 +237,8 @@ namespace SharedLibrary.XmlDataType {
 					utcTicks = (long)ticks;
 				}
 				DateTime dateTime;
-				// The mirrored date runs backward through the week, so the switch maps its weekday
-				// to the reflected one. Thursday maps to itself. The default case cannot be
-				// reached because all seven values are listed.
+				// Negative ticks run forward like positive ones, and the cycle is whole weeks, so
+				// shifting by one cycle gives a positive tick count with the same weekday.
 				if(sign < 0) {
 					dateTime = new DateTime(-utcTicks);
 					int year = dateTime.Year;
@@ -247,24 +246,7 @@ namespace SharedLibrary.XmlDataType {
 					long tTicks = dateTime.Ticks;
 					dateTime = new DateTime(year, 1, 1, 0, 0, 0);
 					dateTime = new DateTime(tTicks + dateTime.Ticks + utcTicks);
-					switch (dateTime.DayOfWeek) {
-						case DayOfWeek.Monday:
-							return DayOfWeek.Sunday;
-						case DayOfWeek.Tuesday:
-							return DayOfWeek.Saturday;
-						case DayOfWeek.Wednesday:
-							return DayOfWeek.Friday;
-						case DayOfWeek.Thursday:
-							return DayOfWeek.Thursday;
-						case DayOfWeek.Friday:
-							return DayOfWeek.Wednesday;
-						case DayOfWeek.Saturday:
-							return DayOfWeek.Tuesday;
-						case DayOfWeek.Sunday:
-							return DayOfWeek.Monday;
-						default:
-							throw new ApplicationException();
-					}
+					return new DateTime(utcTicks + DateTimeMaxValueTicks).DayOfWeek;
 				}
 				dateTime = new DateTime(utcTicks);
 				return dateTime.DayOfWeek;
@@ -396,14 +378,14 @@ namespace SharedLibrary.XmlDataType {
 			// year 1 minus one month gives dMonths 0 and newYear 0, which becomes December of year
 			// -1.
 			if(dMonths <= 0) {
-				newYear -= dMonths / 12 + 1;
+				newYear -= -dMonths / 12 + 1;
 				dMonths = dMonths % 12 + 12;
 				if(year > 0 && newYear <= 0) {
 					newYear--;
 				}
 			}else if(dMonths > 12) {
-				newYear += (int)(dMonths / 12);
-				dMonths %= 12;
+				newYear += (int)((dMonths - 1) / 12);
+				dMonths = (dMonths - 1) % 12 + 1;
 				if(year < 0 && newYear >= 0) {
 					newYear++;
 				}
@@ -501,7 +483,7 @@ namespace SharedLibrary.XmlDataType {
 			return false;
 		}
 
-		public string ToString() {
+		public override string ToString() {
 			if(XsTypeWithOffset) {
 				return ToStringGMonthOffset();
 			}
@@ -797,15 +779,19 @@ namespace SharedLibrary.XmlDataType {
 
 		public override int GetHashCode() {
 			unchecked {
-				return ((_localTicks.GetHashCode() * 397) ^ _offset.GetHashCode()) * 397 ^ XsTypeWithOffset.GetHashCode();
+				return (_localTicks - _offset).GetHashCode();
 			}
 		}
 
 		public GDateTime ToLocalTime() {
-			// The modulo brings large values into DateTimeOffset range, and the system zone then
+			// The modulo brings the UTC instant into DateTime range, and the system zone then
 			// supplies the offset for that instant.
-			var converted = new DateTimeOffset((long)(_localTicks % DateTimeMaxValueTicks), Offset).ToLocalTime();
-			return new GDateTime(_localTicks - _offset + converted.Offset.Ticks, converted.Offset);
+			var utcTicks = (_localTicks - _offset) % DateTimeMaxValueTicks;
+			if(utcTicks < 0) {
+				utcTicks += DateTimeMaxValueTicks;
+			}
+			var converted = TimeZoneInfo.Local.GetUtcOffset(new DateTime((long)utcTicks, DateTimeKind.Utc));
+			return new GDateTime(_localTicks - _offset + converted.Ticks, converted);
 		}
 
 		public GDateTime ToOffset(TimeSpan offset) {
