@@ -284,29 +284,9 @@ namespace SharedLibrary.XmlDataType
                     var checkMaxDateTimeTicks = checkMaxDateTime.Ticks;
                     checkMaxDateTime = new DateTime(year, 1, 1, 0, 0, 0);
                     checkMaxDateTime = new DateTime(checkMaxDateTimeTicks + checkMaxDateTime.Ticks + timeLeft);
-                    // The date is mirrored, so it runs backward through the week and the weekday
-                    // is reflected around Thursday (Monday becomes Sunday, Tuesday becomes
-                    // Saturday). The default branch cannot be reached with the seven DayOfWeek
-                    // values.
-                    switch (checkMaxDateTime.DayOfWeek)
-                    {
-                        case System.DayOfWeek.Monday:
-                            return System.DayOfWeek.Sunday;
-                        case System.DayOfWeek.Tuesday:
-                            return System.DayOfWeek.Saturday;
-                        case System.DayOfWeek.Wednesday:
-                            return System.DayOfWeek.Friday;
-                        case System.DayOfWeek.Thursday:
-                            return System.DayOfWeek.Thursday;
-                        case System.DayOfWeek.Friday:
-                            return System.DayOfWeek.Wednesday;
-                        case System.DayOfWeek.Saturday:
-                            return System.DayOfWeek.Tuesday;
-                        case System.DayOfWeek.Sunday:
-                            return System.DayOfWeek.Monday;
-                        default:
-                            throw new ApplicationException();
-                    }
+                    // Negative ticks run forward like positive ones, and the cycle is whole weeks,
+                    // so shifting by one cycle gives a positive tick count with the same weekday.
+                    return new DateTime(timeLeft + TicksPer9600Years).DayOfWeek;
                 }
                 else
                 {
@@ -462,7 +442,7 @@ namespace SharedLibrary.XmlDataType
                     localYear++;
                 }
             }
-            var dtHelp = new GDateTime(Offset, localYear, (int)day, Day, Hour, Minute, Second, Millisecond){ XsTypeWithOffset = XsTypeWithOffset };
+            var dtHelp = new GDateTime(Offset, localYear, (int)day, Math.Min(Day, GDateTime.DaysInMonth(localYear, (int)day)), Hour, Minute, Second, Millisecond){ XsTypeWithOffset = XsTypeWithOffset };
             // Restores ticks below one millisecond that the field-wise rebuild above drops. A
             // negative remainder is wrapped by one millisecond (10,000 ticks).
             var ticks = _localTicks % 10000 + _localTicks - BigDecimal.Truncate(_localTicks);
@@ -579,7 +559,7 @@ namespace SharedLibrary.XmlDataType
             return false;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             if (XsTypeWithOffset)
             {
@@ -923,13 +903,18 @@ namespace SharedLibrary.XmlDataType
         #region Time Zone bullshit
         public override int GetHashCode()
         {
-            return ((((_localTicks.GetHashCode() * 397) ^ _offset.GetHashCode())*397) ^ XsTypeWithOffset.GetHashCode());
+            return (_localTicks - _offset).GetHashCode();
         }
         public GDateTime ToLocalTime()
         {
             // Folds by 9600 years so DateTimeOffset can look up the local offset at an equivalent
             // calendar position. The result keeps the full unfolded ticks.
-            var dtOffset = new DateTimeOffset((long)((_localTicks) % TicksPer9600Years), Offset);
+            var utcTicks = (_localTicks - _offset) % TicksPer9600Years;
+            if (utcTicks.Sign < 0)
+            {
+                utcTicks += TicksPer9600Years;
+            }
+            var dtOffset = new DateTimeOffset((long)utcTicks, TimeSpan.Zero);
             dtOffset = dtOffset.ToLocalTime();
             return new GDateTime(_localTicks - _offset + dtOffset.Offset.Ticks, dtOffset.Offset);
         }
