@@ -532,7 +532,7 @@ namespace SharedLibrary.XmlDataType
             var dstYear = years;
             if (month <= 0)
             {
-                dstYear -= month/12 + 1;
+                dstYear -= -month/12 + 1;
                 month = month%12 + 12;
                 // -1 -> 0, -2 -> -1, ...
                 if (years > 0 && dstYear <= 0) --dstYear;
@@ -542,8 +542,8 @@ namespace SharedLibrary.XmlDataType
             {
                 // The explicit BigInteger-to-int conversion throws OverflowException when the
                 // month count exceeds the int range.
-                dstYear += (int) (month/12);
-                month %= 12;
+                dstYear += (int) ((month - 1)/12);
+                month = (month - 1)%12 + 1;
                 // -1 -> 0, -2 -> -1, ...
                 if (years < 0 && dstYear >= 0) ++dstYear;
             }
@@ -692,7 +692,7 @@ namespace SharedLibrary.XmlDataType
         /// Returns a string of the date and time. The time zone offset, if any, is also output. JST is "+09:00"
         /// </summary>
         /// <returns></returns>
-        public string ToString()
+        public override string ToString()
         {
             return XsTypeWithOffset ? ToStringTimeOffset() : ToStringTime();
         }
@@ -1168,7 +1168,7 @@ namespace SharedLibrary.XmlDataType
         public GDateTime ToLocalTime()
         {
             var localTimeOffsetFormat
-                = new DateTimeOffset((long) ((BigInteger) _localTicks%3029467392000000000L), Offset)
+                = new DateTimeOffset((long) ((BigInteger) _localTicks%3029467392000000000L + 864000000000L), Offset)
                     .ToLocalTime();
             // Only the offset of the converted value is used. The time is shifted from its UTC
             // value by that offset and is not wrapped into a day.
