@@ -314,30 +314,9 @@ namespace SharedLibrary.XmlDataType
                     long yearTick = dt.Ticks;
                     dt = new DateTime(year, 1, 1, 0, 0, 0);
                     dt = new DateTime(yearTick + dt.Ticks + t);
-                    // For negative ticks the weekday of the mirrored date is reflected as (1 − d)
-                    // mod 7 with Sunday = 0. Sunday and Monday swap, Tuesday maps to Saturday, and
-                    // Thursday maps to itself.
-                    switch (dt.DayOfWeek)
-                    {
-                        case DayOfWeek.Sunday:
-                            return DayOfWeek.Monday;
-                        case DayOfWeek.Monday:
-                            return DayOfWeek.Sunday;
-                        case DayOfWeek.Tuesday:
-                            return DayOfWeek.Saturday;
-                        case DayOfWeek.Wednesday:
-                            return DayOfWeek.Friday;
-                        case DayOfWeek.Thursday:
-                            return DayOfWeek.Thursday;
-                        case DayOfWeek.Friday:
-                            return DayOfWeek.Wednesday;
-                        case DayOfWeek.Saturday:
-                            return DayOfWeek.Tuesday;
-                        default:
-                            // All seven enum values are handled above, so this case is reached
-                            // only with an out-of-range enum value.
-                            throw new ApplicationException();
-                    }
+                    // Negative ticks run forward like positive ones, and the cycle is whole weeks,
+                    // so shifting by one cycle gives a positive tick count with the same weekday.
+                    return new DateTime(t + 3029467392000000000).DayOfWeek;
                 }
                 else
                 {
@@ -565,14 +544,14 @@ namespace SharedLibrary.XmlDataType
             // year, so January of year 1 minus one month gives December of year −1.
             if (m <= 0)
             {
-                yy -= (m / 12 + 1);
+                yy -= (-m / 12 + 1);
                 m = m % 12 + 12;
                 if (y > 0 && yy <= 0) yy--;
             }
             else if (m > 12)
             {
-                yy += (int)(m / 12);
-                m = m % 12;
+                yy += (int)((m - 1) / 12);
+                m = (m - 1) % 12 + 1;
                 if (y < 0 && yy >= 0) yy++;
             }
             // The result is rebuilt from its fields, so anything below the millisecond is lost at
@@ -693,7 +672,7 @@ namespace SharedLibrary.XmlDataType
         /// 构造成 XML 标准中的 xs:gYear 数据类型的字符串
         /// </summary>
         /// <returns>XML标准表现的字符串</returns>
-        public string ToString()
+        public override string ToString()
         {
             // The offset is written only when the value was built or parsed with one.
             // default(GYear) has the flag false.
@@ -1190,8 +1169,8 @@ namespace SharedLibrary.XmlDataType
         /// <returns>哈希值</returns>
         public override int GetHashCode()
         {
-            // The hash combines all three fields with the multiplier 397.
-            return (_localTicks.GetHashCode() * 397 ^ _offset.GetHashCode()) * 397 ^ XsTypeWithOffset.GetHashCode();
+            // The hash is taken from the UTC instant, matching Equals.
+            return (_localTicks - _offset).GetHashCode();
         }
 
         #endregion
@@ -1206,7 +1185,9 @@ namespace SharedLibrary.XmlDataType
         {
             // The ticks are reduced modulo the cycle only to find the local offset at an
             // equivalent date. The instant itself comes from the full-size ticks below.
-            var d = (new DateTimeOffset((long)(_localTicks % 3029467392000000000), Offset)).ToLocalTime();
+            var r = _localTicks % 3029467392000000000;
+            if (r.Sign < 0) r += 3029467392000000000;
+            var d = (new DateTimeOffset((long)r, Offset)).ToLocalTime();
             return new GDateTime(_localTicks - _offset + d.Offset.Ticks, d.Offset);
         }
         /// <summary>
