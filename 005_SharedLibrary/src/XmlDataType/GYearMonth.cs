@@ -319,26 +319,14 @@ namespace SharedLibrary.XmlDataType
 					long yearTs = dateTime.Ticks;
 					dateTime = new DateTime(relativeYear, 1, 1, 0, 0, 0);
 					dateTime = new DateTime((long)(yearTs + dateTime.Ticks + tmp));
-					// The weekday of the mirrored date is reflected as (8 - w) mod 7. Thursday
-					// stays Thursday, Monday becomes Sunday and Sunday becomes Monday.
-					switch (dateTime.DayOfWeek)
+					// Weekdays run on with the day count: tick 0 is a Monday, so day d falls on
+					// (d + 1) mod 7.
+					long days = tmp / TimeSpan.TicksPerDay;
+					if (tmp % TimeSpan.TicksPerDay < 0)
 					{
-						case DayOfWeek.Monday:
-							return DayOfWeek.Sunday;
-						case DayOfWeek.Tuesday:
-							return DayOfWeek.Saturday;
-						case DayOfWeek.Wednesday:
-							return DayOfWeek.Friday;
-						case DayOfWeek.Thursday:
-							return DayOfWeek.Thursday;
-						case DayOfWeek.Friday:
-							return DayOfWeek.Wednesday;
-						case DayOfWeek.Saturday:
-							return DayOfWeek.Tuesday;
-						case DayOfWeek.Sunday:
-							return DayOfWeek.Monday;
+						days--;
 					}
-					throw new ApplicationException();
+					return (DayOfWeek)(int)(((days % 7) + 8) % 7);
 				}
 
 				dateTime = new DateTime((long)tmp);
@@ -713,13 +701,21 @@ namespace SharedLibrary.XmlDataType
 					// flagged as absent. Formatting omits it, while comparisons still use it.
 					offset = DateTimeOffset.Parse("0001-01-03").Offset;
 				}
-				// An offset beyond ±15:00 makes the constructor throw ArgumentOutOfRangeException
-				// out of TryParse instead of returning false.
-				bigDateTimeOffset = new GYearMonth(offset, BigInteger.Parse(match.Groups[28].Value),
-					int.Parse(match.Groups[30].Value))
+				// An offset beyond ±15:00, a month outside 1 to 12 or year 0 makes the constructor
+				// throw ArgumentOutOfRangeException, and TryParse then returns false.
+				try
 				{
-					XsTypeWithOffset = offsetFlag,
-				};
+					bigDateTimeOffset = new GYearMonth(offset, BigInteger.Parse(match.Groups[28].Value),
+						int.Parse(match.Groups[30].Value))
+					{
+						XsTypeWithOffset = offsetFlag,
+					};
+				}
+				catch (ArgumentOutOfRangeException)
+				{
+					bigDateTimeOffset = new GYearMonth();
+					return false;
+				}
 
 				return true;
 			}
@@ -728,7 +724,7 @@ namespace SharedLibrary.XmlDataType
 			return false;
 		}
 
-		public string ToString()
+		public override string ToString()
 		{
 			if (this.XsTypeWithOffset)
 			{
@@ -1103,17 +1099,22 @@ namespace SharedLibrary.XmlDataType
 		#region Methods
 		public override int GetHashCode()
 		{
-			// Mixes all three fields, as EqualsExact does.
-			return ((this._localTicks.GetHashCode() * 397) ^ this._offset.GetHashCode()) * 397 ^ this.XsTypeWithOffset.GetHashCode();
+			// Uses the UTC instant only, as == does.
+			return (this._localTicks - this._offset).GetHashCode();
 		}
 
 		public GDateTime ToLocalTime()
 		{
 			// The remainder is used only to ask the platform for the local offset; the instant is
-			// rebuilt from the full ticks. Negative ticks, or a UTC time outside DateTime's range,
-			// make DateTimeOffset throw.
+			// rebuilt from the full ticks. Negative ticks are moved up by one cycle first. A UTC
+			// time outside DateTime's range makes DateTimeOffset throw.
+			BigInteger remainder = this._localTicks % 3029467392000000000L;
+			if (remainder.Sign < 0)
+			{
+				remainder += 3029467392000000000L;
+			}
 			DateTimeOffset result = new DateTimeOffset(
-				(long)(this._localTicks % 3029467392000000000L),
+				(long)remainder,
 				this.Offset).ToLocalTime();
 			return new GDateTime
 				(
