@@ -52,10 +52,11 @@ namespace FormsLibraryAddons
         protected virtual void Dispose(bool disposing)
         {
             // Désinscription des Events
-            foreach (var dependencyDraw in _dependencies)
-                dependencyDraw.OnDisposed -= DoDependencyDrawDisposed;
+            if (_dependencies != null)
+                foreach (var dependencyDraw in _dependencies)
+                    dependencyDraw.OnDisposed -= DoDependencyDrawDisposed;
 
-            _dependencies.Clear();
+            _dependencies?.Clear();
             _dependencies = null;
 
             if (disposing && !IsDisposed)
