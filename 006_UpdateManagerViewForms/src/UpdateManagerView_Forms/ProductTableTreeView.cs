@@ -337,9 +337,12 @@ namespace UpdateManagerView_Forms
 						maxY = ( int )Math.Max(maxY, nodeRectangle.Y + nodeRectangle.Height);
 					}
 				}
-				// If no added node had a rectangle, the bounds stay at MaxValue/MinValue and the
-				// width and height subtraction overflows; this request is still sent.
-				EmitScrollToRectangleRequest(new System.Drawing.Rectangle(minX, minY, maxX - minX, maxY - minY));
+				// If no added node had a rectangle, the bounds stay at MaxValue/MinValue and no
+				// request is sent.
+				if ( minX <= maxX && minY <= maxY )
+				{
+					EmitScrollToRectangleRequest(new System.Drawing.Rectangle(minX, minY, maxX - minX, maxY - minY));
+				}
 			}
 		}
 
