@@ -160,8 +160,8 @@ namespace UpdateManagerView_Forms.UI
         /// </summary>
         public static void LayoutRectangle(Rectangle rectangleToLayout, IRectangle destinationRectangle, uint xPad, uint yPad, float xAlign, float yAlign, out int x, out int y)
         {
-            var remainingHorizontalSpace = destinationRectangle.Width - rectangleToLayout.Width - (xPad * 2);
-            var remainingVerticalSpace = destinationRectangle.Height - rectangleToLayout.Height - (yPad * 2);
+            var remainingHorizontalSpace = (long)destinationRectangle.Width - rectangleToLayout.Width - ((long)xPad * 2);
+            var remainingVerticalSpace = (long)destinationRectangle.Height - rectangleToLayout.Height - ((long)yPad * 2);
 
             var offsetX = (remainingHorizontalSpace*xAlign);
             var offsetY = (remainingVerticalSpace*yAlign);
@@ -182,7 +182,7 @@ namespace UpdateManagerView_Forms.UI
                     layoutX = destinationRectangle.X + horizontalSpacing;
                     break;
                 case HorizontalTextPosition.Center:
-                    layoutX = destinationRectangle.X + (destinationRectangle.Width - rectangleToLayout.Width) * 0.5;
+                    layoutX = destinationRectangle.X + ((double)destinationRectangle.Width - rectangleToLayout.Width) * 0.5;
                     break;
                 case HorizontalTextPosition.Right:
                     layoutX = destinationRectangle.X - horizontalSpacing + destinationRectangle.Width - rectangleToLayout.Width;
@@ -198,7 +198,7 @@ namespace UpdateManagerView_Forms.UI
                     layoutY = destinationRectangle.Y + verticalSpacing;
                     break;
                 case VerticalTextPosition.Center:
-                    layoutY = destinationRectangle.Y + (destinationRectangle.Height - rectangleToLayout.Height) * 0.5;
+                    layoutY = destinationRectangle.Y + ((double)destinationRectangle.Height - rectangleToLayout.Height) * 0.5;
                     break;
                 case VerticalTextPosition.Bottom:
                     layoutY = destinationRectangle.Y - verticalSpacing + destinationRectangle.Height - rectangleToLayout.Height;
