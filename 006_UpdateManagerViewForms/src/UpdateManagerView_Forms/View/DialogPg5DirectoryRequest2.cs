@@ -65,7 +65,18 @@ namespace UpdateManagerView_Forms.View
       Shown            -= DoShown;
       Closed           -= DoClosed;
       controller.Model.OnApplicationExit -= DoClosed;
-      Dispose(true);
+      if (Modal)
+      {
+        // A modal dialog is left to its caller to dispose once the result has been read.
+        if (DialogResult == DialogResult.None)
+        {
+          DialogResult = DialogResult.Cancel;
+        }
+      }
+      else
+      {
+        Dispose(true);
+      }
     }
 
     private void DoLoad(object sender, EventArgs eventArgs)
