@@ -1601,6 +1601,13 @@ namespace UpdateManagerView_Forms.View
 				this.splitContainerMain.Panel2.Controls.Remove(webBrowserOld);
 				webBrowserFileInformation = newWebBrowser;
 				this.splitContainerMain.Panel2.Controls.Add(webBrowserFileInformation);
+				if (_lCtrlWithText.Remove(webBrowserOld))
+				{
+					webBrowserOld.Disposed -= DoControlTextDisposed;
+					_lCtrlWithText.Add(webBrowserFileInformation);
+					webBrowserFileInformation.Disposed += DoControlTextDisposed;
+				}
+				webBrowserOld.Dispose();
 			}
 			webBrowserFileInformation.DocumentText = sText;
 		}
@@ -2194,11 +2201,13 @@ namespace UpdateManagerView_Forms.View
 			}
 			else
 			{
-				var dialogOpenDirectory = new DialogPg5DirectoryRequest2(controller, args.DirectoryCandidats);
-				args.DialogResult = dialogOpenDirectory.ShowDialog();
-				if (dialogOpenDirectory.DialogResult == DialogResult.OK)
+				using(var dialogOpenDirectory = new DialogPg5DirectoryRequest2(controller, args.DirectoryCandidats))
 				{
-					args.DirectoryResult = dialogOpenDirectory.DirectoryResult;
+					args.DialogResult = dialogOpenDirectory.ShowDialog();
+					if (dialogOpenDirectory.DialogResult == DialogResult.OK)
+					{
+						args.DirectoryResult = dialogOpenDirectory.DirectoryResult;
+					}
 				}
 			}
 		}
