@@ -54,7 +54,7 @@ namespace FileInformation
 
                 // The first letter of the file version text sets the status: '$' Alpha, 'B' Beta,
                 // 'V' or "SP" Release. Strings of 2 characters or fewer are not examined.
-                if (this.FileVersionString.Length > 2)
+                if (this.FileVersionString != null && this.FileVersionString.Length > 2)
                 {
                     switch (Char.ToUpperInvariant(this.FileVersionString[0]))
                     {
