@@ -1381,6 +1381,7 @@ namespace FileInformation
 						{
 							exceptions.Add(new DuplicateNameException(string.Format("Same language code define more than ones '[Languages] Lang{0}={1}'", num, lLang)));
 							languagesId.Add(sLang.LCID);
+							HelpFiles.Add(string.Empty);
 							i++;
 							continue;
 						}
@@ -2188,6 +2189,8 @@ namespace FileInformation
 							// dropped from the set, but its load exceptions are collected here.
 							if (string.IsNullOrEmpty(id))
 							{
+								nullFilesIndex.Add(i);
+								nullFiles.Add(file);
 								continue;
 							}
 							VersionEx version = GetLibVersion(iniFile);
@@ -2223,7 +2226,12 @@ namespace FileInformation
 							// per-application checks once for every id seen in any file.
 							appIds.AddRange(file.AppVersions.Select(a => a.AppId).Where(a => !appIds.Contains(a)));
 						}
-						catch { }
+						catch (Exception ex)
+						{
+							file.Exceptions.Add(ex);
+							nullFilesIndex.Add(i);
+							nullFiles.Add(file);
+						}
 					}
 				}
 				// With MultipleVersionPerLibrary set, only equal versions of one id are reported.
@@ -2231,8 +2239,9 @@ namespace FileInformation
 				// neighbours only, so it finds equal versions when the list is ordered by version.
 				if ((mask & CheckMask.MultipleVersionPerLibrary) != 0)
 				{
-					foreach (List<LanverexFile> thisIdLanverexFile in id2LanverexFiles.Values)
+					foreach (List<LanverexFile> idLanverexFiles in id2LanverexFiles.Values)
 					{
+						List<LanverexFile> thisIdLanverexFile = idLanverexFiles.OrderBy(s => s.LibraryVersion).ToList();
 						int i = 0;
 						while (i < thisIdLanverexFile.Count)
 						{
