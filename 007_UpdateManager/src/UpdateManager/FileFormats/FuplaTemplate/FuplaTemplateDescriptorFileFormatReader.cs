@@ -192,7 +192,7 @@ namespace UpdateManager.FileFormats.FuplaTemplate
 					{
 						Name = IniFileHelper.GetStringValue(pagesSection, "Name", EmptyValueSeverity.Fatal, logger),
 						GroupName = IniFileHelper.GetStringValue(pagesSection, "Group", EmptyValueSeverity.Fatal, logger),
-						Comment = IniFileHelper.GetStringValue(pagesSection, "Name", EmptyValueSeverity.None, logger),
+						Comment = IniFileHelper.GetStringValue(pagesSection, "Comment", MissingValueSeverity.None, EmptyValueSeverity.None, logger),
 						FileName = IniFileHelper.GetStringValue(pagesSection, "File", EmptyValueSeverity.Fatal, logger),
 						Dialog = IniFileHelper.GetStringValue(pagesSection, "Dialog", EmptyValueSeverity.Error, logger),
 						Type = IniFileHelper.GetStringValue(pagesSection, "Type", EmptyValueSeverity.Error, logger),
