@@ -188,6 +188,7 @@ namespace UpdateManagerCtrl
             bool openDb = true;
             if( !uiDbXml.Exists )
             {
+                bool moveFailed = false;
                 foreach( Tuple<Location, Uri> t in oldLocationsToMove )
                 {
                     try
@@ -229,6 +230,7 @@ namespace UpdateManagerCtrl
                                 // new place. Otherwise the error ends construction.
                                 if( !uiDbXml.Exists )
                                 {
+                                    moveFailed = true;
                                     throw;
                                 }
                             }
@@ -238,6 +240,10 @@ namespace UpdateManagerCtrl
                     }
                     catch( Exception ex )
                     {
+                        if( moveFailed )
+                        {
+                            throw;
+                        }
                         Logger.Error( string.Format( "File path error '{0}' + '{1}'", baseLocation, filePath ), ex );
                         // An error while resolving or checking an old location stops the search.
                         // openDb false makes the code below build a fresh database instead of
@@ -332,7 +338,7 @@ namespace UpdateManagerCtrl
             // Drops the file name from the end of filePath to get the folder. For example,
             // "A\B\FileLocation.xml" minus the 16-character name "FileLocation.xml" gives "A\B\".
             // The result keeps the absolute or relative kind of filePath.
-            var uriDbDir = new Uri( filePath.OriginalString.Substring( 0, filePath.OriginalString.Length - uiDbXml.Name.Length ), (filePath.IsAbsoluteUri) ? UriKind.Absolute : UriKind.Relative );
+            var uriDbDir = new Uri( filePath.OriginalString.Substring( 0, Math.Max( 0, filePath.OriginalString.Length - uiDbXml.Name.Length ) ), (filePath.IsAbsoluteUri) ? UriKind.Absolute : UriKind.Relative );
             if( DatabaseDirectory == null )
             {
                 Logger.WarnFormat( "namespace=\"{0}\" localname=\"{1}\" missing in DB. Add value uri=\"{2}\" base=\"{3}\"", Namespace, LocalNameDbDir, uriDbDir, baseLocation );
@@ -409,6 +415,7 @@ namespace UpdateManagerCtrl
                 <xs:enumeration value=""LocalApplicationData""/>
                 <xs:enumeration value=""CurrentUserProfile""/>
                 <xs:enumeration value=""CurrentUserDocuments""/>
+                <xs:enumeration value=""CommonDocuments""/>
                 <xs:enumeration value=""TempDirectory"" />   
                 <xs:enumeration value=""NewTempDirectory"" />   
                 <xs:enumeration value=""NewTempFile"" />   
@@ -539,8 +546,8 @@ namespace UpdateManagerCtrl
                 nstuple.Add( curNs );
                 nltuple.Add( curLn );
 
-                curNs = GetNamespace( xBaseLocation );
-                curLn = GetLocalName( xBaseLocation );
+                curNs = GetBaseNamespace( xBaseLocation );
+                curLn = GetBaseLocalName( xBaseLocation );
             }
 
             #endregion
@@ -933,9 +940,12 @@ namespace UpdateManagerCtrl
 
                 case Location.NewTempDirectory:
                 {
-                    // GetTempFileName creates a new empty file with a unique name. Its path, with
-                    // a separator added, is used as a folder path.
-                    string dirPath = new DirectoryInfo( Path.GetTempFileName() ).FullName + Path.DirectorySeparatorChar;
+                    // GetTempFileName creates a new empty file with a unique name. The file is
+                    // replaced by a folder of that name, whose path, with a separator added, is used.
+                    string tempName = Path.GetTempFileName();
+                    File.Delete( tempName );
+                    Directory.CreateDirectory( tempName );
+                    string dirPath = new DirectoryInfo( tempName ).FullName + Path.DirectorySeparatorChar;
 
                     var uriPath = new Uri( dirPath );
                     if( path != null )
