@@ -1875,10 +1875,9 @@ namespace UpdateManagerCtrl
 			}
 			else if (xs.Count > 1)
 			{
-				int i = 0;
-				// i starts at 0, not at the first candidate's count, so any later candidate with
-				// at least one shared id replaces the first one before the tie rule is ever
-				// applied.
+				int i = ids[0].Length;
+				// i starts at the first candidate's count, so a later candidate replaces it only
+				// with more shared ids or, on a tie, with fewer ids in total.
 				int v = 0;
 				XElement retVal = xs[0];
 				for (int j = 1; j < ids.Count; j++)
