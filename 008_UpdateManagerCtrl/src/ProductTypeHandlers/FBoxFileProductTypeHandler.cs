@@ -33,7 +33,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
                     string filename = serverUpdateController.GetFileFilename(xFile);
                     //try this way if no filename is given
                     if(filename == null)
-                        filename = serverUpdateController.GetFileFilename(xFile);
+                        filename = serverUpdateController.GetFileUrlfile(xFile);
 
                     var overwriteDownload = false;
                     using(UriInfo location = new UriInfo(DirectoryHelper.LibraryArchiveDirectory))
@@ -116,16 +116,6 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
             }
 
             return false;
-        }
-
-        private static string CombineWithinDirectory(string baseDirectory, string relativePath)
-        {
-            string basePath = Path.GetFullPath(baseDirectory)
-                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string fullPath = Path.GetFullPath(Path.Combine(basePath, relativePath));
-            if(!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
-                throw new Exception(string.Format("Invalid file name: {0}", relativePath));
-            return fullPath;
         }
 
         public void Install(string targetFile)
