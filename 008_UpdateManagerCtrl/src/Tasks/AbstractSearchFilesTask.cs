@@ -67,6 +67,10 @@ namespace UpdateManagerCtrl.Tasks
             {
                 ZALRIVO.Common.Logging.Logger.Error("Security exception while accessing '{0}'. {1}", directoryInfo.FullName, sec.Message); 
             }
+            catch (System.UnauthorizedAccessException uae)
+            {
+                ZALRIVO.Common.Logging.Logger.Error("Access denied while accessing '{0}'. {1}", directoryInfo.FullName, uae.Message);
+            }
         }
 
         protected override bool ExecuteInternal(IWorkerManager workerManager)
