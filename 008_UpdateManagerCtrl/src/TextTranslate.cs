@@ -1508,8 +1508,8 @@ namespace UpdateManagerCtrl
                 }
                 else
                 {
-                    // allow the insert, the selected field will be updated after the insert
-                    selectedOri = 1;
+                    // the new text is not selectable, the existing texts keep their selected field
+                    selectedOri = 0;
                 }
 
             }
@@ -2047,7 +2047,7 @@ namespace UpdateManagerCtrl
         /// </summary>
         public IEnumerable<CultureInfo> CultureInfos()
         {
-            return SelectTranslang().Select
+            return _dbTableTranslang.XDataTable.Elements().Select
             (
                 xLang => new CultureInfo((string)xLang.Attribute(TabTranslangColCode.Name))
             );
