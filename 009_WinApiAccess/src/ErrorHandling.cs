@@ -33,7 +33,7 @@ namespace WinApiAccess
 			var rxLongIndent = new Regex( "^/\\*.*$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Singleline );
 			var rxLongUnindent = new Regex( "^.*\\*/\\s*$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Singleline );
 
-			var rxPrevProcessIf = new Regex( "^#if\\s+.*(!)?defined\\(_WIN32\\).*$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Singleline );
+			var rxPrevProcessIf = new Regex( "^#if\\s+.*?(!)?defined\\(_WIN32\\).*$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Singleline );
 
 			var rxPrevIfDefinitionIntroMeta = new Regex( "^//\\s*SymbolicName=([A-Za-z][_0-9A-Za-z]*)\\s*$", RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Singleline );
 
