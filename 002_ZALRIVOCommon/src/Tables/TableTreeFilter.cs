@@ -1033,7 +1033,7 @@ namespace ZALRIVO.Common.Tables
             List<TKey> nodeKeys = new List<TKey>();
             List<object[]> allValues = new List<object[]>();
 
-            // Clears the whole view, including the root entry.
+            // Clears the whole view; only the root entry is put back.
             if (e.AllNodesRemoved)
             {
                 LockWrite();
@@ -1048,7 +1048,7 @@ namespace ZALRIVO.Common.Tables
                         index++;
                     }
 
-                    nodes.Clear();
+                    ClearNodes();
                 }
                 finally
                 {
