@@ -89,7 +89,7 @@ namespace UpdateManagerView_Forms.UI.CellRenderers
                     // Xpad 2 and Progress 0.5 give chunks 48 pixels wide.
                     bounds = new System.Drawing.Rectangle((int)(cellRectangle.X + Xpad), 
                                            (int)(cellRectangle.Y + Ypad),
-                                           (int)((cellRectangle.Width - (2 * Xpad)) * Progress), 
+                                           (int)(((int)cellRectangle.Width - (2 * (int)Xpad)) * Progress), 
                                            (int)cellRectangle.Height - (2 * (int)Ypad));
 
                     ProgressBarRenderer.DrawHorizontalChunks(nativeContext, bounds);
