@@ -93,6 +93,16 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
 
     public abstract string GetDownloadDestinationPath(MainCtrl model, XElement xFile, string relativeFilePath);
 
+    protected static string CombineWithinDirectory(string baseDirectory, string relativePath)
+    {
+      string basePath = Path.GetFullPath(baseDirectory)
+        .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+      string fullPath = Path.GetFullPath(Path.Combine(basePath, relativePath));
+      if (!fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+        throw new Exception(string.Format("Invalid file name: {0}", relativePath));
+      return fullPath;
+    }
+
     /// <summary>
     /// Downloads the file from its urlfile (a relative one is taken from the server's
     /// UpdateBaseUrl constant) next to targetPath, and gives it the target's name only when its

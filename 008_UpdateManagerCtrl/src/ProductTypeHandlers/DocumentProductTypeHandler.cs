@@ -27,7 +27,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
 
         public override string GetDownloadDestinationPath(MainCtrl model, XElement xFile, string relativeFilePath)
         {
-            return Path.Combine(DirectoryHelper.GetDownloadDirectory(model).FullName, relativeFilePath);
+            return CombineWithinDirectory(DirectoryHelper.GetDownloadDirectory(model).FullName, relativeFilePath);
         }
 
         public override bool CheckDependencies(MainCtrl mainController, UpdateCtrl serverUpdateController,

@@ -45,7 +45,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
           {
             using (var downloadDirectory = new UriInfo(DirectoryHelper.SampleProjectDirectory))
             {
-              var fileInfo = new FileInfo(Path.Combine(downloadDirectory.FullName, relativeFilePath));
+              var fileInfo = new FileInfo(CombineWithinDirectory(downloadDirectory.FullName, relativeFilePath));
               if (!Directory.Exists(fileInfo.DirectoryName))
               {
                 Directory.CreateDirectory(fileInfo.DirectoryName);

@@ -48,7 +48,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
           using (var downloadDirectory = new UriInfo(DirectoryHelper.GetDownloadDirectory(mainController)))
           {
 
-            var fileName = Path.Combine(downloadDirectory.FullName, relativeFilePath);
+            var fileName = CombineWithinDirectory(downloadDirectory.FullName, relativeFilePath);
 
             var fileInfo = new FileInfo(fileName);
             if (!Directory.Exists(fileInfo.DirectoryName))
