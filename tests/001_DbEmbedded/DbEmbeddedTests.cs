@@ -118,5 +118,50 @@ namespace DbEmbedded.Tests
       Assert.Throws<ConstraintException>(() => table.Insert(value, "no name"));
       Assert.Throws<ConstraintException>(() => table.AddConstraintPrimary("k_value", null, null, value));
     }
+
+    [Fact]
+    public void ColumnPositionsFollowAColumnAddedInFrontAndOneRemoved()
+    {
+      var dbManager = new DbManager();
+      DbRole role;
+      var table = CreateSchema(dbManager, "mainview", out role).AddTable("constant", role);
+      var name = table.AddColumn(255, "name", dbManager.Repository.DataTypeSet.DataType("xs:NCName"));
+      table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType("xs:string"));
+      table.AddColumn(0, "id", dbManager.Repository.DataTypeSet.DataType("xs:long"));
+
+      Assert.True(name.Remove());
+
+      Assert.Equal(new[] { "id", "value" }, table.Columns().Select(c => c.Name));
+      Assert.Equal(new[] { 0, 1 }, table.Columns().Select(c => (int)c.Position));
+    }
+
+    [Fact]
+    public void ChangedColumnDefaultIsReadBackAfterLoading()
+    {
+      var file = Path.Combine(_dir, "MainView.xml");
+      var dbManager = new DbManager();
+      dbManager.SetUriLocation(new UriInfo(file));
+      DbRole role;
+      var table = CreateSchema(dbManager, "mainview", out role).AddTable("constant", role);
+      var value = table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType("xs:string"));
+      Assert.True(value.SetDefaultExpressionType(DbColumn.DefaultExpressionTypeOption.Text, "none", null));
+      dbManager.Save();
+
+      var loaded = new DbManager(new UriInfo(file)).Repository.Database("mainview").Schema("public").Table("constant");
+
+      Assert.Equal("none", loaded.Column("value").Default);
+    }
+
+    [Fact]
+    public void RefusedTablespaceLeavesItsOwnerRemovable()
+    {
+      var dbManager = new DbManager();
+      var role = dbManager.Repository.AddRole("root", true, true, true, true, true, true, true, null, true, -1, null, null);
+
+      // A tablespace in its own file needs a manager bound to a file.
+      Assert.Throws<ConstraintException>(() => dbManager.Repository.AddTablespace("files", role, new UriInfo(Path.Combine(_dir, "Files.xml"))));
+
+      Assert.True(role.Remove());
+    }
   }
 }
