@@ -56,5 +56,17 @@ namespace ZALRIVO.Common.Tests
             tree.RemoveNode(x);
             Assert.Equal(new[] { y, 51u }, filter.EnumerateKeys(category));
         }
+
+        [Fact]
+        public void ReorderingSiblingsInTheSourceIsPassedOn()
+        {
+            var reordered = new List<uint>();
+            filter.NodesReordered += (sender, e) => reordered.AddRange(e.EnumerateParentNodeKeys());
+
+            tree.SetSubNodeOrder(category, new[] { y, x });
+
+            Assert.Equal(new[] { category }, reordered);
+            Assert.Equal(new[] { x }, filter.EnumerateKeys(category));
+        }
     }
 }

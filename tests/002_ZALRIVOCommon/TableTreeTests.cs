@@ -85,6 +85,33 @@ namespace ZALRIVO.Common.Tests
         }
 
         [Fact]
+        public void RemovingAChildListedBeforeItsParentReportsEachNodeOnce()
+        {
+            uint a, b, c;
+            var tree = CreateTree(out a, out b, out c);
+            tree.MoveNodesInto(new[] { b }, a);
+            var removed = new List<uint>();
+            tree.NodesRemoved += (sender, e) => removed.AddRange(e.EnumerateNodeKeys());
+
+            tree.RemoveNodes(new[] { b, a });
+
+            Assert.Equal(new[] { b, a }, removed);
+            Assert.Equal(new[] { c }, tree.EnumerateKeys(tree.NullKey));
+        }
+
+        [Fact]
+        public void AFlattenerOverATreeWithNestedNodesListsEveryNode()
+        {
+            uint a, b, c;
+            var tree = CreateTree(out a, out b, out c);
+            tree.MoveNodesInto(new[] { b }, a);
+
+            var flattener = new TableTreeToTableCollectionFlattener<uint> { InternalTree = tree };
+
+            Assert.Equal(new[] { a, b, c }, flattener.EnumerateKeys());
+        }
+
+        [Fact]
         public void SuspendedEventsAreDeliveredOnResume()
         {
             var tree = new TableTree(typeof(string));
