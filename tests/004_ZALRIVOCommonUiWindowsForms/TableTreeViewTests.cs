@@ -132,6 +132,46 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Tests
             Assert.Equal(new[] { b }, added);
         }
 
+        [Fact]
+        public void ASelectionWithoutAModelTakesAKey()
+        {
+            using (var selection = new TableTreeViewSelection<uint>())
+            {
+                selection.Set(b);
+
+                uint selected;
+                Assert.True(selection.GetPrimarySelection(out selected));
+                Assert.Equal(b, selected);
+            }
+        }
+
+        [Fact]
+        public void FindingInATextCellWithoutTextMatchesNothing()
+        {
+            var renderer = new CellRendererText();
+
+            Assert.False(renderer.Find("a"));
+        }
+
+        [Fact]
+        public void AnEditingFinishedHandlerCanUnsubscribeItselfWhileTheOthersAreStillNotified()
+        {
+            var renderer = new CellRendererText();
+            var notified = new List<string>();
+            EventHandler<CellRendererEditingFinishedEventArgs> once = null;
+            once = (sender, e) =>
+            {
+                notified.Add("once");
+                renderer.EditingFinished -= once;
+            };
+            renderer.EditingFinished += once;
+            renderer.EditingFinished += (sender, e) => notified.Add("always");
+
+            renderer.ClearContent();
+
+            Assert.Equal(new[] { "once", "always" }, notified);
+        }
+
         [Theory]
         [InlineData(2, 3)]
         [InlineData(3, 2)]
