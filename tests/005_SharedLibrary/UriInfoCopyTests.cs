@@ -40,6 +40,27 @@ namespace SharedLibrary.Tests
             Assert.Equal("firmware b", File.ReadAllText(Path.Combine(target, "PCD3", "b.blk")));
             Assert.True(File.Exists(Path.Combine(source, "a.blk")));
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FolderCopyKeepsNamesWithHashOrPercent(bool targetFromFileUri)
+        {
+            string source = Path.Combine(_root, "FW");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "PCD#3.blk"), "firmware a");
+            File.WriteAllText(Path.Combine(source, "100%.blk"), "firmware b");
+            string target = Path.Combine(_root, "Firmware");
+
+            using (var sourceInfo = new UriInfo(new DirectoryInfo(source)))
+            using (var targetInfo = targetFromFileUri ? new UriInfo(new Uri(target + "/").AbsoluteUri) : new UriInfo(new DirectoryInfo(target)))
+            {
+                Assert.Equal(UriInfo.ProcessResult.Ended, sourceInfo.CopyTo(targetInfo));
+            }
+
+            Assert.Equal("firmware a", File.ReadAllText(Path.Combine(target, "PCD#3.blk")));
+            Assert.Equal("firmware b", File.ReadAllText(Path.Combine(target, "100%.blk")));
+        }
     
         [Fact]
         public async Task HttpDownloadWritesFileWithServerDate()
@@ -75,6 +96,40 @@ namespace SharedLibrary.Tests
 
                 Assert.Equal(content, File.ReadAllBytes(target));
                 Assert.Equal(lastModified, File.GetLastWriteTimeUtc(target));
+            }
+        }
+
+        [Fact]
+        public async Task HttpLoadReadsAChunkedResponse()
+        {
+            var listenerPort = new TcpListener(IPAddress.Loopback, 0);
+            listenerPort.Start();
+            int port = ((IPEndPoint)listenerPort.LocalEndpoint).Port;
+            listenerPort.Stop();
+            byte[] content = Encoding.ASCII.GetBytes("first part, second part");
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(string.Format("http://localhost:{0}/", port));
+                listener.Start();
+                var serve = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    context.Response.SendChunked = true;
+                    context.Response.OutputStream.Write(content, 0, 12);
+                    context.Response.OutputStream.Flush();
+                    context.Response.OutputStream.Write(content, 12, content.Length - 12);
+                    context.Response.Close();
+                });
+
+                string text;
+                using (var sourceInfo = new UriInfo(new Uri(string.Format("http://localhost:{0}/files/list.txt", port))))
+                {
+                    text = sourceInfo.Load(Encoding.ASCII);
+                }
+                await serve;
+
+                Assert.Equal("first part, second part", text);
             }
         }
     }

@@ -26,5 +26,11 @@ namespace SharedLibrary.Tests
 
             Assert.Equal("5.2.7", v.ToString('.'));
         }
+
+        [Fact]
+        public void SearchParseIgnoresASentenceEndingPeriod()
+        {
+            Assert.Equal("2.1.310", VersionEx.SearchParse("Requires firmware 2.1.310.").ToString('.'));
+        }
     }
 }
