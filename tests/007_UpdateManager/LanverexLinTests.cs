@@ -71,5 +71,17 @@ namespace UpdateManager.Tests
 
             Assert.Equal(crcError, errors.Any(e => e is System.Data.ConstraintException && e.Message.StartsWith("CRC32 error")));
         }
+
+        [Fact]
+        public void CheckReportsALanguageListedTwiceBeforeEnglish()
+        {
+            string text = string.Format(Text, "00000000", "Me").Replace("[Languages]\r\nCount=1\r\nLang0=en\r\n",
+                "[Languages]\r\nCount=3\r\nLang0=de\r\nLang1=de\r\nLang2=en\r\n" +
+                "[de]\r\nLang=Deutsch\r\nName=Meine Bibliothek\r\nDescription=Test\r\nLicense=Frei\r\nHelpFile=\r\n");
+
+            var errors = LanverexLin.Check(text, CheckMask.None);
+
+            Assert.Contains(errors, e => e is System.Data.DuplicateNameException);
+        }
     }
 }
