@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Xml.Linq;
 using UpdateManagerCtrl;
 using Xunit;
 
@@ -29,6 +31,17 @@ namespace UpdateManagerCtrl.Tests
             Uri address = new MainCtrl(new[] { "/Background" }).UpdateWebServiceSoapClient.Endpoint.Address.Uri;
 
             Assert.Equal("http://localhost:8080/UpdateWebService.asmx", address.AbsoluteUri);
+        }
+
+        [Fact]
+        public void RowOnARowWithABaseRowIsInserted()
+        {
+            FileLocation fileLocation = NewFileLocation();
+            XElement xDownloads = fileLocation.InsertLocation("UpdateManager", "Downloads", fileLocation.DatabaseDirectory, new Uri("Downloads/", UriKind.Relative));
+
+            XElement xFirmware = fileLocation.InsertLocation("Tests", "Firmware", xDownloads, new Uri("FW/", UriKind.Relative));
+
+            Assert.Equal(new Uri(new Uri(Path.Combine(Folder, "Database") + Path.DirectorySeparatorChar), "Downloads/FW/").LocalPath, fileLocation.GetAbsoluteUri(xFirmware).FullName);
         }
     }
 }

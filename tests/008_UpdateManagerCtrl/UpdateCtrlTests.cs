@@ -47,6 +47,17 @@ namespace UpdateManagerCtrl.Tests
         }
 
         [Fact]
+        public void FirmwareGoesToTheProductSharingMostModuleIds()
+        {
+            var client = WithOwner(new UpdateCtrl());
+            XElement xCategory = client.InsertCategory(null, null, 0, 1);
+            XElement xBoth = client.InsertProduct(xCategory, null, client.SelectOwner().First(), 1, 1, "modulename=PCD3.M5540;moduleid=0001 0002", null);
+            client.InsertProduct(xCategory, null, client.SelectOwner().First(), 1, 1, "modulename=PCD3.M5540;moduleid=0001", null);
+
+            Assert.Same(xBoth, MainCtrl.GetXProduct(client, "PCD3.M5540", new ushort[] { 1, 2 }));
+        }
+
+        [Fact]
         public void RootCategoryIsReusedWhenTheScanRunsAgain()
         {
             var client = WithOwner(new UpdateCtrl());
