@@ -223,8 +223,6 @@ namespace DbEmbedded
                 {
                     // Before rethrowing, this removes the types that this call has already
                     // registered, so a failed load does not leave a partial set.
-                    if (newDbDataTypes.Any(t => t.Name == typeName))
-                        _dicoNameToDbDataType.Remove(typeName);
                     foreach (var newDbDataType in newDbDataTypes)
                         _dicoNameToDbDataType.Remove(newDbDataType.Name);
                     throw;
