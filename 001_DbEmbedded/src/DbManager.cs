@@ -1328,11 +1328,11 @@ namespace DbEmbedded
             XElement xdata = xDocument.Root.Element("data");
             if (xdata != null)
             {
-                XElement xdata2 = xdata.Element((string)xDb.Attribute("name"));
-                if (xdata2 != null)
+                XElement xdataDatabase = xdata.Element((string)xDb.Attribute("name"));
+                if (xdataDatabase != null)
                 {
 
-                    XElement xdataSchema = xdata2.Element((string)xSchema.Attribute("name"));
+                    XElement xdataSchema = xdataDatabase.Element((string)xSchema.Attribute("name"));
 
                     if (xdataSchema != null)
                     {
@@ -2077,8 +2077,8 @@ namespace DbEmbedded
             foreach ( var xDb in xDatabases )
             {
                 string name = (string)xDb.Attribute( "name" );
-                XElement xdata4 = xDocumentRoot.Element( "data" ).Element( name );
-                if ( xdata4 == null )
+                XElement xdataDatabase = xDocumentRoot.Element( "data" ).Element( name );
+                if ( xdataDatabase == null )
                     continue;
 
 
@@ -2086,7 +2086,7 @@ namespace DbEmbedded
 
                 foreach ( XElement xSchema in xSchemas )
                 {
-                    XElement xdataSchema = xdata4.Element( (string)xSchema.Attribute( "name" ) );
+                    XElement xdataSchema = xdataDatabase.Element( (string)xSchema.Attribute( "name" ) );
                     if ( xdataSchema == null )
                         continue;
 

@@ -735,11 +735,11 @@ namespace DbEmbedded
       dbMemberOf.Removed  -=  OnMemberOfRemovedFromRepository;
       _memberOf.Remove(dbMemberOf);
       string sOid = dbMemberOf.Oid.ToString();
-      var xMemberOf121 =
+      var xMatchingMemberOf =
         from xMemberOf in XDbRole.Elements("member_of")
         where xMemberOf.Attribute("OIDREF").Value == sOid
         select xMemberOf;
-      xMemberOf121.First().Remove();
+      xMatchingMemberOf.First().Remove();
       if (MemberOfChanged != null)
       {
         MemberOfChanged(this, new CollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new[]{dbMemberOf}));
@@ -811,11 +811,11 @@ namespace DbEmbedded
         }
       }
       string sOid = dbRole.Oid.ToString();
-      var xMemberOf121 =
+      var xMatchingMemberOf =
         from xMemberOf in XDbRole.Elements("member_of")
         where xMemberOf.Attribute("OIDREF").Value == sOid
         select xMemberOf;
-      xMemberOf121.First().Remove();
+      xMatchingMemberOf.First().Remove();
       _memberOf.Remove(dbRole);
       dbRole.Removing -= OnMemberOfRemovingFromRepository;
       dbRole.Removed -= OnMemberOfRemovedFromRepository;

@@ -1005,10 +1005,10 @@ namespace DbEmbedded
       if (IsDisposed)
         throw new ApplicationException("Object Disposed");
 
-      DbConstraint column = sender as DbConstraint;
+      DbConstraint constraint = sender as DbConstraint;
       // The same re-keying as for columns, and Add throws if the new name is already taken.
       _dicoNameToDbConstraint.Remove(eventargs.OldValue as string);
-      _dicoNameToDbConstraint.Add(column.Name, column);
+      _dicoNameToDbConstraint.Add(constraint.Name, constraint);
     }
 
     public void OnDbConstraintRemoving(object sender, PropertyChangingCancelEventArgs eventargs)
