@@ -2162,30 +2162,30 @@ namespace DbEmbedded
 
             if ( xTableSpec.Parent == null )
                 throw new XmlSchemaException();
-            // The chain goes table → tables → schema, so xSequence holds the schema, xDataType
-            // holds the database, and the root that owns "data" lies three levels above the
-            // database.
-            XElement xSequence = xTableSpec.Parent.Parent;
-            if ( xSequence == null || xSequence.Parent == null )
+            // The chain goes table → tables → schema, so xSchema holds the schema, xDatabase
+            // holds the database, and xRoot, the root that owns "data", lies three levels above
+            // the database.
+            XElement xSchema = xTableSpec.Parent.Parent;
+            if ( xSchema == null || xSchema.Parent == null )
                 throw new XmlSchemaException();
-            XElement xDataType = xSequence.Parent.Parent;
-            if ( xDataType == null || xDataType.Parent == null || xDataType.Parent.Parent == null )
+            XElement xDatabase = xSchema.Parent.Parent;
+            if ( xDatabase == null || xDatabase.Parent == null || xDatabase.Parent.Parent == null )
                 throw new XmlSchemaException();
-            XElement xSchemas = xDataType.Parent.Parent.Parent;
-            if ( xSchemas == null )
+            XElement xRoot = xDatabase.Parent.Parent.Parent;
+            if ( xRoot == null )
                 throw new XmlSchemaException();
 
 
             // If the data element is missing at any level there are no tuples, and the method
             // returns without changing anything.
-            XElement xData = xSchemas.Element( "data" );
+            XElement xData = xRoot.Element( "data" );
             if ( xData == null )
                 return;
 
-            xData = xData.Element( (string)xDataType.Attribute( "name" ) );
+            xData = xData.Element( (string)xDatabase.Attribute( "name" ) );
             if ( xData == null )
                 return;
-            xData = xData.Element( (string)xSequence.Attribute( "name" ) );
+            xData = xData.Element( (string)xSchema.Attribute( "name" ) );
             if ( xData == null ) // table
                 return;
 
@@ -2266,20 +2266,19 @@ namespace DbEmbedded
             if ( xSequence.Parent == null )
                 throw new XmlSchemaException();
 
-            // The names here do not match what the elements hold. xSequence sits in
-            // schema/sequences, so xDataType is the schema element, xtableSpec is the database
-            // element, and xSchemas, three levels above the database, is the document root that
-            // holds "data".
-            XElement xDataType = xSequence.Parent.Parent;
-            if ( xDataType == null || xDataType.Parent == null )
+            // xSequence sits in schema/sequences, so xSchema is the schema element, xDatabase is
+            // the database element, and xRoot, three levels above the database, is the document
+            // root that holds "data".
+            XElement xSchema = xSequence.Parent.Parent;
+            if ( xSchema == null || xSchema.Parent == null )
                 throw new XmlSchemaException();
 
-            XElement xtableSpec = xDataType.Parent.Parent;
-            if ( xtableSpec == null || xtableSpec.Parent == null || xtableSpec.Parent.Parent == null )
+            XElement xDatabase = xSchema.Parent.Parent;
+            if ( xDatabase == null || xDatabase.Parent == null || xDatabase.Parent.Parent == null )
                 throw new XmlSchemaException();
 
-            XElement xSchemas = xtableSpec.Parent.Parent.Parent;
-            if ( xSchemas == null )
+            XElement xRoot = xDatabase.Parent.Parent.Parent;
+            if ( xRoot == null )
                 throw new XmlSchemaException();
 
 
@@ -2342,7 +2341,7 @@ namespace DbEmbedded
 
 
             // for each column reset sequence
-            foreach ( XElement xColumn in xDataType.Element( "tables" ).Elements( "table" ).Elements( "columns" ).Elements( "column" ).Where( c => c.Attribute( "default" ) != null && regExpMSql.IsMatch( (string)c.Attribute( "default" ) ) ) )
+            foreach ( XElement xColumn in xSchema.Element( "tables" ).Elements( "table" ).Elements( "columns" ).Elements( "column" ).Where( c => c.Attribute( "default" ) != null && regExpMSql.IsMatch( (string)c.Attribute( "default" ) ) ) )
             {
                 // The running value is shared by every column of every table in this schema whose
                 // default draws from the sequence, so numbers stay distinct across all of those
@@ -2357,14 +2356,14 @@ namespace DbEmbedded
                 XElement xTableSpec = xColumn.Parent.Parent;
 
                 // locate xml data
-                XElement xData = xSchemas.Element( "data" );
+                XElement xData = xRoot.Element( "data" );
 
                 // Data lives under data/<database name>/<schema name>/<table name>.
-                xData = xData.Element( (string)xtableSpec.Attribute( "name" ) );
+                xData = xData.Element( (string)xDatabase.Attribute( "name" ) );
                 if ( xData == null )
                     continue;
 
-                xData = xData.Element( (string)xDataType.Attribute( "name" ) );
+                xData = xData.Element( (string)xSchema.Attribute( "name" ) );
                 if ( xData == null )
                     continue;
 
@@ -2467,13 +2466,13 @@ namespace DbEmbedded
                     int index = xConstraint.Elements( "KEYS" ).Select( ( k, i ) => new { k, i } ).Where( p => xTestColumn( p.k ) ).Select( p => p.i ).First(); // find Position for this column
                     Func<XElement, int, bool> forWherePrimary = ( k, i ) => i == index;
 
-                    foreach ( XElement xConstraintForeign in xDataType.Element( "tables" ).Elements( "table" ).Elements( "constraints" ).Elements( "FOREIGN" ).Where( f => ( (string)f.Attribute( "REFERENCES" ) ).Equals( sOidPrimaryOrUniqueUsingPrimary, StringComparison.Ordinal ) ) )
+                    foreach ( XElement xConstraintForeign in xSchema.Element( "tables" ).Elements( "table" ).Elements( "constraints" ).Elements( "FOREIGN" ).Where( f => ( (string)f.Attribute( "REFERENCES" ) ).Equals( sOidPrimaryOrUniqueUsingPrimary, StringComparison.Ordinal ) ) )
                     {
                         // The chain goes FOREIGN → constraints → table → tables → schema → schemas
                         // → database. Six Parents reach the database element, four the schema and
                         // two the table, which gives the data path
                         // data/<database>/<schema>/<table> of the referencing table.
-                        XElement xforcolumn = xSchemas.Element( "data" ).Element( (string)xConstraintForeign.Parent.Parent.Parent.Parent.Parent.Parent.Attribute( "name" ) );
+                        XElement xforcolumn = xRoot.Element( "data" ).Element( (string)xConstraintForeign.Parent.Parent.Parent.Parent.Parent.Parent.Attribute( "name" ) );
 
                         if ( xforcolumn == null )
                             continue;
