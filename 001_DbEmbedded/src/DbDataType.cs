@@ -373,8 +373,7 @@ namespace DbEmbedded
                 {
                     continue;
                 }
-                string elementValue = xChild.Name.LocalName;
-                switch (elementValue)
+                switch (xChild.Name.LocalName)
                 {
                     case "minExclusive":
                         {
