@@ -315,13 +315,13 @@ namespace DbEmbedded
         public IDbObject DbObject(long oid)
         {
             var wDbRole = this.Role(oid);
-            if (wDbRole != null) { return (IDbObject)wDbRole; }
+            if (wDbRole != null) { return wDbRole; }
 
             var wDbTablespace = this.Tablespace(oid);
-            if (wDbTablespace != null) { return (IDbObject)wDbTablespace; }
+            if (wDbTablespace != null) { return wDbTablespace; }
 
             var wDbDatabase = this.Database(oid);
-            if (wDbDatabase != null) { return (IDbObject)wDbDatabase; }
+            if (wDbDatabase != null) { return wDbDatabase; }
 
             // Lookup order is roles, then tablespaces, then databases, then each database's own
             // objects. The first match wins, and null is returned when nothing matches.
