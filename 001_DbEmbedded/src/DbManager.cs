@@ -17,7 +17,7 @@ namespace DbEmbedded
 {
 	public class DbManager : SharedLibrary.Tool.IDisposable, System.IDisposable
 	{
-		public const string UtfEncoding = "uft-8";
+		public const string UtfEncoding = "utf-8";
 
 		public XElement XRootDbRepositories { get; private set; }
 

@@ -137,7 +137,7 @@ namespace DbEmbedded
         }
         else
         {
-          xLocationDocument = new XDocument { Declaration = new XDeclaration("1.0", "uft-8", null) };
+          xLocationDocument = new XDocument { Declaration = new XDeclaration("1.0", "utf-8", null) };
         }
 
         if (XLocation == null)
@@ -432,7 +432,7 @@ namespace DbEmbedded
           }
           else
           {
-            document = new XDocument { Declaration = new XDeclaration("1.0", "uft-8", null) };
+            document = new XDocument { Declaration = new XDeclaration("1.0", "utf-8", null) };
           }
 
           if (element == null)
