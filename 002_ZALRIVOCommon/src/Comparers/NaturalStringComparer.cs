@@ -68,10 +68,9 @@ namespace ZALRIVO.Common.Comparers
 				}
 				else if (System.Char.IsDigit(charY))
 				{
-					// Reads each digit run as an int. The counters hold the number of digits after
+					// Reads each digit run. The counters hold the number of digits after
 					// any leading zeros.
 					var leadingZerosCountX = 0;
-					var valueX = 0;
 
 					// Leading zeros are skipped and not counted. This makes "007" and "7" alike in
 					// both value and digit count.
@@ -88,7 +87,6 @@ namespace ZALRIVO.Common.Comparers
 								{
 									do
 									{
-										valueX = (valueX * 10) + (charX - '0');
 										++indexX;
 										++leadingZerosCountX;
 
@@ -117,7 +115,6 @@ namespace ZALRIVO.Common.Comparers
 					{
 						do
 						{
-							valueX = (valueX * 10) + (charX - '0');
 							++indexX;
 							++leadingZerosCountX;
 
@@ -130,7 +127,6 @@ namespace ZALRIVO.Common.Comparers
 					}
 
 					var leadingZerosCountY = 0;
-					var valueY = 0;
 
 					if (charY == '0')
 					{
@@ -145,7 +141,6 @@ namespace ZALRIVO.Common.Comparers
 								{
 									do
 									{
-										valueY = (valueY * 10) + (charY - '0');
 										++indexY;
 										++leadingZerosCountY;
 
@@ -174,7 +169,6 @@ namespace ZALRIVO.Common.Comparers
 					{
 						do
 						{
-							valueY = (valueY * 10) + (charY - '0');
 							++indexY;
 							++leadingZerosCountY;
 
@@ -280,7 +274,6 @@ namespace ZALRIVO.Common.Comparers
 				else if (char.IsDigit(charY))
 				{
 					var leadingZerosCountX = 0;
-					var valueX = 0;
 
 					if (charX == '0')
 					{
@@ -295,7 +288,6 @@ namespace ZALRIVO.Common.Comparers
 								{
 									do
 									{
-										valueX = (valueX * 10) + (charX - '0');
 										++indexX;
 										++leadingZerosCountX;
 
@@ -324,7 +316,6 @@ namespace ZALRIVO.Common.Comparers
 					{
 						do
 						{
-							valueX = (valueX * 10) + (charX - '0');
 							++indexX;
 							++leadingZerosCountX;
 
@@ -337,7 +328,6 @@ namespace ZALRIVO.Common.Comparers
 					}
 
 					var leadingZerosCountY = 0;
-					var valueY = 0;
 
 					if (charY == '0')
 					{
@@ -352,7 +342,6 @@ namespace ZALRIVO.Common.Comparers
 								{
 									do
 									{
-										valueY = (valueY * 10) + (charY - '0');
 										++indexY;
 										++leadingZerosCountY;
 
@@ -381,7 +370,6 @@ namespace ZALRIVO.Common.Comparers
 					{
 						do
 						{
-							valueY = (valueY * 10) + (charY - '0');
 							++indexY;
 							++leadingZerosCountY;
 
