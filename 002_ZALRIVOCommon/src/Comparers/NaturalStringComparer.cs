@@ -70,7 +70,7 @@ namespace ZALRIVO.Common.Comparers
 				{
 					// Reads each digit run. The counters hold the number of digits after
 					// any leading zeros.
-					var leadingZerosCountX = 0;
+					var digitCountX = 0;
 
 					// Leading zeros are skipped and not counted. This makes "007" and "7" alike in
 					// both value and digit count.
@@ -88,7 +88,7 @@ namespace ZALRIVO.Common.Comparers
 									do
 									{
 										++indexX;
-										++leadingZerosCountX;
+										++digitCountX;
 
 										if (indexX >= lengthX)
 											break;
@@ -116,7 +116,7 @@ namespace ZALRIVO.Common.Comparers
 						do
 						{
 							++indexX;
-							++leadingZerosCountX;
+							++digitCountX;
 
 							if (indexX >= lengthX)
 								break;
@@ -126,7 +126,7 @@ namespace ZALRIVO.Common.Comparers
 						while (System.Char.IsDigit(charX));
 					}
 
-					var leadingZerosCountY = 0;
+					var digitCountY = 0;
 
 					if (charY == '0')
 					{
@@ -142,7 +142,7 @@ namespace ZALRIVO.Common.Comparers
 									do
 									{
 										++indexY;
-										++leadingZerosCountY;
+										++digitCountY;
 
 										if (indexY >= lengthY)
 											break;
@@ -170,7 +170,7 @@ namespace ZALRIVO.Common.Comparers
 						do
 						{
 							++indexY;
-							++leadingZerosCountY;
+							++digitCountY;
 
 							if (indexY >= lengthY)
 								break;
@@ -182,13 +182,13 @@ namespace ZALRIVO.Common.Comparers
 
 					// The run with more significant digits sorts later: "9" against "10" gives 1 -
 					// 2 = -1. The result is a difference, not just -1 or 1.
-					var leadingZerosCountDiff = leadingZerosCountX - leadingZerosCountY;
-					if (leadingZerosCountDiff != 0)
-						return leadingZerosCountDiff;
+					var digitCountDiff = digitCountX - digitCountY;
+					if (digitCountDiff != 0)
+						return digitCountDiff;
 
 					// Runs with equal digit counts compare digit by digit: "12" against "15" gives a
 					// negative result. Equal runs continue the scan past the number.
-					var valueDiff = string.CompareOrdinal(x, indexX - leadingZerosCountX, y, indexY - leadingZerosCountY, leadingZerosCountX);
+					var valueDiff = string.CompareOrdinal(x, indexX - digitCountX, y, indexY - digitCountY, digitCountX);
 					if (valueDiff != 0)
 						return valueDiff;
 				}
@@ -273,7 +273,7 @@ namespace ZALRIVO.Common.Comparers
 				}
 				else if (char.IsDigit(charY))
 				{
-					var leadingZerosCountX = 0;
+					var digitCountX = 0;
 
 					if (charX == '0')
 					{
@@ -289,7 +289,7 @@ namespace ZALRIVO.Common.Comparers
 									do
 									{
 										++indexX;
-										++leadingZerosCountX;
+										++digitCountX;
 
 										if (indexX >= lengthX)
 											break;
@@ -317,7 +317,7 @@ namespace ZALRIVO.Common.Comparers
 						do
 						{
 							++indexX;
-							++leadingZerosCountX;
+							++digitCountX;
 
 							if (indexX >= lengthX)
 								break;
@@ -327,7 +327,7 @@ namespace ZALRIVO.Common.Comparers
 						while (char.IsDigit(charX));
 					}
 
-					var leadingZerosCountY = 0;
+					var digitCountY = 0;
 
 					if (charY == '0')
 					{
@@ -343,7 +343,7 @@ namespace ZALRIVO.Common.Comparers
 									do
 									{
 										++indexY;
-										++leadingZerosCountY;
+										++digitCountY;
 
 										if (indexY >= lengthY)
 											break;
@@ -371,7 +371,7 @@ namespace ZALRIVO.Common.Comparers
 						do
 						{
 							++indexY;
-							++leadingZerosCountY;
+							++digitCountY;
 
 							if (indexY >= lengthY)
 								break;
@@ -382,11 +382,11 @@ namespace ZALRIVO.Common.Comparers
 					}
 
 					// Same digit-count-then-value rule as the ignore-case comparer.
-					var leadingZerosCountDiff = leadingZerosCountX - leadingZerosCountY;
-					if (leadingZerosCountDiff != 0)
-						return leadingZerosCountDiff;
+					var digitCountDiff = digitCountX - digitCountY;
+					if (digitCountDiff != 0)
+						return digitCountDiff;
 
-					var valueDiff = string.CompareOrdinal(x, indexX - leadingZerosCountX, y, indexY - leadingZerosCountY, leadingZerosCountX);
+					var valueDiff = string.CompareOrdinal(x, indexX - digitCountX, y, indexY - digitCountY, digitCountX);
 					if (valueDiff != 0)
 						return valueDiff;
 				}
