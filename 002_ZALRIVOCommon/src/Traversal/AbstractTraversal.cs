@@ -42,29 +42,13 @@ namespace ZALRIVO.Common.Traversal {
 		
 		#region Functions
 
-		/// <summary>
-		/// Removes every cached type that objectType is assignable from, meaning subclasses and
-		/// implementers, because their resolved lists may include this registration.
-		/// </summary>
-		private void RemoveTraverserCache(Type objectType) {
-			
-			var removeList = new HashSet<Type>();
-			
-			foreach (Type cachedType in traverserCache.Keys)
-				if(objectType.IsAssignableFrom(cachedType))
-					removeList.Add(cachedType);
-
-			foreach (Type type in removeList)
-				traverserCache.Remove(type);
-			
-		}
-
 		private void ClearTraverserCache() => traverserCache.Clear();
 		
 		private void ClearVisitorCache() => visitorCache.Clear();
 
 		/// <summary>
-		/// Removes every cached type that objectType is assignable from, as RemoveTraverserCache does.
+		/// Removes every cached type that objectType is assignable from, meaning subclasses and
+		/// implementers, because their resolved lists may include this registration.
 		/// </summary>
 		private static void RemoveAssignableCache<T>(Dictionary<Type, T> cache, Type objectType) {
 			
@@ -89,14 +73,14 @@ namespace ZALRIVO.Common.Traversal {
 				throw new ArgumentNullException(nameof(traverser));
 			
 			traversers.Add(objectType, traverser);
-			RemoveTraverserCache(objectType);
+			RemoveAssignableCache(traverserCache, objectType);
 			
 		}
 		
 		public void RemoveTraverser(Type objectType) {
 			
 			traversers.Remove(objectType);
-			RemoveTraverserCache(objectType);
+			RemoveAssignableCache(traverserCache, objectType);
 			
 		}
 		
