@@ -126,12 +126,12 @@ namespace ZALRIVO.Common.Collections
 		{
 			// Example: HasValue false with a null value gives 13 * 7 + false.GetHashCode() = 91 +
 			// 0 = 91.
-			int hashValue = 13;
-			hashValue = (hashValue * 7) + HasValue.GetHashCode();
+			int hashValue = Constants.HashCodeSeed;
+			hashValue = (hashValue * Constants.HashCodeFactor) + HasValue.GetHashCode();
 			// Value is hashed even when HasValue is false, although Equals ignores it then.
 			if (Value != null)
 			{
-				hashValue = (hashValue * 7) + Value.GetHashCode();
+				hashValue = (hashValue * Constants.HashCodeFactor) + Value.GetHashCode();
 			}
 			return hashValue;
 		}

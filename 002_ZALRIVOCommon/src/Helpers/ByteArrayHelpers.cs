@@ -323,11 +323,11 @@ namespace ZALRIVO.Common.Helpers
 		{
 			// good hash function taken from http://stackoverflow.com/questions/263400/what-is-the-best-algorithm-for-an-overridden-system-object-gethashcode
 
-			int hash = 13;
+			int hash = Constants.HashCodeSeed;
 
 			foreach (byte value in array)
 			{
-				hash = (hash * 7) + value;
+				hash = (hash * Constants.HashCodeFactor) + value;
 			}
 
 			return hash;

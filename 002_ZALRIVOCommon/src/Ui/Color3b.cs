@@ -175,7 +175,7 @@ namespace ZALRIVO.Common.Ui
 		public override int GetHashCode()
 		{
 			// Hashes the same three components that Equals compares, so equal colours hash equal.
-			return ( ( unchecked ( 13 * 7 ) + this.R.GetHashCode() ) * 7 + this.G.GetHashCode() ) * 7 + this.B.GetHashCode();
+			return ( ( unchecked ( Constants.HashCodeSeed * Constants.HashCodeFactor ) + this.R.GetHashCode() ) * Constants.HashCodeFactor + this.G.GetHashCode() ) * Constants.HashCodeFactor + this.B.GetHashCode();
 		}
 
 		public override bool Equals ( object obj )

@@ -235,7 +235,7 @@ namespace ZALRIVO.Common.Ui
 
 		public override int GetHashCode()
 		{
-			return ( ( ( ( unchecked ( 13 * 7 ) + this.R.GetHashCode() ) * 7 + this.G.GetHashCode() ) * 7 + this.B.GetHashCode() ) * 7 + this.A.GetHashCode() );
+			return ( ( ( ( unchecked ( Constants.HashCodeSeed * Constants.HashCodeFactor ) + this.R.GetHashCode() ) * Constants.HashCodeFactor + this.G.GetHashCode() ) * Constants.HashCodeFactor + this.B.GetHashCode() ) * Constants.HashCodeFactor + this.A.GetHashCode() );
 		}
 	}
 }
