@@ -52,18 +52,18 @@ namespace ZALRIVO.Common.Helpers
 				if (hitWordsList.Length >= searchingWords.Length)
 				{
 					var isMatch = true;
-					var searchg = 0;
+					var searchingWordIndex = 0;
 
 					// This loop aligns searchingWords with the last segments of the resource name,
 					// so "x.txt" matches "Ns.Folder.x.txt".
-					for (var contexts = hitWordsList.Length - searchingWords.Length; contexts < hitWordsList.Length; contexts++)
+					for (var hitWordIndex = hitWordsList.Length - searchingWords.Length; hitWordIndex < hitWordsList.Length; hitWordIndex++)
 					{
-						if (!hitWordsList[contexts].Equals(searchingWords[searchg]))
+						if (!hitWordsList[hitWordIndex].Equals(searchingWords[searchingWordIndex]))
 						{
 							isMatch = false;
 							break;
 						}
-						searchg++;
+						searchingWordIndex++;
 					}
 					if (isMatch)
 					{
