@@ -55,33 +55,33 @@ namespace ZALRIVO.Common.FileFormats.Html
 
 		public void Write(IHtmlTag tag, uint depth)
 		{
-			var tag2 = tag as HtmlTag;
-			if (tag2 != null)
-				Write(tag2, depth);
+			var htmlTag = tag as HtmlTag;
+			if (htmlTag != null)
+				Write(htmlTag, depth);
 			else
 			{
-				var tag3 = tag as HtmlPlaceholder;
-				if (tag3 != null)
+				var placeholder = tag as HtmlPlaceholder;
+				if (placeholder != null)
 				{
 					// The closing indentation is written only when children were emitted, since
 					// those start on a new line.
-					if (WriteTagContents(tag3, depth))
+					if (WriteTagContents(placeholder, depth))
 					{
 						writer.Write(GetIndentationString(depth));
 					}
 				}
 				else
 				{
-					var tag4 = tag as HtmlLiteral;
-					if (tag4 != null)
-						writer.WriteLine(tag4.LiteralString);
+					var literal = tag as HtmlLiteral;
+					if (literal != null)
+						writer.WriteLine(literal.LiteralString);
 					else
 					{
-						var tag5 = tag as HtmlComment;
-						if (tag5 != null)
+						var comment = tag as HtmlComment;
+						if (comment != null)
 						{
 							writer.Write("<!--");
-							WriteTagContents(tag5, depth);
+							WriteTagContents(comment, depth);
 							writer.WriteLine("-->");
 						}
 					}
