@@ -8,6 +8,6 @@ namespace ZALRIVO.Common.Ui.WindowsForms
     public static class WindowMessageIds
     {
         // Hit test the window in user's coordinate
-        public const int WM_NCHITTTEST = 0x84;
+        public const int WM_NCHITTEST = 0x84;
     }
 }

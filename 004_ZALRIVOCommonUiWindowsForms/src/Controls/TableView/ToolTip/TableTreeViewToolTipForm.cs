@@ -562,7 +562,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.ToolTip
 			{
 				// Reporting transparent hit-tests passes mouse input to the window underneath, so
 				// the tooltip does not steal clicks or hover.
-				case WindowMessageIds.WM_NCHITTTEST:
+				case WindowMessageIds.WM_NCHITTEST:
 					m.Result = new IntPtr(HitTestResults.HT_TRANSPARENT);
 					break;
 			}
