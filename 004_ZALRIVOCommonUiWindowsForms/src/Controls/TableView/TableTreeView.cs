@@ -833,7 +833,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 			}
 
 			uint[] layout;
-			LinearLayout.GetAbsoluteSizes((uint)cellRectangle.Width, cellRendererSections, null, out layout);
+			LinearLayout.GetAbsoluteSizes(cellRectangle.Width, cellRendererSections, null, out layout);
 			int currentX = cellRectangle.X;
 			uint i = 0;
 			foreach (CellRenderers.ICellRenderer cellRenderer in column.EnumerateCellRenderers())
@@ -1186,7 +1186,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 			if (cellRendererIndex >= 0)
 			{
 				uint[] layout;
-				LinearLayout.GetAbsoluteSizes((uint)cellRectangle.Width, cellRendererSections, null, out layout);
+				LinearLayout.GetAbsoluteSizes(cellRectangle.Width, cellRendererSections, null, out layout);
 				int x = cellRectangle.X;
 				i = 0;
 				foreach (uint cellRendererWidth in layout)
@@ -1848,7 +1848,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 				case Keys.PageDown:
 					{
-						uint visibleNodesHeight = (uint)VisibleHeight;
+						uint visibleNodesHeight = VisibleHeight;
 						if (visibleNodesHeight <= 0)
 						{
 							break;
@@ -3286,7 +3286,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 				}
 
 				// Scan column widths
-				var columnWidths = columnWidthCache.GetAbsoluteColumnWidths((uint)nodeDepth);
+				var columnWidths = columnWidthCache.GetAbsoluteColumnWidths(nodeDepth);
 
 				uint columnIndex = 0;
 				uint x0 = nodePartitioningInfo.ContentPosition;
@@ -3637,7 +3637,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 			}
 
 			uint[] layout;
-			LinearLayout.GetAbsoluteSizes((uint)cellRectangle.Width, cellRendererSections, null, out layout);
+			LinearLayout.GetAbsoluteSizes(cellRectangle.Width, cellRendererSections, null, out layout);
 			uint i = 0;
 			uint cx = 0;
 			foreach (CellRenderers.ICellRenderer cellRenderer in column.EnumerateCellRenderers())
@@ -5148,7 +5148,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 						continue;
 					}
 
-					var columnWidth = (int)columnWidthCache.GetRequestedWidth(columnIndex);
+					var columnWidth = columnWidthCache.GetRequestedWidth(columnIndex);
 					if (columnInfo.WidthRequest == 0)
 					{
 						if (columnInfo.Weight > 0)

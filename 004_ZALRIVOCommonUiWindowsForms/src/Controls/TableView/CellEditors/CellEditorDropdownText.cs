@@ -389,7 +389,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellEditors
 				int height = (int)bounds.Height;
 				if (DropdownBox != null)
 					height = Math.Max(DropdownBox.Height, height); //hack to display the dropdown in a nice way even if the cell is too big
-				dropdownBoxContainer.SetBounds((int)bounds.X, (int)bounds.Y, (int)bounds.Width, height);
+				dropdownBoxContainer.SetBounds(bounds.X, bounds.Y, (int)bounds.Width, height);
 			}
 		}
 

@@ -190,7 +190,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellEditors
 
 		public override void SetBounds(IRectangle bounds)
 		{
-			if (TextBox != null) TextBox.SetBounds((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height);
+			if (TextBox != null) TextBox.SetBounds(bounds.X, bounds.Y, (int)bounds.Width, (int)bounds.Height);
 		}
 
 		/// <summary>

@@ -103,7 +103,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 				xpad += (uint)checkBoxSize.Width + Spacing;
 
 				var font = Font ?? control.Font;
-				var cellRectangle2 = new Rectangle((int)(cellRectangle.X + xpad), cellRectangle.Y, (uint)(cellRectangle.Width - xpad - Xpad), cellRectangle.Height);
+				var cellRectangle2 = new Rectangle((int)(cellRectangle.X + xpad), cellRectangle.Y, cellRectangle.Width - xpad - Xpad, cellRectangle.Height);
 				context.EllipsizeMode = EllipsizeMode;
 				using (var ef = new Font(font))
 				{

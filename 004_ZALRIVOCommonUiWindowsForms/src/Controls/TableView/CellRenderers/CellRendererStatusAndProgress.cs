@@ -32,8 +32,8 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 
 				// The size is measured from Text only, even when Render shows ProgressName.
 				var textSize = context.MeasureText(Text);
-				contentWidth = (uint)textSize.Width;
-				contentHeight = (uint)textSize.Height;
+				contentWidth = textSize.Width;
+				contentHeight = textSize.Height;
 
 				if (font != null)
 				{

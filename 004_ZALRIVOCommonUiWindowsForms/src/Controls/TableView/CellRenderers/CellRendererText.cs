@@ -61,8 +61,8 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 				}
 
 				var textSize = context.MeasureText(text);
-				contentWidth = (uint)textSize.Width;
-				contentHeight = (uint)textSize.Height;
+				contentWidth = textSize.Width;
+				contentHeight = textSize.Height;
 
 				if (myfont != null)
 				{
