@@ -2439,7 +2439,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 					try
 					{
 						tableModelAsync.LockRead();
-						OnExposeEvent2(e);
+						OnExposeEvent(e);
 					}
 					finally
 					{
@@ -2448,7 +2448,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 				}
 				else
 				{
-					OnExposeEvent2(e);
+					OnExposeEvent(e);
 				}
 			}
 			catch (Exception ex)
@@ -2778,7 +2778,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 		/// Main paint routine. The graphics are translated by the scroll offset, so everything
 		/// below draws in content coordinates.
 		/// </summary>
-		protected void OnExposeEvent2(PaintEventArgs paintEventArgs)
+		protected void OnExposeEvent(PaintEventArgs paintEventArgs)
 		{
 			var nativeClipRectangle = paintEventArgs.ClipRectangle;
 
@@ -2811,7 +2811,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 				}
 			}
 
-			var gtkRenderContext = new RenderContext(paintEventArgs.Graphics, clipRectangle, false);
+			var renderContext = new RenderContext(paintEventArgs.Graphics, clipRectangle, false);
 			try
 			{
 				int contentWidth = Math.Max(AutoScrollMinSize.Width, this.Bounds.Width);
@@ -2822,17 +2822,17 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 				ITableTree<TKey> localModel = Model;
 				if (localModel == null)
 				{
-					gtkRenderContext.SetColor(Renderer.GetBackgroundColor(CellRendererState.Insensitive));
-					gtkRenderContext.FillRectangle(clipRectangle);
+					renderContext.SetColor(Renderer.GetBackgroundColor(CellRendererState.Insensitive));
+					renderContext.FillRectangle(clipRectangle);
 					if (!string.IsNullOrEmpty(NoDataMessage))
 					{
-						gtkRenderContext.EllipsizeMode = EllipsizeMode.None;
+						renderContext.EllipsizeMode = EllipsizeMode.None;
 
-						gtkRenderContext.SetColor(Color3b.Black);
+						renderContext.SetColor(Color3b.Black);
 						using (var dialogueBoxFont = new ZALRIVO.Common.Ui.WindowsForms.Font(Font, false, false))
 						{
-							gtkRenderContext.SetFont(dialogueBoxFont);
-							gtkRenderContext.DrawText(NoDataMessage ?? string.Empty, cellRectangle, TextPosition.Center);
+							renderContext.SetFont(dialogueBoxFont);
+							renderContext.DrawText(NoDataMessage ?? string.Empty, cellRectangle, TextPosition.Center);
 						}
 					}
 					return;
@@ -2840,15 +2840,15 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 				if (localModel.Count == 0)
 				{
-					Renderer.DrawTableBackground(gtkRenderContext, cellRectangle, GetGlobalRendererState());
+					Renderer.DrawTableBackground(renderContext, cellRectangle, GetGlobalRendererState());
 					if (!string.IsNullOrEmpty(EmptyMessage))
 					{
-						gtkRenderContext.EllipsizeMode = EllipsizeMode.None;
-						gtkRenderContext.SetColor(Color3b.Black);
+						renderContext.EllipsizeMode = EllipsizeMode.None;
+						renderContext.SetColor(Color3b.Black);
 						using (var dialogueBoxFont = new ZALRIVO.Common.Ui.WindowsForms.Font(Font, false, false))
 						{
-							gtkRenderContext.SetFont(dialogueBoxFont);
-							gtkRenderContext.DrawText(EmptyMessage ?? string.Empty, cellRectangle, TextPosition.Center);
+							renderContext.SetFont(dialogueBoxFont);
+							renderContext.DrawText(EmptyMessage ?? string.Empty, cellRectangle, TextPosition.Center);
 						}
 					}
 					return;
@@ -2859,7 +2859,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 				var globalRendererState = GetGlobalRendererState();
 
-				Renderer.DrawTableBackground(gtkRenderContext, nodeArea, globalRendererState);
+				Renderer.DrawTableBackground(renderContext, nodeArea, globalRendererState);
 
 				uint totalNodeWidth = nodeArea.Width;
 				int lastRowY = -1;
@@ -2879,7 +2879,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 					try
 					{
 						model.LockRead();
-						DrawWithFixedNodeHeight(gtkRenderContext, (uint)fixedRowHeight.Value);
+						DrawWithFixedNodeHeight(renderContext, (uint)fixedRowHeight.Value);
 						return;
 					}
 					finally
@@ -2919,7 +2919,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 						}
 
 						Color3b backgroundColor;
-						Renderer.DrawNodeBackground(gtkRenderContext, nodeInfo, visibleRowRectangle, nodeArea, rendererState, out backgroundColor);
+						Renderer.DrawNodeBackground(renderContext, nodeInfo, visibleRowRectangle, nodeArea, rendererState, out backgroundColor);
 
 						cellRectangle.Y = nodeInfo.Y;
 						cellRectangle.Height = (uint)nodeInfo.Height;
@@ -2944,7 +2944,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 								if (cellRectangle.IntersectsWith(clipRectangle))
 								{
 									MutableRectangle cellRectangleCopy = cellRectangle;
-									Renderer.DrawNodeIndentation(gtkRenderContext, nodeInfo, value, visitedNodeKey, nodeArea, cellRectangleCopy, clipRectangle, rendererState);
+									Renderer.DrawNodeIndentation(renderContext, nodeInfo, value, visitedNodeKey, nodeArea, cellRectangleCopy, clipRectangle, rendererState);
 								}
 							}
 
@@ -2956,7 +2956,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 								if (cellRectangle.IntersectsWith(clipRectangle))
 								{
 									MutableRectangle cellRectangleCopy = cellRectangle;
-									DrawRowForeground(value, visitedNodeKey, gtkRenderContext, nodeInfo, nodeArea,
+									DrawRowForeground(value, visitedNodeKey, renderContext, nodeInfo, nodeArea,
 									                  cellRectangleCopy, clipRectangle, rendererState, backgroundColor);
 								}
 							}
@@ -2968,7 +2968,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 								cellRectangle.Width = nodePartitioningInfo.ExpanderWidth;
 								if (cellRectangle.IntersectsWith(clipRectangle))
 								{
-									UiHelpers.DrawExpander(gtkRenderContext, cellRectangle, nodePartitioningInfo.ExpanderWidth, nodePartitioningInfo.ExpanderWidth, IsNodeExpanded(visitedNodeKey));
+									UiHelpers.DrawExpander(renderContext, cellRectangle, nodePartitioningInfo.ExpanderWidth, nodePartitioningInfo.ExpanderWidth, IsNodeExpanded(visitedNodeKey));
 								}
 							}
 
@@ -2994,7 +2994,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 										if (i == SelectedColumnIndex)
 										{
 											Rectangle cellRectangle2 = new Rectangle(x, nodeInfo.Y, (uint)nodeWidth, (uint)nodeInfo.Height);
-											Renderer.DrawCellFocus(gtkRenderContext, nodeInfo, value, visitedNodeKey, nodeArea, cellRectangle2, clipRectangle, rendererState);
+											Renderer.DrawCellFocus(renderContext, nodeInfo, value, visitedNodeKey, nodeArea, cellRectangle2, clipRectangle, rendererState);
 											break;
 										}
 
@@ -3007,7 +3007,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 							if (gridHeight > 0 && !nodeInfo.IsLastChild)
 							{
 								Rectangle gridRectangle = new Rectangle(nodeArea.X + (int)nodePartitioningInfo.ContentPosition, nodeArea.Y, nodeArea.Width, nodeArea.Height);
-								Renderer.DrawVerticalGrid(gtkRenderContext, nodeInfo, value, gridRectangle, rendererState);
+								Renderer.DrawVerticalGrid(renderContext, nodeInfo, value, gridRectangle, rendererState);
 							}
 						}
 					}
@@ -3027,14 +3027,14 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 					{
 						rendererState |= CellRendererState.Insensitive;
 					}
-					gtkRenderContext.SetColor(Renderer.GetBackgroundColor(rendererState));
-					gtkRenderContext.FillRectangle(visibleRectangle);
+					renderContext.SetColor(Renderer.GetBackgroundColor(rendererState));
+					renderContext.FillRectangle(visibleRectangle);
 				}
 			}
 			finally
 			{
-				if (gtkRenderContext != null)
-					gtkRenderContext.Dispose();
+				if (renderContext != null)
+					renderContext.Dispose();
 			}
 		}
 
