@@ -162,13 +162,13 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
           if (treeListView != null)
           {
             var sizeRequest = treeListView.GetSizeRequest();
-            var clienetRect = ClientRectangle;
-            var clientWidth = clienetRect.Width;
-            treeListView.VisibleHeight = (uint)clienetRect.Height;
-            var width = Math.Max(clientWidth, clienetRect.Width);
+            var clientRect = ClientRectangle;
+            var clientWidth = clientRect.Width;
+            treeListView.VisibleHeight = (uint)clientRect.Height;
+            var width = Math.Max(clientWidth, clientRect.Width);
             // The height is never smaller than the client area, so a short child still fills the
             // view.
-            var height = Math.Max(sizeRequest.Height, clienetRect.Height);
+            var height = Math.Max(sizeRequest.Height, clientRect.Height);
             control.SetBounds(AutoScrollPosition.X, AutoScrollPosition.Y, width, height);
             SetDisplayRectLocation(displayPosition.X, displayPosition.Y);
             break;

@@ -3920,7 +3920,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 			}
 
 			bool result = false;
-			TKey resolutNodeKey = model.NullKey;
+			TKey resultNodeKey = model.NullKey;
 			TableTreeViewColumn<TKey> resultColumn = null;
 			int resultCellX = 0;
 			int resultCellY = 0;
@@ -3973,7 +3973,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 
 						object[] values = visitedModel.GetValues(visitedRowKey);
 
-						resolutNodeKey = visitedRowKey;
+						resultNodeKey = visitedRowKey;
 						result = true;
 						long x0 = relativeX;
 
@@ -4016,7 +4016,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
 			cellY = resultCellY;
 			cellArea = resultCellArea;
 			column = resultColumn;
-			nodeKey = resolutNodeKey;
+			nodeKey = resultNodeKey;
 			return result;
 		}
 

@@ -159,19 +159,19 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView
     {
       private readonly Func<TKey, bool> isNodeExpandedFunc;
 
-      public ISet<TKey> VisibeNodeKeys { get; private set; }
+      public ISet<TKey> VisibleNodeKeys { get; private set; }
 
-      public CollectVisibleTreeNodeVisitor(ISet<TKey> visibeNodeKeys, Func<TKey, bool> isNodeExpandedFunc)
+      public CollectVisibleTreeNodeVisitor(ISet<TKey> visibleNodeKeys, Func<TKey, bool> isNodeExpandedFunc)
       {
-        // A null set is replaced with a fresh one, so VisibeNodeKeys is never null.
-        this.VisibeNodeKeys = visibeNodeKeys ?? new HashSet<TKey>();
+        // A null set is replaced with a fresh one, so VisibleNodeKeys is never null.
+        this.VisibleNodeKeys = visibleNodeKeys ?? new HashSet<TKey>();
         this.isNodeExpandedFunc = isNodeExpandedFunc;
       }
 
       /// <inheritdoc />
       public TraversalControlCommand Visit(ITableTreeTraversal<TKey> traversal, ITableTree<TKey> tableTree, TKey nodeKey, object visitedObject)
       {
-        this.VisibeNodeKeys.Add(nodeKey);
+        this.VisibleNodeKeys.Add(nodeKey);
         return TraversalControlCommand.VisitAndEnter;
       }
 
