@@ -419,12 +419,6 @@ namespace SharedLibrary.XmlDataType
                 }
 
                 if (sign < 0) {
-                    DateTime dateTime = new DateTime(-remain);
-                    int year = dateTime.Year;
-                    dateTime = new DateTime(1 + year, 1, 1, 0, 0, 0);
-                    long translatedTicks = dateTime.Ticks;
-                    dateTime = new DateTime(year, 1, 1, 0, 0, 0);
-                    dateTime = new DateTime(translatedTicks + dateTime.Ticks + remain);
                     // For negative ticks, whole days are counted back from tick 0, which is a
                     // Monday, so the weekday moves forward with time.
                     return (DayOfWeek)(int)((remain / 864000000000L % 7 + 8) % 7);

@@ -278,12 +278,6 @@ namespace SharedLibrary.XmlDataType
                     num = (long) utcTicks;
                 if (sign < 0)
                 {
-                    DateTime dateTime = new DateTime(-num);
-                    int year1 = dateTime.Year;
-                    dateTime = new DateTime(1 + year1, 1, 1, 0, 0, 0);
-                    long ticks = dateTime.Ticks;
-                    dateTime = new DateTime(year1, 1, 1, 0, 0, 0);
-                    dateTime = new DateTime(ticks + dateTime.Ticks + num);
                     // The encoding runs days forward, and the cycle is whole weeks, so shifting by
                     // one cycle gives a positive tick count with the same weekday.
                     return new DateTime(num + 3029467392000000000L).DayOfWeek;

@@ -577,7 +577,6 @@ namespace SharedLibrary.XmlDataType
                 int tempSign;
                 long tempTicks;
                 DateTime tempDateTime;
-                int yearBase;
 
                 tempSign = wrapDays.Sign;
                 if (wrapDays <= -3029467392000000000L || 3029467392000000000L <= wrapDays)
@@ -590,12 +589,6 @@ namespace SharedLibrary.XmlDataType
                 }
                 if (tempSign < 0)
                 {
-                    tempDateTime = new DateTime(-tempTicks);
-                    yearBase = tempDateTime.Year;
-                    tempDateTime = new DateTime(1 + yearBase, 1, 1, 0, 0, 0);
-                    long yearTicks = tempDateTime.Ticks;
-                    tempDateTime = new DateTime(yearBase, 1, 1, 0, 0, 0);
-                    tempDateTime = new DateTime(yearTicks + tempDateTime.Ticks + tempTicks);
                     // Negative ticks run forward like positive ones, and the cycle is whole weeks,
                     // so shifting by one cycle gives a positive tick count with the same weekday.
                     return new DateTime(tempTicks + 3029467392000000000L).DayOfWeek;

@@ -275,19 +275,10 @@ namespace SharedLibrary.XmlDataType
                     full = BigInteger.Remainder(full, 3029467392000000000L);
                 }
                 long small = (long) full;
-                // ReSharper disable once TooWideLocalVariableScope
-                // ReSharper disable once InconsistentNaming
-                int AbsoluteYear;
 
                 DateTime dt;
                 if (bigSing < 0)
                 {
-                    dt = new DateTime(-small);
-                    AbsoluteYear = dt.Year;
-                    dt = new DateTime(1 + AbsoluteYear, 1, 1, 0, 0, 0);
-                    long diff = dt.Ticks;
-                    dt = new DateTime(AbsoluteYear, 1, 1, 0, 0, 0);
-                    dt = new DateTime(diff + dt.Ticks + small);
                     // Negative ticks run forward like positive ones, and the cycle is whole weeks,
                     // so shifting by one cycle gives a positive tick count with the same weekday.
                     return new DateTime(small + 3029467392000000000L).DayOfWeek;

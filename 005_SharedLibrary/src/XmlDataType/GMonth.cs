@@ -240,12 +240,6 @@ namespace SharedLibrary.XmlDataType {
 				// Negative ticks run forward like positive ones, and the cycle is whole weeks, so
 				// shifting by one cycle gives a positive tick count with the same weekday.
 				if(sign < 0) {
-					dateTime = new DateTime(-utcTicks);
-					int year = dateTime.Year;
-					dateTime = new DateTime(1 + year, 1, 1, 0, 0, 0);
-					long tTicks = dateTime.Ticks;
-					dateTime = new DateTime(year, 1, 1, 0, 0, 0);
-					dateTime = new DateTime(tTicks + dateTime.Ticks + utcTicks);
 					return new DateTime(utcTicks + DateTimeMaxValueTicks).DayOfWeek;
 				}
 				dateTime = new DateTime(utcTicks);

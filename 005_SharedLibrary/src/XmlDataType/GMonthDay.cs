@@ -275,15 +275,6 @@ namespace SharedLibrary.XmlDataType
                 }
                 if (bigDecimalSign < 0)
                 {
-                    DateTime checkMaxDateTime;
-                    int year;
-
-                    checkMaxDateTime = new DateTime(-(long)timeLeft);
-                    year = checkMaxDateTime.Year;
-                    checkMaxDateTime = new DateTime(1 + year, 1, 1, 0, 0, 0);
-                    var checkMaxDateTimeTicks = checkMaxDateTime.Ticks;
-                    checkMaxDateTime = new DateTime(year, 1, 1, 0, 0, 0);
-                    checkMaxDateTime = new DateTime(checkMaxDateTimeTicks + checkMaxDateTime.Ticks + timeLeft);
                     // Negative ticks run forward like positive ones, and the cycle is whole weeks,
                     // so shifting by one cycle gives a positive tick count with the same weekday.
                     return new DateTime(timeLeft + TicksPer9600Years).DayOfWeek;

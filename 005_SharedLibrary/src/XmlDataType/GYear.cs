@@ -308,12 +308,6 @@ namespace SharedLibrary.XmlDataType
 
                 if (sign < 0)
                 {
-                    DateTime dt = new DateTime(-t);
-                    int year = dt.Year;
-                    dt = new DateTime(1 + year, 1, 1, 0, 0, 0);
-                    long yearTick = dt.Ticks;
-                    dt = new DateTime(year, 1, 1, 0, 0, 0);
-                    dt = new DateTime(yearTick + dt.Ticks + t);
                     // Negative ticks run forward like positive ones, and the cycle is whole weeks,
                     // so shifting by one cycle gives a positive tick count with the same weekday.
                     return new DateTime(t + 3029467392000000000).DayOfWeek;

@@ -309,16 +309,9 @@ namespace SharedLibrary.XmlDataType
 					tmp = (long)ticks;
 				}
 
-				int relativeYear;
 				DateTime dateTime;
 				if (sign < 0)
 				{
-					dateTime = new DateTime((long)-tmp);
-					relativeYear = dateTime.Year;
-					dateTime = new DateTime(1 + relativeYear, 1, 1, 0, 0, 0);
-					long yearTs = dateTime.Ticks;
-					dateTime = new DateTime(relativeYear, 1, 1, 0, 0, 0);
-					dateTime = new DateTime((long)(yearTs + dateTime.Ticks + tmp));
 					// Weekdays run on with the day count: tick 0 is a Monday, so day d falls on
 					// (d + 1) mod 7.
 					long days = tmp / TimeSpan.TicksPerDay;
