@@ -13,7 +13,7 @@ namespace SharedLibrary.XmlDataType {
 		/// The Year loop counts each multiple of this constant as 9600 years. Day, Month and
 		/// DayOfYear remove whole multiples of it and expect the calendar to repeat after each one.
 		/// </summary>
-		private const long DateTimeMaxValueTicks = 3029467392000000000L;
+		private const long TicksPer9600Years = 3029467392000000000L;
 		private const long TicksPerMillisecond = 10000L;
 		private const long TicksPerSecond = 10000000L;
 		private const long TicksPerMinute = 600000000L;
@@ -150,8 +150,8 @@ namespace SharedLibrary.XmlDataType {
 				BigDecimal ticks = _localTicks;
 				// Values outside the DateTime range are folded back into it before any calendar
 				// lookup.
-				if(_localTicks <= -DateTimeMaxValueTicks || DateTimeMaxValueTicks <= _localTicks) {
-					ticks -= BigDecimal.Truncate(ticks / DateTimeMaxValueTicks) * DateTimeMaxValueTicks;
+				if(_localTicks <= -TicksPer9600Years || TicksPer9600Years <= _localTicks) {
+					ticks -= BigDecimal.Truncate(ticks / TicksPer9600Years) * TicksPer9600Years;
 				}
 				DateTime dateTime;
 				// A negative value is mirrored inside its year. A point d ticks after the start of
@@ -174,8 +174,8 @@ namespace SharedLibrary.XmlDataType {
 		public int Month {
 			get {
 				BigDecimal ticks = _localTicks;
-				if(_localTicks <= -DateTimeMaxValueTicks || DateTimeMaxValueTicks <= _localTicks) {
-					ticks -= BigDecimal.Truncate(ticks / DateTimeMaxValueTicks) * DateTimeMaxValueTicks;
+				if(_localTicks <= -TicksPer9600Years || TicksPer9600Years <= _localTicks) {
+					ticks -= BigDecimal.Truncate(ticks / TicksPer9600Years) * TicksPer9600Years;
 				}
 				DateTime dateTime;
 				if(_localTicks < 0) {
@@ -202,8 +202,8 @@ namespace SharedLibrary.XmlDataType {
 				BigDecimal ticks = BigDecimal.Abs(_localTicks);
 				BigInteger years400 = 0;
 				// Each pass removes 9600 years and drops any fraction of a tick.
-				while(ticks <= -DateTimeMaxValueTicks || DateTimeMaxValueTicks <= ticks) {
-					ticks = BigDecimal.Truncate(ticks) - DateTimeMaxValueTicks;
+				while(ticks <= -TicksPer9600Years || TicksPer9600Years <= ticks) {
+					ticks = BigDecimal.Truncate(ticks) - TicksPer9600Years;
 					years400 += 9600;
 				}
 				int dateTimeYear = new DateTime((long) ticks).Year;
@@ -231,8 +231,8 @@ namespace SharedLibrary.XmlDataType {
 				BigInteger ticks = Date.Ticks;
 				int sign = ticks.Sign;
 				long utcTicks;
-				if(ticks <= -DateTimeMaxValueTicks || DateTimeMaxValueTicks <= ticks) {
-					utcTicks = (long)(ticks % DateTimeMaxValueTicks);
+				if(ticks <= -TicksPer9600Years || TicksPer9600Years <= ticks) {
+					utcTicks = (long)(ticks % TicksPer9600Years);
 				} else {
 					utcTicks = (long)ticks;
 				}
@@ -240,7 +240,7 @@ namespace SharedLibrary.XmlDataType {
 				// Negative ticks run forward like positive ones, and the cycle is whole weeks, so
 				// shifting by one cycle gives a positive tick count with the same weekday.
 				if(sign < 0) {
-					return new DateTime(utcTicks + DateTimeMaxValueTicks).DayOfWeek;
+					return new DateTime(utcTicks + TicksPer9600Years).DayOfWeek;
 				}
 				dateTime = new DateTime(utcTicks);
 				return dateTime.DayOfWeek;
@@ -250,8 +250,8 @@ namespace SharedLibrary.XmlDataType {
 		public int DayOfYear {
 			get {
 				BigDecimal ticks = _localTicks;
-				if(_localTicks <= -DateTimeMaxValueTicks || DateTimeMaxValueTicks <= _localTicks) {
-					ticks -= BigDecimal.Truncate(ticks / DateTimeMaxValueTicks) * DateTimeMaxValueTicks;
+				if(_localTicks <= -TicksPer9600Years || TicksPer9600Years <= _localTicks) {
+					ticks -= BigDecimal.Truncate(ticks / TicksPer9600Years) * TicksPer9600Years;
 				}
 				DateTime dateTime;
 				if(_localTicks < 0) {
@@ -780,9 +780,9 @@ namespace SharedLibrary.XmlDataType {
 		public GDateTime ToLocalTime() {
 			// The modulo brings the UTC instant into DateTime range, and the system zone then
 			// supplies the offset for that instant.
-			var utcTicks = (_localTicks - _offset) % DateTimeMaxValueTicks;
+			var utcTicks = (_localTicks - _offset) % TicksPer9600Years;
 			if(utcTicks < 0) {
-				utcTicks += DateTimeMaxValueTicks;
+				utcTicks += TicksPer9600Years;
 			}
 			var converted = TimeZoneInfo.Local.GetUtcOffset(new DateTime((long)utcTicks, DateTimeKind.Utc));
 			return new GDateTime(_localTicks - _offset + converted.Ticks, converted);
