@@ -26,8 +26,8 @@ namespace SharedLibrary.XmlDataType {
 		private const int ZsReg = 36;
 		private const int HourReg = 37;
 		private const int MinuteReg = 39;
-		private const int DayType = 23;
-		private const int DayNumber = 24;
+		private const int MonthType = 23;
+		private const int MonthNumber = 24;
 		private BigInteger _localTicks;
 		private readonly long _offset;
 
@@ -464,14 +464,14 @@ namespace SharedLibrary.XmlDataType {
 			// These group indices must match the group order of
 			// BigDateTimeOffset.RegDateTimeOffset. Input that matches without a month part returns
 			// false.
-			if(result.Groups[DayType].Success) {
+			if(result.Groups[MonthType].Success) {
 				if (!xsTypeWithOffset) {
 					// With no offset in the text, DateTimeOffset.Parse applies the local zone's
 					// offset for that date. XsTypeWithOffset stays false, so ToString writes no
 					// offset.
 					offset = DateTimeOffset.Parse("0001-01-03").Offset;
 				}
-				bigDateTimeOffset = new GMonth(offset, int.Parse(result.Groups[DayNumber].Value)) { XsTypeWithOffset = xsTypeWithOffset };
+				bigDateTimeOffset = new GMonth(offset, int.Parse(result.Groups[MonthNumber].Value)) { XsTypeWithOffset = xsTypeWithOffset };
 				return true;
 			}
 			return false;
