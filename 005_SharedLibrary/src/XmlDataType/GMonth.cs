@@ -387,9 +387,9 @@ namespace SharedLibrary.XmlDataType {
 			var d = new GDateTime(Offset, newYear, (int) dMonths, Day, Hour, Minute, Second, Millisecond) { XsTypeWithOffset = XsTypeWithOffset };
 			// GDateTime is rebuilt only down to milliseconds, so the remaining sub-millisecond
 			// ticks are added back. A negative remainder is raised into 0..9999.
-			var ticks = _localTicks % 10000 + _localTicks - BigDecimal.Truncate(_localTicks);
+			var ticks = _localTicks % TicksPerMillisecond + _localTicks - BigDecimal.Truncate(_localTicks);
 			if(ticks < 0) {
-				ticks += 10000;
+				ticks += TicksPerMillisecond;
 			}
 			return new GDateTime(d.Ticks + ticks, d.Offset);
 		}
@@ -405,9 +405,9 @@ namespace SharedLibrary.XmlDataType {
 				yearValue++;
 			}
 			var d = new GDateTime(Offset, yearValue, Month, Day, Hour, Minute, Second, Millisecond) { XsTypeWithOffset = XsTypeWithOffset };
-			var ticks = _localTicks % 10000 + _localTicks - BigDecimal.Truncate(_localTicks);
+			var ticks = _localTicks % TicksPerMillisecond + _localTicks - BigDecimal.Truncate(_localTicks);
 			if(ticks < 0) {
-				ticks += 10000;
+				ticks += TicksPerMillisecond;
 			}
 			return new GDateTime(d.Ticks + ticks, d.Offset);
 		}
