@@ -119,7 +119,7 @@ namespace SharedLibrary.XmlDataType
                 // ticks, so the calendar repeats exactly. Taking the sign off first keeps the
                 // remainder away from zero. 9601 gives quotient 1, remainder 0 and year 1; 19200
                 // gives quotient 1 and year 9600; -9601 gives quotient -1 and year -1.
-                extraTicks = BigInteger.DivRem(year - yearSign, 9600, out year) * (long)(BigInteger)3029467392000000000L;
+                extraTicks = BigInteger.DivRem(year - yearSign, 9600, out year) * 3029467392000000000L;
                 year = year + yearSign;
             }
             if (yearSign < 0) {
@@ -150,7 +150,7 @@ namespace SharedLibrary.XmlDataType
             int yearSign = year.Sign;
             BigInteger extraTicks = 0;
             if (year <= -9601 || 9601 <= year) {
-                extraTicks = BigInteger.DivRem(year - yearSign, 9600, out year) * (long)(BigInteger)3029467392000000000L;
+                extraTicks = BigInteger.DivRem(year - yearSign, 9600, out year) * 3029467392000000000L;
                 year = year + yearSign;
             }
             if (yearSign < 0) {
@@ -177,7 +177,7 @@ namespace SharedLibrary.XmlDataType
             int yearSign = year.Sign;
             BigInteger extraTicks = 0;
             if (year <= -9601 || 9601 <= year) {
-                extraTicks = BigInteger.DivRem(year - yearSign, 9600, out year) * (long)(BigInteger)3029467392000000000L;
+                extraTicks = BigInteger.DivRem(year - yearSign, 9600, out year) * 3029467392000000000L;
                 year = year + yearSign;
             }
             if (yearSign < 0) {
@@ -208,7 +208,7 @@ namespace SharedLibrary.XmlDataType
             int yearSign = year.Sign;
             BigDecimal extraTicks = decananosecond;
             if (year <= -9601 || 9601 <= year) {
-                extraTicks = extraTicks + BigInteger.DivRem(year - yearSign, 9600, out year) * (long)(BigInteger)3029467392000000000L;
+                extraTicks = extraTicks + BigInteger.DivRem(year - yearSign, 9600, out year) * 3029467392000000000L;
                 year = year + yearSign;
             }
             if (yearSign < 0) {
@@ -220,7 +220,7 @@ namespace SharedLibrary.XmlDataType
             } else {
                 this._localTicks = new DateTime((int)year, month, day, hour, minute, second, millisecond).Ticks;
             }
-            this._localTicks = this._localTicks + extraTicks + (((BigInteger)millisecond - BigDecimal.Truncate(millisecond)) * (long)(BigInteger)10000);
+            this._localTicks = this._localTicks + extraTicks + (((BigInteger)millisecond - BigDecimal.Truncate(millisecond)) * 10000L);
             this._offset = offset.Ticks;
 
             XsType = XsTypeOption.Datetime;
@@ -266,7 +266,7 @@ namespace SharedLibrary.XmlDataType
             get {
                 // Remainder within one second, moved into [0, 10000000) for negative ticks, then
                 // read as whole milliseconds 0 to 999.
-                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / 10000000) * (long)(BigInteger)10000000);
+                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / 10000000) * 10000000L);
                 if (local.Sign < 0)
                 {
                     local = local + 10000000;
@@ -278,7 +278,7 @@ namespace SharedLibrary.XmlDataType
 
         public int Second {
             get {
-                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / (long)((BigInteger)60 * (long)(BigInteger)10000000)) * (long)((BigInteger)60 * (long)(BigInteger)10000000));
+                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / 600000000L) * 600000000L);
                 if (local.Sign < 0)
                 {
                     local = local + 600000000;
@@ -290,7 +290,7 @@ namespace SharedLibrary.XmlDataType
 
         public int Minute {
             get {
-                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / (long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000)));
+                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / 36000000000L) * 36000000000L);
                 if (local.Sign < 0)
                 {
                     local = local + 36000000000L;
@@ -305,7 +305,7 @@ namespace SharedLibrary.XmlDataType
                 // Floored remainder within one day of 864000000000 ticks. The negative-year layout
                 // only shifts by whole days, so this also holds below zero: -1 tick gives
                 // 863999999999, which is hour 23.
-                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)) * (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24));
+                BigDecimal local = this._localTicks - (BigDecimal.Truncate(this._localTicks / 864000000000L) * 864000000000L);
                 if (local.Sign < 0)
                 {
                     local = local + 864000000000L;
@@ -395,13 +395,13 @@ namespace SharedLibrary.XmlDataType
                     // For negative ticks the truncated remainder lies in (-1 day, 0], so a
                     // non-zero remainder is lifted by one day. The result is in [0, 864000000000)
                     // and keeps the offset.
-                    if ((_localTicks - (BigDecimal.Truncate(this._localTicks / (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)) * (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24))).Sign == 0) {
-                        return new BigDateTimeOffset(_localTicks - (BigDecimal.Truncate(this._localTicks / (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)) * (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)), new TimeSpan(_offset));
+                    if ((_localTicks - (BigDecimal.Truncate(this._localTicks / 864000000000L) * 864000000000L)).Sign == 0) {
+                        return new BigDateTimeOffset(_localTicks - (BigDecimal.Truncate(this._localTicks / 864000000000L) * 864000000000L), new TimeSpan(_offset));
                     } else {
-                        return new BigDateTimeOffset(_localTicks - (BigDecimal.Truncate(this._localTicks / (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)) * (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)) + 864000000000L, new TimeSpan(this._offset));
+                        return new BigDateTimeOffset(_localTicks - (BigDecimal.Truncate(this._localTicks / 864000000000L) * 864000000000L) + 864000000000L, new TimeSpan(this._offset));
                     }
                 }
-                return new BigDateTimeOffset(_localTicks - (BigDecimal.Truncate(this._localTicks / (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)) * (long)((BigInteger)((long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000))) * (long)(BigInteger)24)), new TimeSpan(this._offset));
+                return new BigDateTimeOffset(_localTicks - (BigDecimal.Truncate(this._localTicks / 864000000000L) * 864000000000L), new TimeSpan(this._offset));
             }
         }
 
@@ -576,7 +576,7 @@ namespace SharedLibrary.XmlDataType
 
         public BigDateTimeOffset AddMilliseconds(BigDecimal milliseconds)
         {
-            return new BigDateTimeOffset(this._localTicks + (milliseconds * (long)(BigInteger)10000), this.Offset)
+            return new BigDateTimeOffset(this._localTicks + (milliseconds * 10000L), this.Offset)
             {
                 XsType = this.XsType,
                 XsTypeWithOffset = this.XsTypeWithOffset
@@ -585,7 +585,7 @@ namespace SharedLibrary.XmlDataType
 
         public BigDateTimeOffset AddSeconds(BigDecimal seconds)
         {
-            return new BigDateTimeOffset(this._localTicks + (seconds * (long)(BigInteger)10000000), this.Offset)
+            return new BigDateTimeOffset(this._localTicks + (seconds * 10000000L), this.Offset)
             {
                 XsType = this.XsType,
                 XsTypeWithOffset = this.XsTypeWithOffset
@@ -612,7 +612,7 @@ namespace SharedLibrary.XmlDataType
 
         public BigDateTimeOffset AddDays(BigDecimal days)
         {
-            return new BigDateTimeOffset(this._localTicks + (days * (long)((BigInteger)60 * (long)((BigInteger)60 * (long)(BigInteger)10000000)) * (long)(BigInteger)24), this.Offset)
+            return new BigDateTimeOffset(this._localTicks + (days * 864000000000L), this.Offset)
             {
                 XsType = this.XsType,
                 XsTypeWithOffset = this.XsTypeWithOffset
@@ -659,7 +659,7 @@ namespace SharedLibrary.XmlDataType
             BigDecimal newDecananosecond = (BigDecimal)((BigInteger)this._localTicks % 10000) + this._localTicks - BigDecimal.Truncate(this._localTicks);
             if (newDecananosecond < 0)
             {
-                newDecananosecond = newDecananosecond + (long)(BigInteger)10000;
+                newDecananosecond = newDecananosecond + 10000L;
             }
             newDateTimeOffset._localTicks = newDateTimeOffset._localTicks + newDecananosecond;
             return newDateTimeOffset;
@@ -693,7 +693,7 @@ namespace SharedLibrary.XmlDataType
             BigDecimal newDecananosecond = (BigDecimal)((BigInteger)this._localTicks % 10000) + this._localTicks - BigDecimal.Truncate(this._localTicks);
             if (newDecananosecond < 0)
             {
-                newDecananosecond = newDecananosecond + (long)(BigInteger)10000;
+                newDecananosecond = newDecananosecond + 10000L;
             }
             newBigDateTimeOffset._localTicks = newBigDateTimeOffset._localTicks + newDecananosecond;
             return newBigDateTimeOffset;
@@ -995,7 +995,7 @@ namespace SharedLibrary.XmlDataType
             stringBuilder.Append(':');
             // Floored remainder within the minute, divided as a BigDecimal so fractional seconds
             // remain. They are printed by the BigDecimal's own ToString.
-            BigDecimal after = _localTicks - BigDecimal.Truncate(_localTicks / (long)(BigInteger)600000000) * (long)(BigInteger)600000000;
+            BigDecimal after = _localTicks - BigDecimal.Truncate(_localTicks / 600000000L) * 600000000L;
             if (after.Sign < 0) {
                 after += 600000000L;
             }
