@@ -328,10 +328,10 @@ namespace SharedLibrary.XmlDataType
                     // ticks gives back the date inside year y. At Jan 1 00:00 of a negative year,
                     // y comes out one too high, but the rebuilt date is then Jan 1 of a later
                     // year, so day, month and day of year still read as 1.
-                    DateTime tmpDateTimeLester = new DateTime((long)(-absTick)); int tmpYear = tmpDateTimeLester.Year; tmpDateTimeLester = new DateTime(1 + tmpYear, 1, 1, 0, 0, 0);
-                    long tmpTick = tmpDateTimeLester.Ticks; tmpDateTimeLester = new DateTime(tmpYear, 1, 1, 0, 0, 0);
-                    tmpDateTimeLester = new DateTime((long)(tmpTick + tmpDateTimeLester.Ticks + absTick));
-                    return tmpDateTimeLester.Day;
+                    DateTime tmpDateTime = new DateTime((long)(-absTick)); int tmpYear = tmpDateTime.Year; tmpDateTime = new DateTime(1 + tmpYear, 1, 1, 0, 0, 0);
+                    long tmpTick = tmpDateTime.Ticks; tmpDateTime = new DateTime(tmpYear, 1, 1, 0, 0, 0);
+                    tmpDateTime = new DateTime((long)(tmpTick + tmpDateTime.Ticks + absTick));
+                    return tmpDateTime.Day;
                 }
                 DateTime dateTime = new DateTime((long)absTick);
                 return dateTime.Day;
@@ -346,10 +346,10 @@ namespace SharedLibrary.XmlDataType
                     absTick = absTick - (BigDecimal.Truncate(absTick / 3029467392000000000L) * 3029467392000000000L);
                 }
                 if (_localTicks.Sign < 0) {
-                    DateTime tmpDateTimeLester = new DateTime((long)(-absTick)); int tmpYear = tmpDateTimeLester.Year; tmpDateTimeLester = new DateTime(1 + tmpYear, 1, 1, 0, 0, 0);
-                    long tmpTick = tmpDateTimeLester.Ticks; tmpDateTimeLester = new DateTime(tmpYear, 1, 1, 0, 0, 0);
-                    tmpDateTimeLester = new DateTime((long)(tmpTick + tmpDateTimeLester.Ticks + absTick));
-                    return tmpDateTimeLester.Month;
+                    DateTime tmpDateTime = new DateTime((long)(-absTick)); int tmpYear = tmpDateTime.Year; tmpDateTime = new DateTime(1 + tmpYear, 1, 1, 0, 0, 0);
+                    long tmpTick = tmpDateTime.Ticks; tmpDateTime = new DateTime(tmpYear, 1, 1, 0, 0, 0);
+                    tmpDateTime = new DateTime((long)(tmpTick + tmpDateTime.Ticks + absTick));
+                    return tmpDateTime.Month;
                 }
                 DateTime dateTime = new DateTime((long)absTick);
                 return dateTime.Month;
@@ -436,10 +436,10 @@ namespace SharedLibrary.XmlDataType
                     absTick = absTick - (BigDecimal.Truncate(absTick / 3029467392000000000L) * 3029467392000000000L);
                 }
                 if (_localTicks.Sign < 0) {
-                    DateTime tmpDateTimeLester = new DateTime((long)(-absTick)); int tmpYear = tmpDateTimeLester.Year; tmpDateTimeLester = new DateTime(1 + tmpYear, 1, 1, 0, 0, 0);
-                    long tmpTick = tmpDateTimeLester.Ticks; tmpDateTimeLester = new DateTime(tmpYear, 1, 1, 0, 0, 0);
-                    tmpDateTimeLester = new DateTime((long)(tmpTick + tmpDateTimeLester.Ticks + absTick));
-                    return tmpDateTimeLester.DayOfYear;
+                    DateTime tmpDateTime = new DateTime((long)(-absTick)); int tmpYear = tmpDateTime.Year; tmpDateTime = new DateTime(1 + tmpYear, 1, 1, 0, 0, 0);
+                    long tmpTick = tmpDateTime.Ticks; tmpDateTime = new DateTime(tmpYear, 1, 1, 0, 0, 0);
+                    tmpDateTime = new DateTime((long)(tmpTick + tmpDateTime.Ticks + absTick));
+                    return tmpDateTime.DayOfYear;
                 } else {
                     DateTime dateTime = new DateTime((long)absTick);
                     return dateTime.DayOfYear;

@@ -72,47 +72,47 @@ namespace SharedLibrary.XmlDataType
         {
             get
             {
-                BigInteger BI_EmpBits;
+                BigInteger wholeUnits;
 
                 // BigInteger division truncates toward zero, so for a negative duration every
                 // component is negative or zero. For example, -27 hours gives Days = -1 and Hours
                 // = -27 - (-24) = -3.
-                BI_EmpBits = (BigInteger)Ticks / TimeSpan.TicksPerDay;
-                BI_EmpBits *= 24;
-                return (int)((BigInteger)Ticks / TimeSpan.TicksPerHour - BI_EmpBits);
+                wholeUnits = (BigInteger)Ticks / TimeSpan.TicksPerDay;
+                wholeUnits *= 24;
+                return (int)((BigInteger)Ticks / TimeSpan.TicksPerHour - wholeUnits);
             }
         }
         public int Minutes
         {
             get
             {
-                BigInteger BI_EmpBits;
+                BigInteger wholeUnits;
 
-                BI_EmpBits = (BigInteger)Ticks / TimeSpan.TicksPerHour;
-                BI_EmpBits *= 60;
-                return (int)((BigInteger)Ticks / TimeSpan.TicksPerMinute - BI_EmpBits);
+                wholeUnits = (BigInteger)Ticks / TimeSpan.TicksPerHour;
+                wholeUnits *= 60;
+                return (int)((BigInteger)Ticks / TimeSpan.TicksPerMinute - wholeUnits);
             }
         }
         public int Seconds
         {
             get
             {
-                BigInteger BI_EmpBits;
+                BigInteger wholeUnits;
 
-                BI_EmpBits = (BigInteger)Ticks / TimeSpan.TicksPerMinute;
-                BI_EmpBits *= 60;
-                return (int)((BigInteger)Ticks / TimeSpan.TicksPerSecond - BI_EmpBits);
+                wholeUnits = (BigInteger)Ticks / TimeSpan.TicksPerMinute;
+                wholeUnits *= 60;
+                return (int)((BigInteger)Ticks / TimeSpan.TicksPerSecond - wholeUnits);
             }
         }
         public int Milliseconds
         {
             get
             {
-                BigInteger BI_EmpBits;
+                BigInteger wholeUnits;
 
-                BI_EmpBits = (BigInteger)Ticks / TimeSpan.TicksPerSecond;
-                BI_EmpBits *= 1000;
-                return (int)((BigInteger)Ticks / TimeSpan.TicksPerMillisecond - BI_EmpBits);
+                wholeUnits = (BigInteger)Ticks / TimeSpan.TicksPerSecond;
+                wholeUnits *= 1000;
+                return (int)((BigInteger)Ticks / TimeSpan.TicksPerMillisecond - wholeUnits);
             }
         }
         public BigDecimal TotalDays { get { return Ticks / TimeSpan.TicksPerDay; } }

@@ -267,9 +267,9 @@ namespace SharedLibrary.XmlDataType
             get
             {
                 BigInteger full = Date.Ticks;
-                int bigSing = full.Sign;
+                int fullSign = full.Sign;
                 // Same 9600-year block; 3506328 days is divisible by 7, so the weekday is kept.
-                // BigInteger.Remainder keeps the sign, which bigSing also records.
+                // BigInteger.Remainder keeps the sign, which fullSign also records.
                 if (full <= -3029467392000000000L || 3029467392000000000L <= full)
                 {
                     full = BigInteger.Remainder(full, 3029467392000000000L);
@@ -277,7 +277,7 @@ namespace SharedLibrary.XmlDataType
                 long small = (long) full;
 
                 DateTime dt;
-                if (bigSing < 0)
+                if (fullSign < 0)
                 {
                     // Negative ticks run forward like positive ones, and the cycle is whole weeks,
                     // so shifting by one cycle gives a positive tick count with the same weekday.

@@ -225,29 +225,29 @@ namespace SharedLibrary.XmlDataType
                 {
                     var localTicksSign = _localTicks.Sign;
                     var timeLeft = BigDecimal.Abs(_localTicks);
-                    var maxCome = BigInteger.Zero;
+                    var year = BigInteger.Zero;
                     // Each loop pass removes one 9600-year block, so the DateTime below only sees
                     // the remainder.
                     while (timeLeft <= -TicksPer9600Years || TicksPer9600Years <= timeLeft)
                     {
                         timeLeft = BigDecimal.Truncate(timeLeft) - TicksPer9600Years;
-                        maxCome += 9600;
+                        year += 9600;
                     }
-                    var ctDt = new DateTime((long)(timeLeft));
-                    var ctdtYear = ctDt.Year;
-                    maxCome += ctdtYear;
-                    maxCome *= localTicksSign;
+                    var dateTime = new DateTime((long)(timeLeft));
+                    var dateYear = dateTime.Year;
+                    year += dateYear;
+                    year *= localTicksSign;
                     // An exact year start on the negative side belongs to the year nearer zero.
                     // For example, -365 days gives -2 from the step above, and this step moves it
                     // to -1.
                     if (localTicksSign < 0)
                     {
-                        if (new DateTime(ctdtYear, 1, 1).Ticks == timeLeft)
+                        if (new DateTime(dateYear, 1, 1).Ticks == timeLeft)
                         {
-                            maxCome++;
+                            year++;
                         }
                     }
-                    return maxCome;
+                    return year;
                 }
             }
         }

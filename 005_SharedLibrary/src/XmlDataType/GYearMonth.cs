@@ -143,10 +143,10 @@ namespace SharedLibrary.XmlDataType
 			// -1, month 3 gives 59 - 365 - 0 = -306 days.
 			if (yearSign < 0)
 			{
-				DateTime hoge = new DateTime((int)-year, month, 1);
-				var demyTicks = hoge.Ticks;
-				int demyYear = hoge.Year;
-				this._localTicks = (demyTicks - new DateTime(1 + demyYear, 1, 1).Ticks - new DateTime(demyYear, 1, 1).Ticks);
+				DateTime dateTime = new DateTime((int)-year, month, 1);
+				var dateTicks = dateTime.Ticks;
+				int dateYear = dateTime.Year;
+				this._localTicks = (dateTicks - new DateTime(1 + dateYear, 1, 1).Ticks - new DateTime(dateYear, 1, 1).Ticks);
 			}
 			else
 			{
