@@ -267,15 +267,15 @@ namespace SharedLibrary.XmlDataType
             get
             {
                 // Reads the local ticks through a copy of this date.
-                BigInteger utcTicks = this.Date.Ticks;
-                int sign = utcTicks.Sign;
+                BigInteger localTicks = this.Date.Ticks;
+                int sign = localTicks.Sign;
                 long num;
                 // The cycle is exactly 500,904 weeks, so dropping whole cycles keeps the weekday.
                 // The remainder keeps the sign of the ticks.
-                if (utcTicks <= (BigInteger) (-3029467392000000000) || (BigInteger) 3029467392000000000 <= utcTicks)
-                    num = (long) (utcTicks % (BigInteger) 3029467392000000000);
+                if (localTicks <= (BigInteger) (-3029467392000000000) || (BigInteger) 3029467392000000000 <= localTicks)
+                    num = (long) (localTicks % (BigInteger) 3029467392000000000);
                 else
-                    num = (long) utcTicks;
+                    num = (long) localTicks;
                 if (sign < 0)
                 {
                     // The encoding runs days forward, and the cycle is whole weeks, so shifting by

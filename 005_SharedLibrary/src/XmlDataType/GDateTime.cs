@@ -573,19 +573,19 @@ namespace SharedLibrary.XmlDataType
 
                 // 9600 years hold 3,506,328 days, exactly 500,904 weeks, so reducing by that span
                 // keeps the weekday.
-                BigInteger wrapDays = Date.Ticks;
+                BigInteger dateTicks = Date.Ticks;
                 int tempSign;
                 long tempTicks;
                 DateTime tempDateTime;
 
-                tempSign = wrapDays.Sign;
-                if (wrapDays <= -3029467392000000000L || 3029467392000000000L <= wrapDays)
+                tempSign = dateTicks.Sign;
+                if (dateTicks <= -3029467392000000000L || 3029467392000000000L <= dateTicks)
                 {
-                    tempTicks = (long)(wrapDays % 3029467392000000000L);
+                    tempTicks = (long)(dateTicks % 3029467392000000000L);
                 }
                 else
                 {
-                    tempTicks = (long)wrapDays;
+                    tempTicks = (long)dateTicks;
                 }
                 if (tempSign < 0)
                 {

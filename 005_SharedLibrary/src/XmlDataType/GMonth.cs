@@ -230,19 +230,19 @@ namespace SharedLibrary.XmlDataType {
 			get {
 				BigInteger ticks = Date.Ticks;
 				int sign = ticks.Sign;
-				long utcTicks;
+				long cycleTicks;
 				if(ticks <= -TicksPer9600Years || TicksPer9600Years <= ticks) {
-					utcTicks = (long)(ticks % TicksPer9600Years);
+					cycleTicks = (long)(ticks % TicksPer9600Years);
 				} else {
-					utcTicks = (long)ticks;
+					cycleTicks = (long)ticks;
 				}
 				DateTime dateTime;
 				// Negative ticks run forward like positive ones, and the cycle is whole weeks, so
 				// shifting by one cycle gives a positive tick count with the same weekday.
 				if(sign < 0) {
-					return new DateTime(utcTicks + TicksPer9600Years).DayOfWeek;
+					return new DateTime(cycleTicks + TicksPer9600Years).DayOfWeek;
 				}
-				dateTime = new DateTime(utcTicks);
+				dateTime = new DateTime(cycleTicks);
 				return dateTime.DayOfWeek;
 			}
 		}
