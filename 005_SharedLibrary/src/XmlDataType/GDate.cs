@@ -28,7 +28,7 @@ namespace SharedLibrary.XmlDataType
 	        DateTimeKind kind = dateTime.Kind;
             if (kind == DateTimeKind.Utc)
             {
-                this._offset = (long) 0;
+                this._offset = 0;
             }
             else
             {
@@ -43,7 +43,7 @@ namespace SharedLibrary.XmlDataType
         {
             // 540000000000 ticks is 15 hours. Every constructor that takes a TimeSpan checks the
             // same limit.
-            if (offset.Ticks < (long) -540000000000 || (long) 540000000000 < offset.Ticks)
+            if (offset.Ticks < -540000000000 || 540000000000 < offset.Ticks)
                 throw new ArgumentOutOfRangeException("offset", "Offset must be within plus or minus 15 hours.");
             this._localTicks = dateTime.Date.Ticks;
             this._offset = offset.Ticks;
@@ -66,7 +66,7 @@ namespace SharedLibrary.XmlDataType
 	    
         public GDate(BigInteger ticks, TimeSpan offset)
         {
-            if (offset.Ticks < (long) -540000000000 || (long) 540000000000 < offset.Ticks)
+            if (offset.Ticks < -540000000000 || 540000000000 < offset.Ticks)
                 throw new ArgumentOutOfRangeException("offset", "Offset must be within plus or minus 15 hours.");
             // Snaps to a whole day. The C# remainder keeps the sign of the dividend, so negative
             // values move toward zero. Example: -1.5 days of ticks becomes -1 day.
@@ -77,7 +77,7 @@ namespace SharedLibrary.XmlDataType
 	    
         public GDate(TimeSpan offset, BigInteger year, int month, int day)
         {
-            if (offset.Ticks < (long) -540000000000 || (long) 540000000000 < offset.Ticks)
+            if (offset.Ticks < -540000000000 || 540000000000 < offset.Ticks)
                 throw new ArgumentOutOfRangeException("offset", "Offset must be within plus or minus 15 hours.");
             int sign = year.Sign;
             BigInteger bigInteger = BigInteger.Zero;
@@ -463,7 +463,7 @@ namespace SharedLibrary.XmlDataType
                 if (year < 0 && bigInteger >= 0)
                     ++bigInteger;
             }
-            return new GDate(this.Offset, (BigInteger)bigInteger, (int)month, Math.Min(this.Day, GDateTime.DaysInMonth(bigInteger, (int)month))) { XsTypeWithOffset = this.XsTypeWithOffset };
+            return new GDate(this.Offset, bigInteger, (int)month, Math.Min(this.Day, GDateTime.DaysInMonth(bigInteger, (int)month))) { XsTypeWithOffset = this.XsTypeWithOffset };
         }
         
         public GDate AddYears(BigInteger years)
@@ -471,7 +471,7 @@ namespace SharedLibrary.XmlDataType
             // There is no year 0, so going back one year from 1 gives -1. February 29 moved to a
             // year without it becomes February 28.
             BigInteger year1 = this.Year;
-            BigInteger year2 = year1 + (BigInteger)years;
+            BigInteger year2 = year1 + years;
             if (year1 > 0 && year2 <= 0)
                 --year2;
             else if (year1 < 0 && year2 >= 0)
@@ -659,8 +659,8 @@ namespace SharedLibrary.XmlDataType
             // The xs:gMonth form is "--MM", and gDay below uses "---DD".
             int month = this.Month;
             if (month < 10)
-                return string.Format("--0{0}", (object) month);
-            return string.Format("--{0}", (object) month);
+                return string.Format("--0{0}", month);
+            return string.Format("--{0}", month);
         }
 		
         public string ToStringGMonthOffset()
@@ -672,8 +672,8 @@ namespace SharedLibrary.XmlDataType
         {
             int day = this.Day;
             if (day < 10)
-                return string.Format("---0{0}", (object) day);
-            return string.Format("---{0}", (object) day);
+                return string.Format("---0{0}", day);
+            return string.Format("---{0}", day);
         }
 		
         public string ToStringGDayOffset()
@@ -685,8 +685,8 @@ namespace SharedLibrary.XmlDataType
         {
             int month = this.Month;
             if (month < 10)
-                return string.Format("{0}-0{1}", (object) this.ToStringGYear(), (object) month);
-            return string.Format("{0}-{1}", (object) this.ToStringGYear(), (object) month);
+                return string.Format("{0}-0{1}", this.ToStringGYear(), month);
+            return string.Format("{0}-{1}", this.ToStringGYear(), month);
         }
 		
         public string ToStringGYearMonthOffset()
@@ -698,8 +698,8 @@ namespace SharedLibrary.XmlDataType
         {
             int day = this.Day;
             if (day < 10)
-                return string.Format("{0}-0{1}", (object) this.ToStringGMonth(), (object) day);
-            return string.Format("{0}-{1}", (object) this.ToStringGMonth(), (object) day);
+                return string.Format("{0}-0{1}", this.ToStringGMonth(), day);
+            return string.Format("{0}-{1}", this.ToStringGMonth(), day);
         }
 		
         public string ToStringGMonthDayOffset()
@@ -711,8 +711,8 @@ namespace SharedLibrary.XmlDataType
         {
             int day = this.Day;
             if (day < 10)
-                return string.Format("{0}-0{1}", (object) this.ToStringGYearMonth(), (object) day);
-            return string.Format("{0}-{1}", (object) this.ToStringGYearMonth(), (object) day);
+                return string.Format("{0}-0{1}", this.ToStringGYearMonth(), day);
+            return string.Format("{0}-{1}", this.ToStringGYearMonth(), day);
         }
 		
         public string ToStringDateOffset()
@@ -722,7 +722,7 @@ namespace SharedLibrary.XmlDataType
 		
         public string ToStringDateTime()
         {
-            return string.Format("{0}T{1}", (object) this.ToStringDate(), (object) this.ToStringTime());
+            return string.Format("{0}T{1}", this.ToStringDate(), this.ToStringTime());
         }
 		
         public string ToStringDateTimeOffset()
