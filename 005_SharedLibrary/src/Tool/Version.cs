@@ -67,8 +67,8 @@ namespace SharedLibrary.Tool
         {
             this.Major    = major;
             this.Minor    = minor;
-            this.Build    = (UInt32)0;
-            this.Revision = (UInt32)0;
+            this.Build    = 0;
+            this.Revision = 0;
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace SharedLibrary.Tool
             this.Major    = major;
             this.Minor    = minor;
             this.Build    = build;
-            this.Revision = (UInt32)0;
+            this.Revision = 0;
         }
 
         /// <summary>
@@ -739,7 +739,7 @@ namespace SharedLibrary.Tool
             // A missing attribute gives null. The separator is always '.', while digits are read
             // with the current culture.
             if (value == null) { return null; }
-            return Parse((String)value, (Char)'.');
+            return Parse((String)value, '.');
         }
 
         /// <summary>

@@ -1003,7 +1003,7 @@ namespace SharedLibrary.XmlDataType
             if (after < 10) {
                 stringBuilder.Append('0');
             }
-            stringBuilder.Append((object)after);
+            stringBuilder.Append(after);
 
             return stringBuilder.ToString();
         }

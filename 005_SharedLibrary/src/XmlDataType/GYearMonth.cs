@@ -322,7 +322,7 @@ namespace SharedLibrary.XmlDataType
 					return (DayOfWeek)(int)(((days % 7) + 8) % 7);
 				}
 
-				dateTime = new DateTime((long)tmp);
+				dateTime = new DateTime(tmp);
 				return dateTime.DayOfWeek;
 			}
 		}

@@ -958,13 +958,13 @@ namespace SharedLibrary.Tool.XmlToolFormat
                                         {
                                             if (!IsChar(c) && xml10 != null && xml10.ExceptionEventHandler != null)
                                             {
-                                                xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Unexpected char '{0}' inside attribute value. Continue", (char)c), pos, 94));
+                                                xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Unexpected char '{0}' inside attribute value. Continue", c), pos, 94));
                                             }
                                             if (firstReport && c == delim)
                                             {
                                                 if (xml10 != null && xml10.ExceptionEventHandler != null)
                                                 {
-                                                    xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Attribut value look to be a copy from the tag content and contain unexpected char '{0}' inside attribute value. Insert the quot char into the attribut value and continue", (char)c), pos, 95));
+                                                    xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Attribut value look to be a copy from the tag content and contain unexpected char '{0}' inside attribute value. Insert the quot char into the attribut value and continue", c), pos, 95));
                                                 }
                                                 firstReport = false;
                                             }
@@ -997,7 +997,7 @@ namespace SharedLibrary.Tool.XmlToolFormat
                         {
                             if (!IsChar(c) && xml10 != null && xml10.ExceptionEventHandler != null)
                             {
-                                xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Unexpected char '{0}' inside attribute value. Continue", (char)c), pos, 96));
+                                xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Unexpected char '{0}' inside attribute value. Continue", c), pos, 96));
                             }
                             value.Append(c);
                         }
@@ -1449,7 +1449,7 @@ namespace SharedLibrary.Tool.XmlToolFormat
                         {
                             if (xml10.ExceptionEventHandler != null)
                             {
-                                xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Unexpected char '{0}' inside comment. Continue", (char)c), pos, 154));
+                                xml10.ExceptionEventHandler(xml10, new ExceptionEventArgs(string.Format("Unexpected char '{0}' inside comment. Continue", c), pos, 154));
                             }
                         }
                     }
