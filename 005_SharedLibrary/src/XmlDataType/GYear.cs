@@ -623,7 +623,6 @@ namespace SharedLibrary.XmlDataType
             // These group numbers are positions in the shared BigDateTimeOffset.RegDateTimeOffset
             // pattern. Any change to that pattern shifts them.
             var offsetGroup = match.Groups[34];
-            var zuluGroup = match.Groups[35];
 
             TimeSpan timeSpan = default(TimeSpan);
             bool xstypeWithOffset;
