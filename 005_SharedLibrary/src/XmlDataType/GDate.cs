@@ -44,7 +44,7 @@ namespace SharedLibrary.XmlDataType
             // 540000000000 ticks is 15 hours. Every constructor that takes a TimeSpan checks the
             // same limit.
             if (offset.Ticks < -540000000000 || 540000000000 < offset.Ticks)
-                throw new ArgumentOutOfRangeException("offset", "Offset must be within plus or minus 15 hours.");
+                throw new ArgumentOutOfRangeException(ArgumentOutOfRangeExceptionOffsetPar, ArgumentExceptionOffsetOutOffRange);
             this._localTicks = dateTime.Date.Ticks;
             this._offset = offset.Ticks;
             this.XsTypeWithOffset = true;
@@ -67,7 +67,7 @@ namespace SharedLibrary.XmlDataType
         public GDate(BigInteger ticks, TimeSpan offset)
         {
             if (offset.Ticks < -540000000000 || 540000000000 < offset.Ticks)
-                throw new ArgumentOutOfRangeException("offset", "Offset must be within plus or minus 15 hours.");
+                throw new ArgumentOutOfRangeException(ArgumentOutOfRangeExceptionOffsetPar, ArgumentExceptionOffsetOutOffRange);
             // Snaps to a whole day. The C# remainder keeps the sign of the dividend, so negative
             // values move toward zero. Example: -1.5 days of ticks becomes -1 day.
             this._localTicks = ticks - ticks % (BigInteger) 864000000000;
@@ -78,7 +78,7 @@ namespace SharedLibrary.XmlDataType
         public GDate(TimeSpan offset, BigInteger year, int month, int day)
         {
             if (offset.Ticks < -540000000000 || 540000000000 < offset.Ticks)
-                throw new ArgumentOutOfRangeException("offset", "Offset must be within plus or minus 15 hours.");
+                throw new ArgumentOutOfRangeException(ArgumentOutOfRangeExceptionOffsetPar, ArgumentExceptionOffsetOutOffRange);
             int sign = year.Sign;
             BigInteger bigInteger = BigInteger.Zero;
             // Years beyond plus or minus 9600 are folded into a 9600-year cycle so DateTime can
