@@ -177,7 +177,7 @@ namespace UpdateManagerView_Forms
 
 			// State 1 is entered when running in the background and state 2 otherwise; ShowView
 			// and ViewOnClosed use the same two values.
-			ApplicationStateMachine.SetState(Model.RunInBackground ? 1u : 2u);
+			ApplicationStateMachine.SetState(Model.RunInBackground ? UpdateManagerStateMachine.StateIds.Background : UpdateManagerStateMachine.StateIds.Foreground);
 
 			// The IPC server starts last, so calls from a second instance only reach a fully built
 			// controller.
@@ -413,7 +413,7 @@ namespace UpdateManagerView_Forms
 
 		public void ShowView()
 		{
-			ApplicationStateMachine.SetState(2u);
+			ApplicationStateMachine.SetState(UpdateManagerStateMachine.StateIds.Foreground);
 		}
 
 		public void Shutdown()
@@ -462,7 +462,7 @@ namespace UpdateManagerView_Forms
 			{
 				WorkerManager.Shutdown(false, false);
 			}
-			ApplicationStateMachine.SetState(1u);
+			ApplicationStateMachine.SetState(UpdateManagerStateMachine.StateIds.Background);
 			lock (this)
 			{
 				View = null;
@@ -663,7 +663,7 @@ namespace UpdateManagerView_Forms
 			updateCount++;
 			if (updateCount == 1)
 			{
-				BackgroundStateMachine.SetState(4u);
+				BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.Updating);
 			}
 		}
 
@@ -674,7 +674,7 @@ namespace UpdateManagerView_Forms
 			updateCount--;
 			if (updateCount == 0)
 			{
-				BackgroundStateMachine.SetState(0u);
+				BackgroundStateMachine.SetState(BackgroundStateMachine.StateIds.Idle);
 			}
 		}
 	}
