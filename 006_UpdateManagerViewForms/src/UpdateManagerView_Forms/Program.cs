@@ -83,13 +83,13 @@ namespace UpdateManagerView_Forms
                     return _mainCtrl.ReturnedApplicationValue;
                 }
 
-                return 1001;
+                return ReturnCode.AlreadyRunning;
             }
             catch (Exception)
             {
                 // Any exception escaping setup or the message loop maps to exit code -1; the
                 // finally block still disposes the controller.
-                return -1;
+                return ReturnCode.Error;
             }
             finally
             {
