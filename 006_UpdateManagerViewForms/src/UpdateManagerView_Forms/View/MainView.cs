@@ -364,7 +364,7 @@ namespace UpdateManagerView_Forms.View
 			var productTableTreeViewHeader = new ProductTableTreeViewHeader(productTableTreeView)
 			                                 	{
 			                                 		Dock = DockStyle.Fill,
-													VisibleNodeTypeId = 1
+													VisibleNodeTypeId = ProductTableTreeView.ProductNodeTypeId
 			                                 	};
 			errorView.ProductTree = filteredModel;
 			
