@@ -13,16 +13,6 @@ namespace UpdateManagerView_Forms.StateMachines.Background.Transitions
     {
         protected override bool ExecuteInternal(StateMachine<AbstractBackgroundState, BackgroundTransition> stateMachine, AbstractBackgroundState sourceState, AbstractBackgroundState destinationState)
         {
-            if (sourceState != null)
-            {
-                var name = sourceState.GetType().Name;
-            }
-
-            if (destinationState != null)
-            {
-                var name = destinationState.GetType().Name;
-            }
-
             return true;
         }
     }
