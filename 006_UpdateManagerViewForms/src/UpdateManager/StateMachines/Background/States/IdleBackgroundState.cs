@@ -397,7 +397,7 @@ namespace UpdateManager.StateMachines.Background.States
 				}
 
 				// Positions follow the reply order and start at 1: the third category gets 3.
-				var xne = controller.Model.UpdateCtrlFromServer.InsertCategory(
+				controller.Model.UpdateCtrlFromServer.InsertCategory(
 					((long)rsvt.Attribute("id")), oParent, oEntity, (++numbCat), 1, // 0:none, 1:valid, 2:removed, 3:new
 					 (string)rsvt.Attribute("ref_ext"));
 			}
@@ -417,7 +417,7 @@ namespace UpdateManager.StateMachines.Background.States
 						long.Parse(ref_entity), string.Format("support.example/db/updatemanager.public.product({0})",(string)rsvp.Attribute("id")));
 				}
 				// numbProd gives products a position in reply order, starting at 1.
-				var xne =controller.Model.UpdateCtrlFromServer.InsertProduct((long)rsvp.Attribute("id"),xnc,oEntity,rsv,++numbProd,1,(string)rsvp.Attribute("ref_ext"),(string)rsvp.Attribute("params"));
+				controller.Model.UpdateCtrlFromServer.InsertProduct((long)rsvp.Attribute("id"),xnc,oEntity,rsv,++numbProd,1,(string)rsvp.Attribute("ref_ext"),(string)rsvp.Attribute("params"));
 			}
 
 			foreach (var rsvf in xus.Element("file").Elements("tuple"))
