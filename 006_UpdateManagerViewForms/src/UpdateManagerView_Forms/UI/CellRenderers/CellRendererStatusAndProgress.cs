@@ -69,7 +69,6 @@ namespace UpdateManagerView_Forms.UI.CellRenderers
             {
                 var nativeContext = (Graphics)context.NativeContext;
                 var color = Color ?? base.GetTextColor(rendererState);
-                var font = Font ?? control.Font;
 
                 // The bar is drawn before the text so that the label sits on top of it. The bar
                 // renderer throws where visual styles are off (always under Mono), so it is drawn
