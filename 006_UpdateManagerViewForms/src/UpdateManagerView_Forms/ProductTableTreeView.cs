@@ -469,13 +469,13 @@ namespace UpdateManagerView_Forms
 			// a download runs.
 			if ( values.Length > 1 )
 			{
-				var progressList = values[1] as ProgressInfo;
-				if ( progressList != null )
+				var progressInfo = values[1] as ProgressInfo;
+				if ( progressInfo != null )
 				{
 					// Colour is cleared for progress display; the status branch does not reset it.
 					cellRendererStatusProgress.Color = null;
-					cellRendererStatusProgress.ProgressName = progressList.Name;
-					cellRendererStatusProgress.Progress = progressList.Progress;
+					cellRendererStatusProgress.ProgressName = progressInfo.Name;
+					cellRendererStatusProgress.Progress = progressInfo.Progress;
 					return;
 				}
 			}
