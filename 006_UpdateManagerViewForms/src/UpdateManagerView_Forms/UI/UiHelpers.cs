@@ -113,12 +113,12 @@ namespace UpdateManagerView_Forms.UI
         public static bool GetIntersection(Rectangle r1, Rectangle r2, out Rectangle intersection)
         {
             // Right and bottom edges are summed in long so that X plus Width does not overflow.
-            long l1 = r1.X + r1.Width;
-            long l2 = r2.X + r2.Width;
-            long t1 = r1.Y + r1.Height;
-            long t2 = r2.Y + r2.Height;
+            long right1 = r1.X + r1.Width;
+            long right2 = r2.X + r2.Width;
+            long bottom1 = r1.Y + r1.Height;
+            long bottom2 = r2.Y + r2.Height;
 
-            if (l1 < r2.X  || l2 < r1.X || t1 < r2.Y|| t2 < r1.Y)
+            if (right1 < r2.X  || right2 < r1.X || bottom1 < r2.Y|| bottom2 < r1.Y)
             {
                 intersection = new Rectangle();
                 return false;
@@ -127,10 +127,10 @@ namespace UpdateManagerView_Forms.UI
             var x = Math.Max(r1.X, r2.X);
             var y = Math.Max(r1.Y, r2.Y);
 
-            var l = Math.Min(l1, l2);
-            var b = Math.Min(t1, t2);
+            var right = Math.Min(right1, right2);
+            var bottom = Math.Min(bottom1, bottom2);
 
-            intersection = new Rectangle(x, y, (uint)(l - x), (uint)(b - y));
+            intersection = new Rectangle(x, y, (uint)(right - x), (uint)(bottom - y));
 
             return true;
         }
