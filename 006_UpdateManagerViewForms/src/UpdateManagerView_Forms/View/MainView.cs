@@ -782,7 +782,6 @@ namespace UpdateManagerView_Forms.View
 				"devel", 
 				Thread.CurrentThread.CurrentCulture);
 			_menuItemUpdatePackage.Text = controller.Model.TextTranslate.GetTranstextText(xTranstext);
-			_menuItemUpdatePackage.Tag = controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext);
 			// Only key 3 is read later, by RetrieveText and on close.
 			_menuItemUpdatePackage.Tag = new Dictionary<int, object>{ { 3, controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext) } };
 
@@ -794,7 +793,6 @@ namespace UpdateManagerView_Forms.View
 				"devel", 
 				Thread.CurrentThread.CurrentCulture);
 			_menuItemOpenFileLocation.Text = controller.Model.TextTranslate.GetTranstextText(xTranstext);
-			_menuItemOpenFileLocation.Tag = controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext);
 			_menuItemOpenFileLocation.Tag = new Dictionary<int, object>
 			                                	{
 			                                		{3, controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext)}
@@ -808,7 +806,6 @@ namespace UpdateManagerView_Forms.View
 				"devel",
 				Thread.CurrentThread.CurrentCulture);
 			_menuItemHideUpdate.Text = controller.Model.TextTranslate.GetTranstextText(xTranstext);
-			_menuItemHideUpdate.Tag = controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext);
 			_menuItemHideUpdate.Tag = new Dictionary<int, object> { { 3, controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext) } };
 			xTranstext = controller.Model.TextTranslate.GetSetText(
 				"updateManager MainView.ContextMenu.UnHideUpdate",
@@ -818,7 +815,6 @@ namespace UpdateManagerView_Forms.View
 				"devel",
 				Thread.CurrentThread.CurrentCulture);
 			_menuItemUnHideUpdate.Text = controller.Model.TextTranslate.GetTranstextText(xTranstext);
-			_menuItemUnHideUpdate.Tag = controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext);
 			_menuItemUnHideUpdate.Tag = new Dictionary<int, object> { { 3, controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext) } };
 
 			xTranstext = controller.Model.TextTranslate.GetSetText(
@@ -829,7 +825,6 @@ namespace UpdateManagerView_Forms.View
 				"devel",
 				Thread.CurrentThread.CurrentCulture);
 			_menuItemShowHidedeUpdate.Text = controller.Model.TextTranslate.GetTranstextText(xTranstext);
-			_menuItemShowHidedeUpdate.Tag = controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext);
 			_menuItemShowHidedeUpdate.Tag = new Dictionary<int, object> { { 3, controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext) } };
 			xTranstext = controller.Model.TextTranslate.GetSetText(
 				"updateManager MainView.ContextMenu.UnShowHideUpdate",
@@ -839,7 +834,6 @@ namespace UpdateManagerView_Forms.View
 				"devel",
 				Thread.CurrentThread.CurrentCulture);
 			_menuItemUnShowHidedeUpdate.Text = controller.Model.TextTranslate.GetTranstextText(xTranstext);
-			_menuItemUnShowHidedeUpdate.Tag = controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext);
 			_menuItemUnShowHidedeUpdate.Tag = new Dictionary<int, object> { { 3, controller.Model.TextTranslate.GetTranstextRefEntity(xTranstext) } };
 		}
 
@@ -2686,8 +2680,7 @@ namespace UpdateManagerView_Forms.View
 				Thread.CurrentThread.CurrentCulture);
 			Font myFont = new Font("Arial", 8.25f, FontStyle.Regular);
 			Graphics graphT = _progressBar.CreateGraphics();
-			SizeF stringSize = new SizeF();
-			stringSize = graphT.MeasureString(text, myFont);
+			SizeF stringSize = graphT.MeasureString(text, myFont);
 			PointF drawPoint = new PointF((_progressBarPanel.Width / 2) - (stringSize.Width / 2), (_progressBarPanel.Height / 2) - (stringSize.Height / 2));
 			graphT.DrawString(text, myFont, Brushes.Black, drawPoint);
 		}
