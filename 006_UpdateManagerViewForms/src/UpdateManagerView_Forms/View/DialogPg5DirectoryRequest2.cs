@@ -154,7 +154,7 @@ namespace UpdateManagerView_Forms.View
     {
       // 27 is the Escape character. KeyPreview lets the form see it before the focused control
       // does.
-      if ((int)e.KeyChar == 27)
+      if (e.KeyChar == 27)
       {
         this.DialogResult = DialogResult.Cancel;
         e.Handled         = true;

@@ -908,7 +908,7 @@ namespace UpdateManagerView_Forms.View
 			}
 			Control ctrl = (Control)sender;
 			_lCtrlWithText.Remove(ctrl);
-			int i = (int)((Dictionary<int, object>)((Control)sender).Tag)[4];
+			int i = (int)((Dictionary<int, object>)ctrl.Tag)[4];
 			switch (i)
 			{
 				case 1:
