@@ -16,8 +16,8 @@ namespace FormsLibraryAddons
             // Post-increment gives ctrl the current index, so children start one higher.
             ctrl.TabIndex = index++;
 
-            foreach (var by in ctrl.Controls.OfType<Control>().OrderBy(cy => cy.Top).ThenBy(cx => cx.Left))
-                index = TabIndexReset(by, index);
+            foreach (var child in ctrl.Controls.OfType<Control>().OrderBy(cy => cy.Top).ThenBy(cx => cx.Left))
+                index = TabIndexReset(child, index);
 
             return index;
         }
