@@ -145,9 +145,9 @@ namespace FileInformation
             // checked against it.
             var lfileLength = file.Length;
             this.FwType = FwTypeOption.Na;
-            // Encoding.Default is the system ANSI code page, not UTF-8, despite the variable name;
-            // header strings are decoded with it.
-            var encodingUtf8 = System.Text.Encoding.Default;
+            // Encoding.Default is the system ANSI code page, not UTF-8; header strings are decoded
+            // with it.
+            var encodingDefault = System.Text.Encoding.Default;
 
             using (var stream = file.OpenRead())
             {
@@ -187,7 +187,7 @@ namespace FileInformation
                                     // test below always has a last character to look at.
                                     if (lLength <= 0 || lLength + fileReaderL.Position - 8 > this.BlockSize)
                                         throw new Exception(file.Name + ": ModuleName: Field size out of Block size range");
-                                    lString = fileReaderL.ReadString(lLength, encodingUtf8);
+                                    lString = fileReaderL.ReadString(lLength, encodingDefault);
                                     // The stored string must include its own \0 terminator, which
                                     // is then trimmed off.
                                     if (lString[lString.Length - 1] != '\0')
@@ -250,7 +250,7 @@ namespace FileInformation
                                     lLength = fileReaderL.ReadInt32();
                                     if (lLength <= 0 || lLength + fileReaderL.Position - 8 > this.BlockSize)
                                         throw new Exception(file.Name + ": SysType: Field size out of Block size range");
-                                    lString = fileReaderL.ReadString(lLength, encodingUtf8);
+                                    lString = fileReaderL.ReadString(lLength, encodingDefault);
                                     if (lString[lString.Length - 1] != '\0')
                                         throw new Exception(file.Name + ": SysType: String need to ended with \\0");
                                     lString = lString.TrimEnd(new char[1]);
@@ -271,7 +271,7 @@ namespace FileInformation
                                     lLength = fileReaderL.ReadInt32();
                                     if (lLength <= 0 || lLength + fileReaderL.Position - 8 > this.BlockSize)
                                         throw new Exception(file.Name + ": FwVersion: Field size out of Block size range");
-                                    lString = fileReaderL.ReadString(lLength, encodingUtf8);
+                                    lString = fileReaderL.ReadString(lLength, encodingDefault);
                                     if (lString[lString.Length - 1] != '\0')
                                         throw new Exception(file.Name + ": FwVersion: String need to ended with \\0");
                                     lString = lString.TrimEnd(new char[1]);
@@ -317,7 +317,7 @@ namespace FileInformation
                                         throw new Exception(file.Name + ": Date: Field size not match default 20");
                                     if (lLength + fileReaderL.Position - 8 > this.BlockSize)
                                         throw new Exception(file.Name + ": Date: Field size out of Block size range");
-                                    lString = fileReaderL.ReadString(lLength, encodingUtf8); // Date including terminator = 20 bytes. Form +"01.11.2010/11:56:44" + 0
+                                    lString = fileReaderL.ReadString(lLength, encodingDefault); // Date including terminator = 20 bytes. Form +"01.11.2010/11:56:44" + 0
                                     if (lString[19] != '\0')
                                         throw new Exception(file.Name + ": Date: String need to ended with \\0");
                                     if (lString[2] != '.' || lString[5] != '.' || lString[10] != '/' ||
@@ -362,7 +362,7 @@ namespace FileInformation
                                     if (lLength <= 0 || lLength + fileReaderL.Position - 8 > this.BlockSize)
                                         throw new Exception(file.Name +
                                                             ": CreatorName: Field size out of Block size range");
-                                    lString = fileReaderL.ReadString(lLength, encodingUtf8);
+                                    lString = fileReaderL.ReadString(lLength, encodingDefault);
                                     if (lString[lString.Length - 1] != '\0')
                                         throw new Exception(file.Name +
                                                             ": CreatorName: String need to ended with \\0");
@@ -385,7 +385,7 @@ namespace FileInformation
                                     if (lLength <= 0 || lLength + fileReaderL.Position - 8 > this.BlockSize)
                                         throw new Exception(file.Name +
                                                             ": ModuleType: Field size out of Block size range");
-                                    lString = fileReaderL.ReadString(lLength, encodingUtf8);
+                                    lString = fileReaderL.ReadString(lLength, encodingDefault);
                                     if (lString[lString.Length - 1] != '\0')
                                         throw new Exception(file.Name +
                                                             ": ModuleType: String need to ended with \\0");
@@ -446,16 +446,16 @@ namespace FileInformation
                                     if ((lLength % 2) != 0 || (nModuleId * 2 + 2) > lLength)
                                         throw new Exception(file.Name +
                                                             ": ModuleType: Module type list size out of Field size range");
-                                    var ltmp = new List<ushort>();
+                                    var lModuleIds = new List<ushort>();
                                     for (ushort i = 0; i < nModuleId; i++)
                                     {
-                                        var ltmp2 = fileReaderL.ReadUInt16();
+                                        var lModuleId = fileReaderL.ReadUInt16();
                                         // Duplicate ids are rejected because each id may appear
                                         // only once in the list.
-                                        if (ltmp.Contains(ltmp2))
+                                        if (lModuleIds.Contains(lModuleId))
                                             throw new Exception(file.Name +
                                                                 ": ModuleType: One module id is many time declared");
-                                        ltmp.Add(ltmp2);
+                                        lModuleIds.Add(lModuleId);
                                     }
                                     // Skips the rest of the field. Example: length 10 holds 5
                                     // ushorts; with count 3 this loop reads one more (i = 4), and
@@ -463,7 +463,7 @@ namespace FileInformation
                                     for (var i = (ushort)((lLength / 2) - 1); nModuleId < i; i--)
                                         fileReaderL.ReadUInt16();
 
-                                    ModuleTargetId = ltmp.ToArray();
+                                    ModuleTargetId = lModuleIds.ToArray();
                                     break;
 
                                 case BlockHeaderFieldType.None:
