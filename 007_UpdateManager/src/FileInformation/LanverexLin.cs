@@ -2385,8 +2385,7 @@ namespace FileInformation
 				{
 					foreach (var file in lanverexFiles)
 					{
-						LanverexFile f = file;
-						f.CheckAppVersions = f.AppVersions.FirstOrDefault(s => s.AppId == appId);
+						file.CheckAppVersions = file.AppVersions.FirstOrDefault(s => s.AppId == appId);
 						file.MinCheckPreference = null;
 						file.MaxCheckPreference = null;
 						file.Cycle = false;
