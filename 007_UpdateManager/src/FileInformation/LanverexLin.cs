@@ -427,15 +427,15 @@ namespace FileInformation
 				try
 				{
 					zipFile = Ionic.Zip.ZipFile.Read(file.FullName);
-					Ionic.Zip.ZipEntry sailinfile = zipFile.FirstOrDefault(z => z.FileName.EndsWith(FileExtensionSupported[0], StringComparison.InvariantCultureIgnoreCase));
-					if (sailinfile == null)
+					Ionic.Zip.ZipEntry saialinEntry = zipFile.FirstOrDefault(z => z.FileName.EndsWith(FileExtensionSupported[0], StringComparison.InvariantCultureIgnoreCase));
+					if (saialinEntry == null)
 					{
 						throw new Exception("LanverexLin. Try to load from zip file but zip file dont' contain any saialin file");
 					}
-					fileData = new byte[sailinfile.UncompressedSize];
+					fileData = new byte[saialinEntry.UncompressedSize];
 					using (MemoryStream ms = new MemoryStream(fileData))
 					{
-						sailinfile.Extract(ms);
+						saialinEntry.Extract(ms);
 						ms.Close();
 					}
 				}
