@@ -198,11 +198,6 @@ namespace UpdateManager.FileFormats.FuplaTemplate
 						Type = IniFileHelper.GetStringValue(pagesSection, "Type", EmptyValueSeverity.Error, logger),
 						VersionString = IniFileHelper.GetStringValue(pagesSection, "Version", EmptyValueSeverity.Error, logger),
 					};
-					if (!string.IsNullOrEmpty(templatePage.FileName))
-					{
-						bool fileExists = result.FileNames.Contains(templatePage.FileName);
-					}
-
 					FuplaTemplatePageGroup pageGroup;
 					// A page whose group is empty or not declared in Groups is not attached to any
 					// group.
