@@ -81,18 +81,18 @@ namespace UpdateManager.FileFormats.FuplaTemplate
 				result.Languages = new Dictionary<string, LanguageEntry>();
 
 				// Removes duplicate LangN values so that each language section is read only once.
-				var languages2 = new HashSet<string>();
+				var uniqueLanguages = new HashSet<string>();
 				foreach (string lang in IniFileHelper.EnumerateArrayItems(section, "Lang{0}", ErrorContextDisplayString))
 				{
-					if (!languages2.Contains(lang))
+					if (!uniqueLanguages.Contains(lang))
 					{
-						languages2.Add(lang);
+						uniqueLanguages.Add(lang);
 					}
 				}
 
 				// Each listed language must have its own section, whose name becomes the
 				// dictionary key.
-				IniFileHelper.ReadSections(iniFileContent, languages2, true, languageSection =>
+				IniFileHelper.ReadSections(iniFileContent, uniqueLanguages, true, languageSection =>
 				{
 					var key = languageSection.Name;
 					var langEntry = new LanguageEntry
@@ -120,9 +120,9 @@ namespace UpdateManager.FileFormats.FuplaTemplate
             IniFileHelper.ReadSection(iniFileContent, "Dependencies", false, section =>
             {
                 result.LibraryDependencies = new List<LibraryDependency>();
-                foreach (string appinfo in IniFileHelper.EnumerateArrayItems(section, "Dep{0}", ErrorContextDisplayString))
+                foreach (string dependencyInfo in IniFileHelper.EnumerateArrayItems(section, "Dep{0}", ErrorContextDisplayString))
                 {
-                    LibraryDependency libraryDependency = LibraryDependency.Parse(appinfo);
+                    LibraryDependency libraryDependency = LibraryDependency.Parse(dependencyInfo);
                     if (libraryDependency != null)
                     {
                         result.LibraryDependencies.Add(libraryDependency);
@@ -133,7 +133,7 @@ namespace UpdateManager.FileFormats.FuplaTemplate
                         // its position.
                         logger.Error("Syntax error in dependency declaration ('Dep{0}={1}')",
                             0 /*dependencyIndex*/,
-                            appinfo);
+                            dependencyInfo);
                     }
                 }
 
@@ -172,12 +172,12 @@ namespace UpdateManager.FileFormats.FuplaTemplate
 			IniFileHelper.ReadSection(iniFileContent, "Groups", true, section =>
 			{
 				result.Groups = new Dictionary<string, FuplaTemplatePageGroup>();
-				foreach (string appinfo in IniFileHelper.EnumerateArrayItems(section, "Group{0}", ErrorContextDisplayString))
+				foreach (string groupName in IniFileHelper.EnumerateArrayItems(section, "Group{0}", ErrorContextDisplayString))
 				{
 					// Duplicate group names are ignored silently; the first one wins.
-					if (!result.Groups.ContainsKey(appinfo))
+					if (!result.Groups.ContainsKey(groupName))
 					{
-						result.Groups.Add(appinfo, new FuplaTemplatePageGroup(appinfo));
+						result.Groups.Add(groupName, new FuplaTemplatePageGroup(groupName));
 					}
 				}
 

@@ -41,10 +41,10 @@ namespace UpdateManager.FileFormats.FuplaTemplate
 		{
 			var isValid = true;
 
-			var spbFileInfo = fileInfo as FuplaTemplateFileInfo;
-			if (spbFileInfo != null)
+			var templateFileInfo = fileInfo as FuplaTemplateFileInfo;
+			if (templateFileInfo != null)
 			{
-				var contentFileNames = spbFileInfo.FileNames;
+				var contentFileNames = templateFileInfo.FileNames;
 				if (contentFileNames != null)
 				{
 					foreach (var fileName in contentFileNames)
