@@ -87,10 +87,10 @@ namespace UpdateManagerCtrl.Tasks
 
             uint currentProgress = 0;
             
-            foreach (var firmwareFile in filesToCheck)
+            foreach (var file in filesToCheck)
             {
                 TFileInfo fileInfo;
-                if (LoadFileInfo(firmwareFile, out fileInfo))
+                if (LoadFileInfo(file, out fileInfo))
                 {
                     fileInfos.Add(fileInfo);
                 }
