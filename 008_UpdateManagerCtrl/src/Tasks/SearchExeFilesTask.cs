@@ -32,12 +32,6 @@ namespace UpdateManagerCtrl.Tasks
                 }
                 catch (Exception ex)
                 {
-                    // The DetectedException is filled with step and file data but only the logger
-                    // call below reports the error.
-                    var detectedException = new MainCtrl.DetectedException(string.Empty, ex);
-                    detectedException.Data.Add("Step", "Read current version PG5");
-                    detectedException.Data.Add("File", DirectoryHelper.Pg5InstallationDirectory.FullName + "Spglib52.dll");
-
                     logger.Exception(ex, "Exception while reading PG5 version.\r\n{0}Spglib52.dll",
                                      DirectoryHelper.Pg5InstallationDirectory.FullName);
                 }
@@ -48,10 +42,6 @@ namespace UpdateManagerCtrl.Tasks
                 }
                 catch (Exception ex)
                 {
-                    var detectedException = new MainCtrl.DetectedException(string.Empty, ex);
-                    detectedException.Data.Add("Step", "Read current version Fupla");
-                    detectedException.Data.Add("File", DirectoryHelper.Pg5InstallationDirectory.FullName + "Sfup52.exe");
-
                     logger.Exception(ex, "Exception while reading Fupla version.\r\n{0}Sfup52.dll",
                                      DirectoryHelper.Pg5InstallationDirectory.FullName);
                 }
