@@ -35,7 +35,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
                     if(filename == null)
                         filename = serverUpdateController.GetFileUrlfile(xFile);
 
-                    var overwriteDownload = false;
+                    var alreadyDownloaded = false;
                     using(UriInfo location = new UriInfo(DirectoryHelper.LibraryArchiveDirectory))
                     {
                         string targetfile = CombineWithinDirectory(location.FullName, filename);
@@ -60,13 +60,13 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
                                     // check
                                     if(newHashstr.Equals(pair.Value, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        overwriteDownload = true;
+                                        alreadyDownloaded = true;
                                         break; // no download required
                                     }
                                 }
                             }
 
-                            if(!overwriteDownload)
+                            if(!alreadyDownloaded)
                                 targetFileInfo.Delete();
                             else
                             {
@@ -86,7 +86,7 @@ namespace UpdateManagerCtrl.ProductTypeHandlers
                         if(progressHandler != null)
                             progressHandler.StartProgress("Downloading...");
 
-                        if(!overwriteDownload && !DownloadFile(mainController, serverUpdateController, xFile,
+                        if(!alreadyDownloaded && !DownloadFile(mainController, serverUpdateController, xFile,
                                                                targetFileInfo.FullName, true, progressHandler))
                             // download the file
                             return false;
