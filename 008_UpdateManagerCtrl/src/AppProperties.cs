@@ -162,9 +162,9 @@ namespace UpdateManagerCtrl
                 }
                 catch (Exception ex)
                 {
-                    var strTimeSpan = XmlConvert.ToString(value = false);
-                    Logger.Error("Format value exception, set to default value ShowLicensedOnly = " + strTimeSpan, ex);
-                    UpdateConfigParam(SelectConfigParam("ShowLicensedOnly"), strTimeSpan);
+                    var strValue = XmlConvert.ToString(value = false);
+                    Logger.Error("Format value exception, set to default value ShowLicensedOnly = " + strValue, ex);
+                    UpdateConfigParam(SelectConfigParam("ShowLicensedOnly"), strValue);
                 }
                 return value;
             }
@@ -217,9 +217,9 @@ namespace UpdateManagerCtrl
                 }
                 catch (Exception ex)
                 {
-                    var strTimeSpan = XmlConvert.ToString(value = false);
-                    Logger.Error("Format value exception, set to default value ShowUpdatesOnly = " + strTimeSpan, ex);
-                    UpdateConfigParam(SelectConfigParam("ShowUpdatesOnly"), strTimeSpan);
+                    var strValue = XmlConvert.ToString(value = false);
+                    Logger.Error("Format value exception, set to default value ShowUpdatesOnly = " + strValue, ex);
+                    UpdateConfigParam(SelectConfigParam("ShowUpdatesOnly"), strValue);
                 }
                 return value;
             }
@@ -399,13 +399,13 @@ namespace UpdateManagerCtrl
                         // Saving here overwrites an existing file whose content could not be used.
                         Save();
                     }
-                    _dbTableConstant = _dbManager.Repository.Database("appproperties").Schema("public").Table("properties");
-                    TabConfigParamColName = _dbTableConstant.Column("name");
-                    TabConfigParamColValue = _dbTableConstant.Column("value");
+                    _dbTableProperties = _dbManager.Repository.Database("appproperties").Schema("public").Table("properties");
+                    TabConfigParamColName = _dbTableProperties.Column("name");
+                    TabConfigParamColValue = _dbTableProperties.Column("value");
 
                     // These checks follow the lookups, so a missing table may already have thrown
                     // before reaching this point; either way it ends in the catch.
-                    if (_dbTableConstant == null ||
+                    if (_dbTableProperties == null ||
                         TabConfigParamColName == null || TabConfigParamColValue == null)
                     {
                         throw new FileLoadException("The database structure dont' match the expected structure. File content error.");
@@ -457,47 +457,47 @@ namespace UpdateManagerCtrl
             var pDbSchema = pDb.AddSchema(@"public", role, String.Format("Example Corp; Jane Doe; {0}.cs", this.GetType().Name));
 
             // Create table 'properties'
-            _dbTableConstant = pDbSchema.AddTable(@"properties", role);
+            _dbTableProperties = pDbSchema.AddTable(@"properties", role);
 
             // Create table 'properties' column 'name'
-            TabConfigParamColName = _dbTableConstant.AddColumn(255, @"name",
+            TabConfigParamColName = _dbTableProperties.AddColumn(255, @"name",
                 _dbManager.Repository.DataTypeSet.DataType(@"xs:NCName"),
                 default(DbColumn.DefaultExpressionTypeOption), null, null, true, null);
             // Create table 'properties' column 'value'
-            TabConfigParamColValue = _dbTableConstant.AddColumn(255, @"value",
+            TabConfigParamColValue = _dbTableProperties.AddColumn(255, @"value",
                 _dbManager.Repository.DataTypeSet.DataType(@"xs:string"),
                 default(DbColumn.DefaultExpressionTypeOption), null, null, false, null);
             // The primary key on name keeps each property name on one row; InsertConfigParam on an
             // existing name depends on how DbTable handles the key.
-            _dbTableConstant.AddConstraintPrimary(@"k_properties", null, null,
+            _dbTableProperties.AddConstraintPrimary(@"k_properties", null, null,
                 TabConfigParamColName);
         }
         
         public XElement InsertConfigParam(string name, string value)
         {
-            return _dbTableConstant.Insert(TabConfigParamColName, name,
+            return _dbTableProperties.Insert(TabConfigParamColName, name,
                 TabConfigParamColValue, value);
         }
         public XElement SelectConfigParam(string name)
         {
-            return _dbTableConstant.Select(TabConfigParamColName, name).FirstOrDefault();
+            return _dbTableProperties.Select(TabConfigParamColName, name).FirstOrDefault();
         }
         public System.Collections.Generic.IEnumerable<XElement> SelectConfigParams(params object[] columnValues)
         {
-            return _dbTableConstant.Select(columnValues);
+            return _dbTableProperties.Select(columnValues);
         }
         /// <summary>
         /// Changes only the in-memory row; call Save to write the file.
         /// </summary>
         public XElement UpdateConfigParam(XElement xConfigParam, string value)
         {
-            _dbTableConstant.Update(new XElement[] { xConfigParam },
+            _dbTableProperties.Update(new XElement[] { xConfigParam },
                 TabConfigParamColValue, value);
             return xConfigParam;
         }
         public void DeleteConfigParam(XElement xConfigParam)
         {
-            _dbTableConstant.Delete(new XElement[] { xConfigParam });
+            _dbTableProperties.Delete(new XElement[] { xConfigParam });
         }
         public string GetConfigParamName(XElement xConfigParam)
         {
@@ -507,7 +507,7 @@ namespace UpdateManagerCtrl
             }
             // Rejects elements that are not rows of this table, such as rows that were deleted or
             // belong to another table.
-            if(xConfigParam.Parent != _dbTableConstant.XDataTable)
+            if(xConfigParam.Parent != _dbTableProperties.XDataTable)
             {
                 throw new ArgumentException();
             }
@@ -519,7 +519,7 @@ namespace UpdateManagerCtrl
             {
                 throw new ArgumentNullException();
             }
-            if (xConfigParam.Parent != _dbTableConstant.XDataTable)
+            if (xConfigParam.Parent != _dbTableProperties.XDataTable)
             {
                 throw new ArgumentException();
             }
@@ -550,7 +550,7 @@ namespace UpdateManagerCtrl
         /// Set either by CreateDb or by the lookup in the constructor; every accessor above needs
         /// it.
         /// </summary>
-        private DbTable _dbTableConstant;
+        private DbTable _dbTableProperties;
 
         #endregion
     }
