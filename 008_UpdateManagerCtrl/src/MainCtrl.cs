@@ -907,7 +907,7 @@ namespace UpdateManagerCtrl
 				// so it compares equal to stored values that have no fraction of a second.
 				updateCtrlFromClient.InsertFile(xProduct, fBoxFileInfo.Library.Version.ToString('.'), fBoxFileInfo.Library.VersionString,
 					new DateTime(fBoxFileInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), fBoxFileInfo.LastWriteTimeUtc.Kind), "Pg5Library", 2, (int)fBoxFileInfo.Library.DevStatus,
-					0, (int)2, string.Join(" ", fBoxFileInfo.Languages.Select(l => l.LangCode)), fBoxFileInfo.Length, string.Empty, fBoxFileInfo.FullName, null,
+					0, 2, string.Join(" ", fBoxFileInfo.Languages.Select(l => l.LangCode)), fBoxFileInfo.Length, string.Empty, fBoxFileInfo.FullName, null,
 					1, null, null, SharedLibrary.Tool.KeyValueStringConverter.ConvertKeyValuesToString(new Dictionary<string, string> { { "crc", SharedLibrary.Tool.BitConverter.HexToString(fBoxFileInfo.CheckSum, true, SharedLibrary.IO.ByteEndianess.BigEndian) } }));
 			}
 			else if (VersionEx.Parse(updateCtrlFromClient.GetFileVersion(xFile), '.') < fBoxFileInfo.Library.Version)
@@ -917,7 +917,7 @@ namespace UpdateManagerCtrl
 					updateCtrlFromClient.TabFileColVersionstring, fBoxFileInfo.Library.VersionString,
 					updateCtrlFromClient.TabFileColDatetime, new DateTime(fBoxFileInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), fBoxFileInfo.LastWriteTimeUtc.Kind),
 					updateCtrlFromClient.TabFileColQuality, (int)fBoxFileInfo.Library.DevStatus,
-					updateCtrlFromClient.TabFileColLevel, (int)0,
+					updateCtrlFromClient.TabFileColLevel, 0,
 					updateCtrlFromClient.TabFileColSize, fBoxFileInfo.Length,
 					updateCtrlFromClient.TabFileColUrlfile, fBoxFileInfo.FullName.Substring(uiRoot.FullName.Length)
 					);
@@ -968,7 +968,7 @@ namespace UpdateManagerCtrl
 			if (xFile == null)
 			{
 				updateCtrlFromClient.InsertFile(xProduct, firmwareFileInfo.FwVersion.ToString('.'), firmwareFileInfo.FwVersionString, new DateTime(firmwareFileInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), firmwareFileInfo.LastWriteTimeUtc.Kind), "FW", 2, (int)firmwareFileInfo.FwVersionDevelopmentStatus,
-					level, (int)2, string.Empty, firmwareFileInfo.Length, string.Empty, firmwareFileInfo.FullName.Substring(uiRoot.FullName.Length), null,
+					level, 2, string.Empty, firmwareFileInfo.Length, string.Empty, firmwareFileInfo.FullName.Substring(uiRoot.FullName.Length), null,
 					1, null, null, null);
 			}
 			else if (VersionEx.Parse(updateCtrlFromClient.GetFileVersion(xFile), '.') < firmwareFileInfo.FwVersion)
@@ -1018,7 +1018,7 @@ namespace UpdateManagerCtrl
 			if (xFile == null)
 			{
 				updateCtrlFromClient.InsertFile(xProduct, fuplaTemplateFileInfo.Version.ToString('.'), fuplaTemplateFileInfo.VersionString, new DateTime(fuplaTemplateFileInfo.FileUriInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), fuplaTemplateFileInfo.FileUriInfo.LastWriteTimeUtc.Kind), "FuplaTemplate", 3, (int)fuplaTemplateFileInfo.DevelopmentStatus,
-					0, (int)2, string.Join(" ", fuplaTemplateFileInfo.Languages.Keys), fuplaTemplateFileInfo.FileUriInfo.Length, string.Empty, fuplaTemplateFileInfo.FileUriInfo.FullName.Substring(uiRoot.FullName.Length), null,
+					0, 2, string.Join(" ", fuplaTemplateFileInfo.Languages.Keys), fuplaTemplateFileInfo.FileUriInfo.Length, string.Empty, fuplaTemplateFileInfo.FileUriInfo.FullName.Substring(uiRoot.FullName.Length), null,
 					1, null, null, null);
 			}
 			else if (VersionEx.Parse(updateCtrlFromClient.GetFileVersion(xFile), '.') < fuplaTemplateFileInfo.Version)
@@ -1028,7 +1028,7 @@ namespace UpdateManagerCtrl
 					updateCtrlFromClient.TabFileColVersionstring, fuplaTemplateFileInfo.VersionString,
 					updateCtrlFromClient.TabFileColDatetime, new DateTime(fuplaTemplateFileInfo.FileUriInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), fuplaTemplateFileInfo.FileUriInfo.LastWriteTimeUtc.Kind),
 					updateCtrlFromClient.TabFileColQuality, (int)fuplaTemplateFileInfo.DevelopmentStatus,
-					updateCtrlFromClient.TabFileColLevel, (int)0,
+					updateCtrlFromClient.TabFileColLevel, 0,
 					updateCtrlFromClient.TabFileColSize, fuplaTemplateFileInfo.FileUriInfo.Length,
 					updateCtrlFromClient.TabFileColUrlfile, fuplaTemplateFileInfo.FileUriInfo.FullName.Substring(uiRoot.FullName.Length)
 					);
@@ -1066,7 +1066,7 @@ namespace UpdateManagerCtrl
 			if (xFile == null)
 			{
 				updateCtrlFromClient.InsertFile(xProduct, sampleProjectFileInfo.Version.ToString('.'), sampleProjectFileInfo.VersionString, new DateTime(sampleProjectFileInfo.FileUriInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), sampleProjectFileInfo.FileUriInfo.LastWriteTimeUtc.Kind), "Pg5SampleProject", 3, (int)sampleProjectFileInfo.DevelopmentStatus,
-					0, (int)2, "en", sampleProjectFileInfo.FileUriInfo.Length, string.Empty, sampleProjectFileInfo.FileUriInfo.FullName.Substring(uiRoot.FullName.Length), null,
+					0, 2, "en", sampleProjectFileInfo.FileUriInfo.Length, string.Empty, sampleProjectFileInfo.FileUriInfo.FullName.Substring(uiRoot.FullName.Length), null,
 					1, null, null, null);
 			}
 			else if (VersionEx.Parse(updateCtrlFromClient.GetFileVersion(xFile), '.') < sampleProjectFileInfo.Version)
@@ -1076,7 +1076,7 @@ namespace UpdateManagerCtrl
 					updateCtrlFromClient.TabFileColVersionstring, sampleProjectFileInfo.VersionString,
 					updateCtrlFromClient.TabFileColDatetime, new DateTime(sampleProjectFileInfo.FileUriInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), sampleProjectFileInfo.FileUriInfo.LastWriteTimeUtc.Kind),
 					updateCtrlFromClient.TabFileColQuality, (int)sampleProjectFileInfo.DevelopmentStatus,
-					updateCtrlFromClient.TabFileColLevel, (int)0,
+					updateCtrlFromClient.TabFileColLevel, 0,
 					updateCtrlFromClient.TabFileColSize, sampleProjectFileInfo.FileUriInfo.Length,
 					updateCtrlFromClient.TabFileColUrlfile, sampleProjectFileInfo.FileUriInfo.FullName.Substring(uiRoot.FullName.Length)
 					);
