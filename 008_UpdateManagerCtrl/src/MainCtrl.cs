@@ -1013,8 +1013,7 @@ namespace UpdateManagerCtrl
 			{
 				xProduct = updateCtrlFromClient.InsertProduct(xCategory, null, updateCtrlFromClient.SelectOwner().FirstOrDefault(), 0, 1, SharedLibrary.Tool.KeyValueStringConverter.ConvertKeyValuesToString("fuplaTemplateId", fuplaTemplateFileInfo.TemplateId), null);
 			}
-			XElement xFile = null;
-			xFile = updateCtrlFromClient.GetFileRelateRefProd(xProduct).FirstOrDefault(x => int.Parse(updateCtrlFromClient.GetFileLevel(x)) == 0);
+			XElement xFile = updateCtrlFromClient.GetFileRelateRefProd(xProduct).FirstOrDefault(x => int.Parse(updateCtrlFromClient.GetFileLevel(x)) == 0);
 			if (xFile == null)
 			{
 				updateCtrlFromClient.InsertFile(xProduct, fuplaTemplateFileInfo.Version.ToString('.'), fuplaTemplateFileInfo.VersionString, new DateTime(fuplaTemplateFileInfo.FileUriInfo.LastWriteTimeUtc.Ticks / (TimeSpan.TicksPerSecond) * (TimeSpan.TicksPerSecond), fuplaTemplateFileInfo.FileUriInfo.LastWriteTimeUtc.Kind), "FuplaTemplate", 3, (int)fuplaTemplateFileInfo.DevelopmentStatus,
