@@ -1443,11 +1443,8 @@ namespace UpdateManagerCtrl
 					1, null, null, null);
 			}
 
-			catch (Exception ex)
+			catch (Exception)
 			{
-				DetectedException me = new DetectedException(string.Empty, ex);
-				me.Data.Add("Step", "Read current version PG5");
-				me.Data.Add("File", DirectoryHelper.Pg5InstallationDirectory.FullName + "Spglib52.dll");
 				Logger.ErrorFormat("Exception when read PG5 version.\r\n{0}Spglib52.dll", DirectoryHelper.Pg5InstallationDirectory.FullName);
 			}
 			#endregion
@@ -1463,11 +1460,8 @@ namespace UpdateManagerCtrl
 					1, null, null, null);
 			}
 
-			catch (Exception ex)
+			catch (Exception)
 			{
-				DetectedException me = new DetectedException(string.Empty, ex);
-				me.Data.Add("Step", "Read current version Fupla");
-				me.Data.Add("File", DirectoryHelper.Pg5InstallationDirectory.FullName + "Sfup52.exe");
 				Logger.ErrorFormat("Exception when read Fupla version.\r\n{0}Sfup52.exe", DirectoryHelper.Pg5InstallationDirectory.FullName);
 			}
 			#endregion
