@@ -1553,10 +1553,7 @@ namespace UpdateManagerCtrl
 				zip.AddEntry("log.txt", Encoding.UTF8.GetBytes(KeyValueStringConverter.ConvertKeyValuesToString(message)));
 				using (MemoryStream ms = new MemoryStream())
 				{
-					// ms.ToArray copies the whole buffer whatever the position, so resetting it is
-					// not needed for the send.
 					zip.Save(ms);
-					ms.Position = 0;
 					try
 					{
 						this.UpdateWebServiceSoapClient.Logging(ms.ToArray());
