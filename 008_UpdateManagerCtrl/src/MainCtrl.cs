@@ -1778,7 +1778,7 @@ namespace UpdateManagerCtrl
 									mso.Position = 0;
 									// A byte array can hold at most int.MaxValue bytes. Larger
 									// entries are skipped and the method returns null.
-									if (zip["text.txt"].UncompressedSize <= 2147483647)
+									if (zip["text.txt"].UncompressedSize <= int.MaxValue)
 									{
 										byte[] byts = new byte[zip["text.txt"].UncompressedSize];
 										mso.Read(byts, 0, (int)zip["text.txt"].UncompressedSize);
