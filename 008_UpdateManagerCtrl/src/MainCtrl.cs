@@ -1872,16 +1872,16 @@ namespace UpdateManagerCtrl
 				XElement retVal = xs[0];
 				for (int j = 1; j < ids.Count; j++)
 				{
-					ushort[] sb = ids[j];
-					if (sb.Length > i)
+					ushort[] sharedIds = ids[j];
+					if (sharedIds.Length > i)
 					{
-						i = sb.Length;
+						i = sharedIds.Length;
 						v = j;
 						retVal = xs[j];
 					}
-					else if (sb.Length == i && orgId[j].Length < orgId[v].Length)
+					else if (sharedIds.Length == i && orgId[j].Length < orgId[v].Length)
 					{
-						i = sb.Length;
+						i = sharedIds.Length;
 						v = j;
 						retVal = xs[j];
 					}
