@@ -11,11 +11,11 @@ namespace WinApiAccess
             {
                 return null;
             }
-            var s = GetErrorMessage(error);
+            var message = GetErrorMessage(error);
             // A null message falls back to the code-only constructor.
-            if (s != null)
+            if (message != null)
             {
-                return new WinException(error, s);
+                return new WinException(error, message);
             }
             return new WinException(error);
         }
