@@ -758,7 +758,7 @@ namespace DbEmbedded
         /// <param name="dbSequence">Use only with nexval option. The reference Sequence defined the PrimaryKey column's value</param>
         /// <param name="dbSchema">Use only with nexval option. The schema of the column's table</param>
         /// <returns>Default text expression to use in the query: CREATE TABLE</returns>
-        private static string GetDefaultExpression(DefaultExpressionTypeOption defaultExpressionType, string defaultExpressionValue, DbSequence dbSequence, DbSchema dbSchema)
+        internal static string GetDefaultExpression(DefaultExpressionTypeOption defaultExpressionType, string defaultExpressionValue, DbSequence dbSequence, DbSchema dbSchema)
         {
             // Default expression with "'" and without semicolon around
 

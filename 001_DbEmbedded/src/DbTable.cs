@@ -591,10 +591,7 @@ namespace DbEmbedded
           // another schema, which is then named before it.
           if (dbSequence.ParentDbSchema.ParentDbDatabase != ParentDbSchema.ParentDbDatabase)
             throw new ArgumentException("Sequence need to be located into the same DbDatabase");
-          if (dbSequence.ParentDbSchema == ParentDbSchema)
-            xElement.Add(new XAttribute("default", String.Format("nexval('{0}')", dbSequence.Name)));
-          else
-            xElement.Add(new XAttribute("default", String.Format("nexval('{0}.{1}')", dbSequence.ParentDbSchema.Name, dbSequence.Name)));
+          xElement.Add(new XAttribute("default", DbColumn.GetDefaultExpression(type, value, dbSequence, ParentDbSchema)));
           break;
       }
       if (comment != null)
