@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using SharedLibrary.Tool;
 
 namespace SharedLibrary.IO
 {
@@ -68,17 +69,6 @@ namespace SharedLibrary.IO
         /// </summary>
         internal class FilesComparerBinary : FilesComparer
         {
-            private static int ReadFull(System.IO.Stream stream, byte[] buffer)
-            {
-                int total = 0;
-                int read;
-                while (total < buffer.Length && (read = stream.Read(buffer, total, buffer.Length - total)) > 0)
-                {
-                    total += read;
-                }
-                return total;
-            }
-
             public override bool Equals(object x, object y)
             {
                 // Reference equality first, which also makes two nulls equal.
@@ -200,8 +190,8 @@ namespace SharedLibrary.IO
                         // stops it if a file keeps growing while being read.
                         while (size <= x.Length)
                         {
-                            int length1 = ReadFull(fs1, buffer1);
-                            int length2 = ReadFull(fs2, buffer2);
+                            int length1 = fs1.ReadFull(buffer1);
+                            int length2 = fs2.ReadFull(buffer2);
 
                             // Reads may return fewer bytes than asked, so each buffer is filled
                             // until full or the end of its stream before the counts are compared.

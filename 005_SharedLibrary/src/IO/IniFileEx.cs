@@ -1006,8 +1006,7 @@ namespace SharedLibrary.IO {
                 else bIO = new byte[ui.Length];
                 // A stream may return fewer bytes than asked, so reading goes on until the buffer
                 // is full or the stream ends.
-                int iRead, iTotal = 0;
-                while(iTotal < bIO.Length && (iRead = pStream.Read(bIO, iTotal, bIO.Length - iTotal)) > 0) iTotal += iRead;
+                pStream.ReadFull(bIO);
                 return Parse(encoding.GetString(bIO), duplicateNameAction, nameCaseSensitive, unescapeChar, spacePreserve, propertyAcceptComment, commentSeparator);
             } finally {
                 // The stream goes back through ui.Close whether reading and parsing succeed or

@@ -23,5 +23,20 @@ namespace SharedLibrary.Tool
 
             return -1;
         }
+
+        /// <summary>
+        /// Reads until the buffer is full or the stream ends, since one Read may return fewer
+        /// bytes than asked. Returns the number of bytes read.
+        /// </summary>
+        internal static int ReadFull(this System.IO.Stream stream, byte[] buffer)
+        {
+            int total = 0;
+            int read;
+            while (total < buffer.Length && (read = stream.Read(buffer, total, buffer.Length - total)) > 0)
+            {
+                total += read;
+            }
+            return total;
+        }
     }
 }
