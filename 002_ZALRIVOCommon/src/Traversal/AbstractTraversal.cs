@@ -42,17 +42,13 @@ namespace ZALRIVO.Common.Traversal {
 		
 		#region Functions
 
-		private void ClearTraverserCache() => traverserCache.Clear();
-		
-		private void ClearVisitorCache() => visitorCache.Clear();
-
 		/// <summary>
 		/// Removes every cached type that objectType is assignable from, meaning subclasses and
 		/// implementers, because their resolved lists may include this registration.
 		/// </summary>
 		private static void RemoveAssignableCache<T>(Dictionary<Type, T> cache, Type objectType) {
 			
-			var removeList = new List<Type>();
+			var removeList = new HashSet<Type>();
 			
 			foreach (Type cachedType in cache.Keys)
 				if(objectType.IsAssignableFrom(cachedType))
@@ -62,6 +58,10 @@ namespace ZALRIVO.Common.Traversal {
 				cache.Remove(type);
 			
 		}
+
+		private void ClearTraverserCache() => traverserCache.Clear();
+		
+		private void ClearVisitorCache() => visitorCache.Clear();
 
 		/// <summary>
 		/// Throws ArgumentException if a traverser is already registered for the type. Only one
