@@ -457,9 +457,29 @@ namespace DbEmbedded
         // The event arguments hold the old location, captured before it is replaced.
         PropertyChangedEventArgs eventarg = new PropertyChangedEventArgs(UriLocation);
 
-        // copy data from origional if data are exist
-        element.Add(XLocation.Elements());
-        XLocation.Elements().Remove();
+        // copy data from origional if data are exist. The manager's data element is shared by all
+        // local tablespaces, so from there only the tables of this tablespace move, each under its
+        // database and schema element.
+        if (UriLocation != null)
+        {
+          element.Add(XLocation.Elements());
+          XLocation.Elements().Remove();
+        }
+        else
+        {
+          foreach (DbTable table in RootDbRepository.Databases().SelectMany(d => d.Schemas()).SelectMany(s => s.Tables()).Where(t => t.Tablespace == this).ToList())
+          {
+            XElement xSchema = table.XDataTable.Parent;
+            XElement xServer = element.Element(xSchema.Parent.Name);
+            if (xServer == null)
+              element.Add(xServer = new XElement(xSchema.Parent.Name, xSchema.Parent.Attributes()));
+            XElement xNewSchema = xServer.Element(xSchema.Name);
+            if (xNewSchema == null)
+              xServer.Add(xNewSchema = new XElement(xSchema.Name, xSchema.Attributes()));
+            table.XDataTable.Remove();
+            xNewSchema.Add(table.XDataTable);
+          }
+        }
 
         // The old file is rewritten, now without the moved data. The new location is not written
         // here; Save writes it.

@@ -163,5 +163,26 @@ namespace DbEmbedded.Tests
 
       Assert.True(role.Remove());
     }
+
+    [Fact]
+    public void TablespaceMovedToFileLeavesOtherLocalDataInManager()
+    {
+      var file = Path.Combine(_dir, "UpdateManager.xml");
+      var dbManager = new DbManager();
+      dbManager.SetUriLocation(new UriInfo(file));
+      DbRole role;
+      var table = CreateSchema(dbManager, "kept", out role).AddTable("constant", role);
+      table.Insert(table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType("xs:string")), "stays");
+      var tablespace = dbManager.Repository.AddTablespace("moved", role);
+      table = dbManager.Repository.AddDatabase("moved", role, tablespace, -1, null, null).AddSchema("public", role, null).AddTable("constant", role);
+      table.Insert(table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType("xs:string")), "moves");
+
+      Assert.True(tablespace.SetLocation(new UriInfo(Path.Combine(_dir, "Moved.xml"))));
+      dbManager.Save();
+
+      var loaded = new DbManager(new UriInfo(file)).Repository;
+      Assert.Single(loaded.Database("kept").Schema("public").Table("constant").Select());
+      Assert.Single(loaded.Database("moved").Schema("public").Table("constant").Select());
+    }
   }
 }
