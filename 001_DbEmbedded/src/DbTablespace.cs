@@ -462,8 +462,10 @@ namespace DbEmbedded
         // database and schema element.
         if (UriLocation != null)
         {
-          element.Add(XLocation.Elements());
-          XLocation.Elements().Remove();
+          // Detached first, so the elements themselves move and the tables keep writing to them.
+          List<XElement> data = XLocation.Elements().ToList();
+          data.Remove();
+          element.Add(data);
         }
         else
         {
@@ -570,10 +572,12 @@ namespace DbEmbedded
 
           // copy data from origional if data are exist
           XElement element = RootDbRepository.Manager.XData;
-          // The data is copied into the manager's data element and removed from the file's
-          // document. The file itself is not rewritten here.
-          element.Add(XLocation.Elements());
-          XLocation.Elements().Remove();
+          // The data is moved into the manager's data element and removed from the file's
+          // document, detached first so the tables keep writing to the same elements. The file
+          // itself is not rewritten here.
+          List<XElement> data = XLocation.Elements().ToList();
+          data.Remove();
+          element.Add(data);
           XLocation = element;
 
           // add record about LOCATION

@@ -26,6 +26,17 @@ namespace DbEmbedded.Tests
       return dbManager.Repository.AddDatabase(database, role, tablespace, -1, null, null).AddSchema("public", role, null);
     }
 
+    // A table whose tablespace keeps its data in a file of its own, beside the manager's file.
+    private DbTable CreateTableInFile(DbManager dbManager, out DbColumn value)
+    {
+      dbManager.SetUriLocation(new UriInfo(Path.Combine(_dir, "UpdateManager.xml")));
+      var role = dbManager.Repository.AddRole("root", true, true, true, true, true, true, true, null, true, -1, null, null);
+      var tablespace = dbManager.Repository.AddTablespace("files", role, new UriInfo(Path.Combine(_dir, "Files.xml")));
+      var table = dbManager.Repository.AddDatabase("files", role, tablespace, -1, null, null).AddSchema("public", role, null).AddTable("constant", role);
+      value = table.AddColumn(255, "value", dbManager.Repository.DataTypeSet.DataType("xs:string"));
+      return table;
+    }
+
     [Fact]
     public void RowsSavedToFileAreReadBackAfterLoading()
     {
@@ -183,6 +194,24 @@ namespace DbEmbedded.Tests
       var loaded = new DbManager(new UriInfo(file)).Repository;
       Assert.Single(loaded.Database("kept").Schema("public").Table("constant").Select());
       Assert.Single(loaded.Database("moved").Schema("public").Table("constant").Select());
+    }
+
+    [Fact]
+    public void RowsInsertedAfterTablespaceFileMovesAreSaved()
+    {
+      var dbManager = new DbManager();
+      DbColumn value;
+      var table = CreateTableInFile(dbManager, out value);
+
+      Assert.True(table.Tablespace.SetLocation(new UriInfo(Path.Combine(_dir, "Moved.xml"))));
+      table.Insert(value, "in the other file");
+      Assert.True(dbManager.SetUriLocation(null));
+      table.Insert(value, "in the manager");
+      dbManager.SetUriLocation(new UriInfo(Path.Combine(_dir, "UpdateManager.xml")));
+      dbManager.Save();
+
+      var loaded = new DbManager(new UriInfo(Path.Combine(_dir, "UpdateManager.xml"))).Repository.Database("files").Schema("public").Table("constant");
+      Assert.Equal(2, loaded.Select().Count());
     }
   }
 }
