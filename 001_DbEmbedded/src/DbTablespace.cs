@@ -487,7 +487,8 @@ namespace DbEmbedded
         // here; Save writes it.
         if (UriLocation != null)
         {
-          // update previous location
+          // update previous location; deleted first, as OpenWrite keeps the tail of a longer file
+          UriLocation.Delete();
           Stream stream = UriLocation.OpenWrite();
           XLocation.Document.Save(stream);
           stream.Close();
@@ -639,6 +640,8 @@ namespace DbEmbedded
       if (UriLocation == null)
         return;
 
+      // deleted first, as OpenWrite keeps the tail of a longer file
+      UriLocation.Delete();
       Stream stream = UriLocation.OpenWrite();
       XLocation.Document.Save(stream);
       stream.Close();

@@ -213,5 +213,21 @@ namespace DbEmbedded.Tests
       var loaded = new DbManager(new UriInfo(Path.Combine(_dir, "UpdateManager.xml"))).Repository.Database("files").Schema("public").Table("constant");
       Assert.Equal(2, loaded.Select().Count());
     }
+
+    [Fact]
+    public void TablespaceFileIsReadBackAfterItsDataShrank()
+    {
+      var dbManager = new DbManager();
+      DbColumn value;
+      var table = CreateTableInFile(dbManager, out value);
+      table.Insert(value, "a value that the next save drops");
+      dbManager.Save();
+
+      table.Delete(table.Select());
+      dbManager.Save();
+
+      var loaded = new DbManager(new UriInfo(Path.Combine(_dir, "UpdateManager.xml"))).Repository.Database("files").Schema("public").Table("constant");
+      Assert.Empty(loaded.Select());
+    }
   }
 }
