@@ -603,8 +603,12 @@ namespace DbEmbedded
     }
     public static string EncryptPassword(string password)
     {
-      // Hash the password and store it as a hex string.
-      byte[] encrpyPassword = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password));
+      // Hash the password with a random salt and store salt and hash as one hex string.
+      byte[] encrpyPassword;
+      using (var deriveBytes = new Rfc2898DeriveBytes(password, 16, 10000, HashAlgorithmName.SHA256))
+      {
+        encrpyPassword = deriveBytes.Salt.Concat(deriveBytes.GetBytes(32)).ToArray();
+      }
       var stringbuilder = new StringBuilder();
       for (int i = 0; i < encrpyPassword.Length; i++)
       {

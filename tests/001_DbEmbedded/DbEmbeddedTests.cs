@@ -229,5 +229,17 @@ namespace DbEmbedded.Tests
       var loaded = new DbManager(new UriInfo(Path.Combine(_dir, "UpdateManager.xml"))).Repository.Database("files").Schema("public").Table("constant");
       Assert.Empty(loaded.Select());
     }
+
+    [Fact]
+    public void EqualPasswordsOfTwoRolesAreStoredDifferently()
+    {
+      var repository = new DbManager().Repository;
+      var root = repository.AddRole("root", true, true, true, true, true, true, true, "secret", true);
+      var admin = repository.AddRole("admin", false, false, false, false, true, false, true, null, true);
+
+      Assert.True(admin.SetPassword("secret"));
+
+      Assert.NotEqual(root.Password, admin.Password);
+    }
   }
 }
