@@ -13,7 +13,7 @@ namespace ZALRIVO.Common.Collections
     private readonly ManualResetEventSlim itemsAvailableEvent;
 
     private bool disposed;
-    private uint waitingCount;
+    private int waitingCount;
 
     public BlockingQueue()
     {
@@ -37,11 +37,11 @@ namespace ZALRIVO.Common.Collections
     {
       while (!this.disposed)
       {
-        ++this.waitingCount;
+        Interlocked.Increment(ref this.waitingCount);
         // The event stays set while items remain, so several readers can wake at once; the lock
         // and count check below settle which one takes the item.
         this.itemsAvailableEvent.Wait();
-        --this.waitingCount;
+        Interlocked.Decrement(ref this.waitingCount);
 
         lock (this.queue)
         {
@@ -79,7 +79,7 @@ namespace ZALRIVO.Common.Collections
     {
       while (!this.disposed)
       {
-        ++this.waitingCount;
+        Interlocked.Increment(ref this.waitingCount);
         // A timeout of zero means wait without limit, not return immediately.
         if (timeout == 0)
         {
@@ -87,11 +87,11 @@ namespace ZALRIVO.Common.Collections
         }
         else if (!this.itemsAvailableEvent.Wait((int)timeout))
         {
-          --this.waitingCount;
+          Interlocked.Decrement(ref this.waitingCount);
           item = default(TItem);
           return false;
         }
-        --this.waitingCount;
+        Interlocked.Decrement(ref this.waitingCount);
 
         lock (this.queue)
         {

@@ -1,0 +1,44 @@
+using System;
+using System.CodeDom.Compiler;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Microsoft.CSharp;
+using ZALRIVO.Common.Collections;
+using ZALRIVO.Common.Editing.Accumulators;
+using ZALRIVO.Common.FileFormats.Csv;
+using ZALRIVO.Common.FileFormats.Xml;
+using ZALRIVO.Common.Text;
+using ZALRIVO.Common.Threading;
+using Xunit;
+
+namespace ZALRIVO.Common.Tests
+{
+    public class CollectionsTextTests
+    {
+        [Fact]
+        public void BlockingQueueDisposesAfterConcurrentReaders()
+        {
+            var queue = new BlockingQueue<int>();
+            for (var i = 0; i < 1600000; i++)
+            {
+                queue.Enqueue(i);
+            }
+            var readers = Enumerable.Range(0, 8).Select(_ => new Thread(() =>
+            {
+                for (var i = 0; i < 200000; i++)
+                {
+                    queue.Dequeue();
+                }
+            })).ToList();
+            readers.ForEach(reader => reader.Start());
+            readers.ForEach(reader => reader.Join());
+
+            var disposing = new Thread(queue.Dispose) { IsBackground = true };
+            disposing.Start();
+            Assert.True(disposing.Join(5000), "Dispose did not return");
+        }
+    }
+}
