@@ -40,5 +40,19 @@ namespace ZALRIVO.Common.Tests
             disposing.Start();
             Assert.True(disposing.Join(5000), "Dispose did not return");
         }
+
+        [Fact]
+        public void ValueSortedDictionaryKeepsKeysWithEqualValues()
+        {
+            var dictionary = new ValueSortedDictionary<int, string>(null, null);
+
+            Assert.True(dictionary.Add(1, "b"));
+            Assert.True(dictionary.Add(2, "a"));
+            Assert.True(dictionary.Add(3, "b"));
+            Assert.Equal(new[] { "a", "b", "b" }, dictionary.Enumerate());
+
+            Assert.True(dictionary.Remove(1));
+            Assert.Equal(new[] { "a", "b" }, dictionary.Enumerate());
+        }
     }
 }

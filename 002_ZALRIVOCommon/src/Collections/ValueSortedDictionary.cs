@@ -12,10 +12,9 @@ namespace ZALRIVO.Common.Collections
 	public class ValueSortedDictionary<TKey, TValue>
 	{
 		/// <summary>
-		/// Keyed by value, so SortedList rejects a second key whose value compares equal under
-		/// valueComparer; Add then throws after the key check passed.
+		/// The values kept sorted under valueComparer; values that compare equal sit side by side.
 		/// </summary>
-		private readonly SortedList<TValue, TKey> order;
+		private readonly List<TValue> order;
 		private readonly Dictionary<TKey, TValue> dictionary;
 		private readonly IEqualityComparer<TKey> keyEqualityComparer;
 		private readonly IComparer<TValue> valueComparer;
@@ -32,8 +31,8 @@ namespace ZALRIVO.Common.Collections
 		{
 			this.keyEqualityComparer = keyEqualityComparer;
 			this.valueComparer = valueComparer;
-			// With a null valueComparer, SortedList falls back to Comparer<TValue>.Default.
-			this.order = new SortedList<TValue, TKey>(this.valueComparer);
+			// With a null valueComparer, BinarySearch falls back to Comparer<TValue>.Default.
+			this.order = new List<TValue>();
 			if(this.keyEqualityComparer != null)
 				this.dictionary = new Dictionary<TKey, TValue>(this.keyEqualityComparer);
 			else
@@ -44,9 +43,10 @@ namespace ZALRIVO.Common.Collections
 		{
 			if (!dictionary.ContainsKey(key))
 			{
-				// order is written before dictionary, so if it throws for a duplicate value the
-				// dictionary stays unchanged.
-				order.Add(value, key);
+				// order is written before dictionary, so if valueComparer throws the dictionary
+				// stays unchanged.
+				int index = order.BinarySearch(value, valueComparer);
+				order.Insert(index < 0 ? ~index : index, value);
 				dictionary.Add(key, value);
 				return true;				
 			}
@@ -59,8 +59,8 @@ namespace ZALRIVO.Common.Collections
 			if (dictionary.TryGetValue(key, out originalValue))
 			{
 				dictionary.Remove(key);
-				// Removes by value, so valueComparer must match the value exactly as it was
-				// stored.
+				// Removes the first value equal to the stored one under the default equality of
+				// TValue.
 				order.Remove(originalValue);
 				return true;
 			}
@@ -90,7 +90,7 @@ namespace ZALRIVO.Common.Collections
 		/// </summary>
 		public IEnumerable<TValue> Enumerate()
 		{
-		    foreach (TValue value in order.Keys)
+		    foreach (TValue value in order)
 		        yield return value;
 		}
 
@@ -99,7 +99,7 @@ namespace ZALRIVO.Common.Collections
 		/// </summary>
 		public TValue this[uint index]
 		{
-		    get { return order.Keys[(int)index]; }
+		    get { return order[(int)index]; }
 		}
 	}
 }
