@@ -54,5 +54,19 @@ namespace ZALRIVO.Common.Tests
             Assert.True(dictionary.Remove(1));
             Assert.Equal(new[] { "a", "b" }, dictionary.Enumerate());
         }
+
+        [Fact]
+        public void AccumulatorForgetsAKeyAddedAndRemovedInTheSameEdits()
+        {
+            var accumulator = new AddedUpdatedRemovedAccumulator<string, int>();
+            accumulator.OnAdded("key", 1);
+            accumulator.OnRemoved("key", 1);
+
+            Assert.False(accumulator.IsRemoved("key"));
+
+            accumulator.OnAdded("key", 2);
+            Assert.True(accumulator.IsAdded("key"));
+            Assert.False(accumulator.IsUpdated("key"));
+        }
     }
 }

@@ -96,12 +96,11 @@ namespace ZALRIVO.Common.Editing.Accumulators
                 throw new ArgumentException("OnRemoved(): an item with the specified key was already removed");
             }
 
-            // Removing an item added during these edits still lands it in the removed set with the
-            // given value, not dropped from all three.
+            // Removing an item added during these edits drops it from all three sets, because it
+            // did not exist before the edits began.
             if (addedValues.ContainsKey(key))
             {
                 addedValues.Remove(key);
-                removedValues.Add(key, value);
                 return;
             }
 
