@@ -68,5 +68,27 @@ namespace ZALRIVO.Common.Tests
             Assert.True(accumulator.IsAdded("key"));
             Assert.False(accumulator.IsUpdated("key"));
         }
+
+        [Fact]
+        public void CsvCellsReadBackAsWritten()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                var cells = new[] { "a;b", @"C:\new\table", "line\r\nbreak" };
+                using (var file = CsvFile.OpenWrite(path, Encoding.UTF8))
+                {
+                    file.Write(cells);
+                }
+                using (var file = CsvFile.OpenRead(path, Encoding.UTF8))
+                {
+                    Assert.Equal(cells, file.Read());
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }

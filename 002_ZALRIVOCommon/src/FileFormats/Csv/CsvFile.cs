@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace ZALRIVO.Common.FileFormats.Csv
 {
@@ -38,18 +39,33 @@ namespace ZALRIVO.Common.FileFormats.Csv
 		}
 
 		/// <summary>
-		/// Line breaks and tabs become backslash sequences so each record stays on one line;
-		/// backslashes are left as they are, so a literal backslash followed by n reads back as a
-		/// line break.
+		/// Line breaks, tabs and the given separator become backslash sequences so each record
+		/// stays on one line and each cell in its column; backslashes are doubled, so a literal
+		/// backslash followed by n reads back as it was written.
 		/// </summary>
-		public static string EscapeString(string unescapedString)
+		public static string EscapeString(string unescapedString, string separator = null)
 		{
-			return unescapedString.Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
+			var escapedString = unescapedString.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
+			return string.IsNullOrEmpty(separator) ? escapedString : escapedString.Replace(separator, "\\s");
 		}
 
-		public static string UnescapeString(string escapedString)
+		/// <summary>
+		/// Reads the sequences in one pass, so an escaped backslash is never taken as the start of
+		/// another sequence.
+		/// </summary>
+		public static string UnescapeString(string escapedString, string separator = null)
 		{
-			return escapedString.Replace("\\n", "\n").Replace("\\r", "\r").Replace("\\t", "\t");
+			return Regex.Replace(escapedString, @"\\([\\nrts])", match =>
+			{
+				switch (match.Groups[1].Value)
+				{
+					case "n": return "\n";
+					case "r": return "\r";
+					case "t": return "\t";
+					case "s": return string.IsNullOrEmpty(separator) ? match.Value : separator;
+					default: return "\\";
+				}
+			});
 		}
 
 		/// <summary>
@@ -64,7 +80,7 @@ namespace ZALRIVO.Common.FileFormats.Csv
 			var cells = new string[rawCells.Length];
 			for (int index = 0; index < rawCells.Length; index++)
 			{
-				cells[index] = UnescapeString(rawCells[index]);
+				cells[index] = UnescapeString(rawCells[index], Separator);
 			}
 			return cells;
 		}
@@ -86,7 +102,7 @@ namespace ZALRIVO.Common.FileFormats.Csv
 			var unescapedCells = new string[rawCells.Length];
 			for (int index = 0; index < rawCells.Length; index++)
 			{
-				unescapedCells[index] = UnescapeString(rawCells[index]);
+				unescapedCells[index] = UnescapeString(rawCells[index], Separator);
 			}
 			cells = unescapedCells;
 			return lineType;
@@ -100,7 +116,7 @@ namespace ZALRIVO.Common.FileFormats.Csv
 			var escapedColumns = new string[columns.Length];
 			for (int index = 0; index < columns.Length; index++)
 			{
-				escapedColumns[index] = EscapeString(columns[index]);
+				escapedColumns[index] = EscapeString(columns[index], Separator);
 			}
 			writer.WriteLine(string.Join(Separator, escapedColumns));
 		}
