@@ -90,5 +90,13 @@ namespace ZALRIVO.Common.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void XmlAttributeValueWithBackslashesReadsBackAsWritten()
+        {
+            var value = @"C:\new\table\\server";
+
+            Assert.Equal(value, XmlSerializationHelper.UnescapeAttributeValue(XmlSerializationHelper.EscapeAttributeValue(value)));
+        }
     }
 }

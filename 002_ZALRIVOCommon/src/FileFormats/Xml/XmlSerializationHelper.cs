@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 
 namespace ZALRIVO.Common.FileFormats.Xml
@@ -15,10 +16,12 @@ namespace ZALRIVO.Common.FileFormats.Xml
 		/// <returns>The escaped value.</returns>
 		public static string EscapeAttributeValue( string value )
 		{
-			// "\r\n" must be replaced before the single "\r" and "\n", or a Windows line end would
-			// turn into two escapes.
+			// Backslashes are doubled first so the escapes below stay apart from them. "\r\n" must
+			// be replaced before the single "\r" and "\n", or a Windows line end would turn into two
+			// escapes.
 			return
 				value
+					.Replace( "\\", "\\\\" )			// Backslash
 					.Replace( "\r\n", "\\n" )		// Windows EOL
 					.Replace( "\n", "\\n" )			// Unix EOL
 					.Replace( "\r", "\\n" )			// Classic Mac EOL
@@ -33,12 +36,13 @@ namespace ZALRIVO.Common.FileFormats.Xml
 		/// <returns>The unescaped value.</returns>
 		public static string UnescapeAttributeValue( string value )
 		{
-			// Not an exact inverse: every line ending comes back as "\n", and a literal backslash
-			// followed by n or t in the source text is also turned into a control character.
+			// Not an exact inverse: every line ending comes back as "\n". The escapes are read in
+			// one pass, so an escaped backslash followed by n or t stays as it was written.
 			return
-				value
-					.Replace( "\\n", "\n" )			// Unix EOL
-					.Replace( "\\t", "\t" )			// TAB
+				Regex.Replace( value, @"\\([\\nt])", match =>
+					match.Groups[1].Value == "n" ? "\n"		// Unix EOL
+					: match.Groups[1].Value == "t" ? "\t"	// TAB
+					: "\\" )								// Backslash
 				;
 		}
 	}
