@@ -98,5 +98,17 @@ namespace ZALRIVO.Common.Tests
 
             Assert.Equal(value, XmlSerializationHelper.UnescapeAttributeValue(XmlSerializationHelper.EscapeAttributeValue(value)));
         }
+
+        [Fact]
+        public void IndentedStringBuilderKeepsALineGoingAfterEmptyText()
+        {
+            var builder = new IndentedStringBuilder();
+            builder.EnterIndentationLevel();
+            builder.Append("a");
+            builder.Append("");
+            builder.Append("b");
+
+            Assert.Equal("\tab", builder.ToString());
+        }
     }
 }

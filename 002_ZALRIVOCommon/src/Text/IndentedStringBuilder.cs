@@ -88,11 +88,10 @@ namespace ZALRIVO.Common.Text
                 builder.Append(text.Substring(startIndex));
                 insertPositionIsBeginOfLine = false;
             }
-            else
+            else if(text.Length > 0)
             {
-                // Text that ends with "\r\n" or is empty leaves the next insert at the start of a
-                // line; empty text after a partial line also sets this flag, even though no line
-                // was ended.
+                // Text that ends with "\r\n" leaves the next insert at the start of a line; empty
+                // text leaves the insert position as it was.
                 insertPositionIsBeginOfLine = true;
             }
         }
