@@ -45,9 +45,9 @@ namespace ZALRIVO.Common {
 
 		private void CurrentDomainOnAssemblyLoad(object sender, AssemblyLoadEventArgs args) {
 			if (FilterAssembly(args.LoadedAssembly)) {
-				// Queued rather than run inline, so initializers do not execute inside the
-				// runtime's assembly load callback.
-				Process(args.LoadedAssembly);
+				// Queued rather than run inline, so with threaded processing enabled initializers
+				// do not execute inside the runtime's assembly load callback.
+				Add(args.LoadedAssembly);
 			}
 		}
 

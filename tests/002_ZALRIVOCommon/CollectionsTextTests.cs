@@ -110,5 +110,40 @@ namespace ZALRIVO.Common.Tests
 
             Assert.Equal("\tab", builder.ToString());
         }
+
+        [Fact]
+        public void AssemblyInitializerQueuesAnAssemblyLoadedLater()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "InitializerProbe" + Guid.NewGuid().ToString("N") + ".dll");
+            var parameters = new CompilerParameters(new[] { typeof(AssemblyInitializer).Assembly.Location, typeof(CollectionsTextTests).Assembly.Location }, path);
+            var results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                "[ZALRIVO.Common.AssemblyInitializer] public static class Probe { public static void Initialize() { ZALRIVO.Common.Tests.InitializerProbe.OnInitialize(); } }");
+            Assert.Empty(results.Errors);
+
+            using (var workerManager = new WorkerManager("initializer", 1))
+            using (var initializer = new AssemblyInitializer(assembly => assembly.GetName().Name.StartsWith("InitializerProbe")))
+            {
+                initializer.EnableThreadedProcessing(workerManager);
+                Assembly.LoadFrom(path);
+
+                Assert.True(InitializerProbe.Called.Wait(10000), "Initialize was not called");
+                Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, InitializerProbe.ThreadId);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Called by the Initialize method of the assembly that AssemblyInitializerQueuesAnAssemblyLoadedLater compiles.
+    /// </summary>
+    public static class InitializerProbe
+    {
+        public static readonly ManualResetEventSlim Called = new ManualResetEventSlim();
+        public static int ThreadId;
+
+        public static void OnInitialize()
+        {
+            ThreadId = Thread.CurrentThread.ManagedThreadId;
+            Called.Set();
+        }
     }
 }
