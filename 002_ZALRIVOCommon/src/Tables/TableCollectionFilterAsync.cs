@@ -131,7 +131,7 @@ namespace ZALRIVO.Common.Tables
 
         /// <summary>
         /// This releases in the reverse order of LockRead and then flushes any queued changes. With
-        /// nested locks, ApplyUpdates only actually writes once no read lock is held, since
+        /// nested locks, ApplyUpdates only runs once this thread holds no read lock, since
         /// entering the write lock while reading would throw.
         /// </summary>
         public void UnlockRead()
@@ -143,7 +143,8 @@ namespace ZALRIVO.Common.Tables
             this.suspendWriteCount--;
             this.readWriteLock.ExitReadLock();
 
-            this.ApplyUpdates();
+            if (!this.readWriteLock.IsReadLockHeld)
+                this.ApplyUpdates();
         }
 
         /// <summary>
