@@ -43,5 +43,25 @@ namespace ZALRIVO.Common.Tests
             Assert.Equal(3u, filter.Count);
             Assert.Equal(new[] { c }, added);
         }
+
+        [Fact]
+        public void QueuedRowsAreAppliedOnceWhenAListenerReadLocksTheView()
+        {
+            var filter = CreateFilter();
+            var counts = new List<uint>();
+            filter.NodesAdded += (sender, e) =>
+            {
+                filter.LockRead();
+                counts.Add(filter.Count);
+                filter.UnlockRead();
+            };
+
+            filter.LockRead();
+            source.AddRow("c");
+            filter.UnlockRead();
+
+            Assert.Equal(new[] { 3u }, counts);
+            Assert.Equal(3u, filter.Count);
+        }
     }
 }

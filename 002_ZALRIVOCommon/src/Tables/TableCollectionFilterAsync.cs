@@ -159,19 +159,25 @@ namespace ZALRIVO.Common.Tables
 
             if (addedCount + modifiedCount + removedCount > 0)
             {
+                TableCollectionFilterPendingUpdates<TKey> updates;
                 try
                 {
                     this.readWriteLock.EnterWriteLock();
 
+                    // The queue is taken over under the write lock, so a second caller that saw
+                    // the same changes finds an empty queue and does not replay them again.
+                    updates = this.pendingUpdates;
+                    this.pendingUpdates = new TableCollectionFilterPendingUpdates<TKey>();
+
                     // Queued adds are appended at the end of order, not at their source position.
                     // A key that is already present makes Dictionary.Add throw.
-                    foreach (KeyValuePair<TKey, Object[]> addedNode in this.pendingUpdates.Added)
+                    foreach (KeyValuePair<TKey, Object[]> addedNode in updates.Added)
                     {
                         this.order.Add(addedNode.Key);
                         this.nodes.Add(addedNode.Key, addedNode.Value);
                     }
 
-                    foreach (KeyValuePair<TKey, Object[]> removedNode in this.pendingUpdates.Removed)
+                    foreach (KeyValuePair<TKey, Object[]> removedNode in updates.Removed)
                     {
                         this.order.Remove(removedNode.Key);
                         this.nodes.Remove(removedNode.Key);
@@ -184,24 +190,24 @@ namespace ZALRIVO.Common.Tables
 
                 // The notifications read the queued collections before clearing them. Clearing any
                 // earlier would hand empty key sets to the accumulator.
-                lock (this.pendingUpdates)
+                lock (updates)
                 {
-                    if (removedCount > 0)
+                    if (updates.Removed.Count > 0)
                     {
-                        this.eventAccumulator.OnRemoved(this.pendingUpdates.Removed.Keys, this.pendingUpdates.Removed.Values);
-                        this.pendingUpdates.Removed.Clear();
+                        this.eventAccumulator.OnRemoved(updates.Removed.Keys, updates.Removed.Values);
+                        updates.Removed.Clear();
                     }
 
-                    if (addedCount > 0)
+                    if (updates.Added.Count > 0)
                     {
-                        this.eventAccumulator.OnAdded(this.pendingUpdates.Added.Keys);
-                        this.pendingUpdates.Added.Clear();
+                        this.eventAccumulator.OnAdded(updates.Added.Keys);
+                        updates.Added.Clear();
                     }
 
-                    if (modifiedCount > 0)
+                    if (updates.Modified.Count > 0)
                     {
-                        this.eventAccumulator.OnModified(this.pendingUpdates.Modified);
-                        this.pendingUpdates.Modified.Clear();
+                        this.eventAccumulator.OnModified(updates.Modified);
+                        updates.Modified.Clear();
                     }
                 }
             }
