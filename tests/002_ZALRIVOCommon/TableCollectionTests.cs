@@ -63,5 +63,18 @@ namespace ZALRIVO.Common.Tests
             Assert.Equal(new[] { 3u }, counts);
             Assert.Equal(3u, filter.Count);
         }
+
+        [Fact]
+        public void DetachingTheSourceReportsTheShownRowsAsRemoved()
+        {
+            var filter = CreateFilter();
+            var shown = new List<uint>(filter.EnumerateKeys());
+            var removed = new List<uint>();
+            filter.NodesRemoved += (sender, e) => removed.AddRange(e.EnumerateNodeKeys());
+
+            filter.Dispose();
+
+            Assert.Equal(shown, removed);
+        }
     }
 }

@@ -1011,7 +1011,8 @@ namespace ZALRIVO.Common.Tables
                                         // Removal is announced from inside the write lock.
                                         // Listeners that block on another thread's read of this
                                         // view would wait until the lock is released.
-                                        this.OnInternalCollectionNodesRemoved(this.internalCollection, new TableModelNodesRemovedEventArgs<TKey>(tmp.Keys, tmp.Values));
+                                        lock (this.eventAccumulator)
+                                            this.eventAccumulator.OnRemoved(tmp.Keys, tmp.Values);
                                     }
                                     finally
                                     {
