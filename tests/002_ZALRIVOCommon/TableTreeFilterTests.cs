@@ -37,6 +37,12 @@ namespace ZALRIVO.Common.Tests
         }
 
         [Fact]
+        public void CountLeavesOutTheRoot()
+        {
+            Assert.Equal(2u, filter.Count);
+        }
+
+        [Fact]
         public void RefilterAndSourceChangesUpdateTheView()
         {
             var added = new List<uint>();

@@ -1833,8 +1833,8 @@ namespace ZALRIVO.Common.Tables
                     uint nodeCount = (uint)nodes.Count;
 
                     // The root entry does not count as a row, so a view holding only the root
-                    // reports 0.
-                    if (nodeCount == 1 && TableModelHelper.IsNullKey<TKey>(KeyGenerator, nodes.Keys.First()))
+                    // reports 0, and a root with 3 visible rows reports 3.
+                    if ((nodeCount == 1 && TableModelHelper.IsNullKey<TKey>(KeyGenerator, nodes.Keys.First())) || (nodeCount > 1 && nodes.ContainsKey(NullKey)))
                     {
                         return nodeCount - 1;
                     }
