@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ZALRIVO.Common.Tables;
 using Xunit;
 
@@ -40,6 +41,15 @@ namespace ZALRIVO.Common.Tests
         public void CountLeavesOutTheRoot()
         {
             Assert.Equal(2u, filter.Count);
+        }
+
+        [Fact]
+        public void AllNodesLeaveOutTheOneHiddenNode()
+        {
+            visible.UnionWith(tree.EnumerateKeys(otherCategory));
+            filter.Refilter();
+
+            Assert.DoesNotContain(y, filter.EnumerateAllNodesUnordered().Select(node => node.Key));
         }
 
         [Fact]

@@ -2023,7 +2023,7 @@ namespace ZALRIVO.Common.Tables
                         // When the counts are equal, the view is taken to hold every source node,
                         // and the base enumeration is used. Otherwise only keys in this view are
                         // listed, skipping any the internal tree cannot resolve.
-                        if (InternalTree.Count == nodes.Count)
+                        if (InternalTree.Count == Count)
                         {
                             foreach (var nodeEntry in base.EnumerateAllNodesUnordered())
                             {
