@@ -27,6 +27,15 @@ namespace ZALRIVO.Common.Tests
         }
 
         [Fact]
+        public void AnEmptyPathHasNoIndex()
+        {
+            var path = new TableCollectionPath("");
+
+            Assert.Equal(0u, path.Depth);
+            Assert.Equal("", path.ToString());
+        }
+
+        [Fact]
         public void NestedReadLocksApplyQueuedRowsAtTheOutermostUnlock()
         {
             var filter = CreateFilter();

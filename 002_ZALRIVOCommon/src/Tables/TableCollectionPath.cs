@@ -22,7 +22,7 @@ namespace ZALRIVO.Common.Tables
 
         public uint Depth
         {
-            get { return 1; }
+            get { return (uint) indices.Length; }
         }
 
         private readonly uint[] indices = new uint[1];
@@ -65,7 +65,7 @@ namespace ZALRIVO.Common.Tables
 
         public override string ToString()
         {
-            return Index.ToString();
+            return String.Join(TableModelConstants.ElementPathSeparatorString, indices);
         }
 
     	public ICollectionPath GetParent()
