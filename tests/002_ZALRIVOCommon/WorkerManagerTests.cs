@@ -121,5 +121,20 @@ namespace ZALRIVO.Common.Tests
             Assert.Equal(1, finishedCount);
             Assert.Equal(1, emptyFinishedCount);
         }
+
+        [Fact]
+        public void WaitLeavesNoHandlerForALaterDrain()
+        {
+            workerManager.AddTask(() => Thread.Sleep(100));
+            workerManager.Wait();
+
+            using (var drained = new ManualResetEventSlim())
+            {
+                workerManager.LastTaskFinished += (sender, e) => drained.Set();
+                workerManager.AddTask(() => { });
+
+                Assert.True(drained.Wait(10000), "LastTaskFinished did not reach the later handler");
+            }
+        }
     }
 }

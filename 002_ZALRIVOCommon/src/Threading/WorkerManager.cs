@@ -589,11 +589,15 @@ namespace ZALRIVO.Common.Threading
 
         /// <summary>
         /// Blocks until LastTaskFinished fires, if anything is queued or running. The handler is
-        /// never removed, so each call leaves a subscription on the event.
+        /// removed once the wait ends, so a later drain does not signal it again.
         /// </summary>
         public void Wait()
         {
             CountdownEvent waitHandle = null;
+            EventHandler signalWaitHandle = delegate
+            {
+                waitHandle.Signal();
+            };
 
             lock (waitingTasks)
             {
@@ -601,10 +605,7 @@ namespace ZALRIVO.Common.Threading
                 {
                     waitHandle = new CountdownEvent(1);
 
-                    LastTaskFinished += delegate
-                    {
-                        waitHandle.Signal();
-                    };
+                    LastTaskFinished += signalWaitHandle;
                 }
             }
 
@@ -617,10 +618,7 @@ namespace ZALRIVO.Common.Threading
                     {
                         waitHandle = new CountdownEvent(1);
 
-                        LastTaskFinished += delegate
-                        {
-                            waitHandle.Signal();
-                        };
+                        LastTaskFinished += signalWaitHandle;
                     }
                 }
             }
@@ -628,6 +626,7 @@ namespace ZALRIVO.Common.Threading
             if (waitHandle != null)
             {
                 waitHandle.Wait();
+                LastTaskFinished -= signalWaitHandle;
             }
         }
 
