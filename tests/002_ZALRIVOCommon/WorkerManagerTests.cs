@@ -123,6 +123,25 @@ namespace ZALRIVO.Common.Tests
         }
 
         [Fact]
+        public void LastTaskFinishedFiresAfterCancelAllDropsQueuedTasks()
+        {
+            using (var running = new ManualResetEventSlim())
+            using (var gate = new ManualResetEventSlim())
+            using (var drained = new ManualResetEventSlim())
+            {
+                workerManager.AddTask(() => { running.Set(); gate.Wait(); });
+                workerManager.AddTask(() => { });
+                Assert.True(running.Wait(10000), "task did not start");
+                workerManager.LastTaskFinished += (sender, e) => drained.Set();
+
+                workerManager.CancelAll();
+                gate.Set();
+
+                Assert.True(drained.Wait(10000), "LastTaskFinished did not fire");
+            }
+        }
+
+        [Fact]
         public void WaitLeavesNoHandlerForALaterDrain()
         {
             workerManager.AddTask(() => Thread.Sleep(100));

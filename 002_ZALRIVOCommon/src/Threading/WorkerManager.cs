@@ -306,6 +306,11 @@ namespace ZALRIVO.Common.Threading
                 while (waitingTasks.Count > 0)
                 {
                     var task = waitingTasks.Dequeue();
+                    lock (state)
+                    {
+                        state.IdleTaskCount--;
+                    }
+
                     if (task != null)
                     {
                         task.EmitCanceled(this);
