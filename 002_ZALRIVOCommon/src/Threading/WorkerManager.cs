@@ -427,9 +427,13 @@ namespace ZALRIVO.Common.Threading
 
                     lock (state)
                     {
-                        // Moving a task from idle to active happens in two separate locks. Between
-                        // them TotalTaskCount is briefly one lower than the real number.
+                        // The task moves from idle to active under one lock, so TotalTaskCount
+                        // never reads lower than the real number while it is set up below.
                         state.IdleTaskCount--;
+                        if (task != null)
+                        {
+                            state.ActiveTaskCount++;
+                        }
                     }
                 }
             }
@@ -442,11 +446,6 @@ namespace ZALRIVO.Common.Threading
                 // Insert task in active tasks
                 lock (activeTasks)
                 {
-                    lock (state)
-                    {
-                        state.ActiveTaskCount++;
-                    }
-
                     activeTasks.Add(task);
                 }
 
@@ -619,7 +618,8 @@ namespace ZALRIVO.Common.Threading
             {
                 lock (activeTasks)
                 {
-                    if (activeTasks.Count > 0)
+                    // The count includes a task that a worker has dequeued but not yet added.
+                    if (state.ActiveTaskCount > 0)
                     {
                         waitHandle = new CountdownEvent(1);
 
