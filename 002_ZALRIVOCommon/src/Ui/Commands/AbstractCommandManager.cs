@@ -235,7 +235,7 @@ namespace ZALRIVO.Common.Ui.Commands
 
         /// <summary>
         /// Queues at most one refresh at a time; while suspended, nothing is queued until the last
-        /// resume.
+        /// resume. What is invalidated while the refresh runs is refreshed by a new one after it.
         /// </summary>
         private void InvokeUpdateCommands()
         {
@@ -246,9 +246,19 @@ namespace ZALRIVO.Common.Ui.Commands
                 AbstractInvoker.Instance.Invoke(
                     () =>
                     {
-                        this.UpdateCommands();
+                        try
+                        {
+                            this.UpdateCommands();
+                        }
+                        finally
+                        {
+                            this.updatePending = false;
+                        }
 
-                        this.updatePending = false;
+                        if (this.allCommandsInvalidated || this.invalidatedCommandIds.Count > 0)
+                        {
+                            InvokeUpdateCommands();
+                        }
                     });
             }
         }
@@ -320,6 +330,15 @@ namespace ZALRIVO.Common.Ui.Commands
                 }
             }
 
+            // Flags are reset before the full pass so invalidations made while it runs are
+            // recorded again and refreshed after it.
+            this.allCommandsInvalidated = false;
+
+            lock (this.invalidatedCommandIds)
+            {
+                this.invalidatedCommandIds.Clear();
+            }
+
             foreach (KeyValuePair<uint, List<object>> kvp in this.commandRepresentationsByCommandId)
             {
                 uint commandId = kvp.Key;
@@ -349,15 +368,6 @@ namespace ZALRIVO.Common.Ui.Commands
                         handler.Update(this, commandRepresentation, managerCommand, commandInfo);
                     }
                 }
-            }
-
-            // Flags are reset after the full pass so later invalidations of single ids are
-            // recorded again.
-            this.allCommandsInvalidated = false;
-
-            lock (this.invalidatedCommandIds)
-            {
-                this.invalidatedCommandIds.Clear();
             }
         }
 
