@@ -154,6 +154,17 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Tests
         }
 
         [Fact]
+        public void ADropdownEditorOpensWhenAnOptionIsNull()
+        {
+            var renderer = new CellRendererDropdownText<string> { Mode = CellRendererMode.Editable, Options = new List<string> { "x", null } };
+
+            using (var editor = renderer.StartEditing(new ZALRIVO.Common.Ui.Rectangle(100, 20)))
+            {
+                Assert.NotNull(editor);
+            }
+        }
+
+        [Fact]
         public void AnEditingFinishedHandlerCanUnsubscribeItselfWhileTheOthersAreStillNotified()
         {
             var renderer = new CellRendererText();

@@ -103,11 +103,11 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Controls.TableView.CellRenderers
 					string displayString;
 
 					// Options go through the formatter directly rather than GetDisplayString, so a
-					// null option here reaches ToString.
+					// null option here reaches the formatter; without one it shows as "<null>".
 					if (this.getDisplayStringFunc != null)
 						displayString = this.getDisplayStringFunc(value);
 					else
-						displayString = value.ToString();
+						displayString = this.GetDisplayString(value);
 
 					edit.AddOption(displayString, value);
 				}
