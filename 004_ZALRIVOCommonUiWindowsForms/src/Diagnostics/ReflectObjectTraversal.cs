@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using ZALRIVO.Common.Comparers;
 using ZALRIVO.Common.Traversal;
 
 namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
@@ -18,9 +20,13 @@ namespace ZALRIVO.Common.Ui.WindowsForms.Diagnostics
 		public uint Depth { get; private set; }
 
 		/// <summary>
-		/// Objects already visited, shared by the traversers of this traversal.
+		/// Objects already visited, shared by the traversers of this traversal. They are compared
+		/// by reference, so distinct objects that are equal are each listed; only strings compare
+		/// by value, since their methods (ToLower, Trim, ...) return fresh equal copies.
 		/// </summary>
-		public readonly HashSet<object> TraversedObjects = new HashSet<object>();
+		public readonly HashSet<object> TraversedObjects = new HashSet<object>(new GenericEqualityComparer<object>(
+			(x, y) => (x is string) ? object.Equals(x, y) : ReferenceEquals(x, y),
+			obj => (obj is string) ? obj.GetHashCode() : RuntimeHelpers.GetHashCode(obj)));
 
 		public ReflectObjectTraversal()
 			: base(TraversalMode.VisitEnterLeave)
