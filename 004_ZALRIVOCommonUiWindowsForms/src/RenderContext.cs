@@ -720,7 +720,9 @@ namespace ZALRIVO.Common.Ui.WindowsForms
             base.SetClipRectangle(clipRectangle);
             if (clipRectangle != null)
             {
-                context.SetClip(UiHelper.ToWindowsForms(clipRectangle));
+                context.SetClip(new System.Drawing.Rectangle(
+                    (int)(clipRectangle.X - OffsetX), (int)(clipRectangle.Y - OffsetY),
+                    (int)clipRectangle.Width, (int)clipRectangle.Height));
             }
             else
             {
@@ -780,7 +782,7 @@ namespace ZALRIVO.Common.Ui.WindowsForms
             context.ResetClip();
             if (clipRectangle != null)
             {
-                context.SetClip(new System.Drawing.RectangleF((float)(clipRectangle.X), (float)(clipRectangle.Y), (float)(clipRectangle.Width), (float)(clipRectangle.Height)));
+                context.SetClip(new System.Drawing.RectangleF((float)(clipRectangle.X - OffsetX), (float)(clipRectangle.Y - OffsetY), (float)(clipRectangle.Width), (float)(clipRectangle.Height)));
             }
         }
 
