@@ -97,6 +97,17 @@ namespace UpdateManager.Tests
         }
 
         [Fact]
+        public void TemplateIsValidIffItDeclaresAnApplicationDependencyToFupla()
+        {
+            var declared = (FuplaTemplateFileInfo)Read(WriteText("declared.stplib", Descriptor.Replace("App0=Fupla;", "App0=Sfup52;") + TemplatesSection));
+            var libraryOnly = (FuplaTemplateFileInfo)Read(WriteText("library.stplib", Descriptor + "[Dependencies]\r\nCount=1\r\nDep0=Sfup52;SFUP52;2.0;Fupla\r\n" + TemplatesSection));
+
+            Assert.True(declared.Validate(_logger));
+            Assert.False(libraryOnly.Validate(_logger));
+            Assert.Equal("All Fupla templates should declare an application dependency to Fupla", Assert.Single(_logger.EnumerateWarnings()));
+        }
+
+        [Fact]
         public void SampleProjectPackageIsRead()
         {
             var info = Assert.IsType<Pg5ProjectFileInfo>(Read(WriteZip("demo.zip", "Demo/Demo.lanverex5pj", Project)));

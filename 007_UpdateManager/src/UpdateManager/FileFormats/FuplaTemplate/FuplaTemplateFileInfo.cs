@@ -70,10 +70,10 @@ namespace UpdateManager.FileFormats.FuplaTemplate
         {
             bool success = true;
 
-            // Passes only when at least one library dependency has exactly the name "Sfup52"; the
-            // comparison is ordinal and case-sensitive. LibraryDependencies must be set before
-            // this runs, or All throws.
-            if (this.LibraryDependencies.All(dependency => dependency.LibName != "Sfup52"))
+            // Passes only when at least one application dependency has exactly the name "Sfup52";
+            // the comparison is ordinal and case-sensitive. ApplicationDependencies must be set
+            // before this runs, or All throws.
+            if (this.ApplicationDependencies.All(dependency => dependency.AppName != "Sfup52"))
             {
                 // The dependency lists stay untouched; the outcome is the returned flag plus this
                 // warning.
