@@ -57,10 +57,9 @@ namespace UpdateManagerView_Forms
                     return updateAvailableUpdateStatusText;
                 case UpdateStatus.NewProduct:
                     return newProductUpdateStatusText;
-                // NewLevel returns the new-product text, not the updating text loaded in
-                // OnViewLanguageChanged.
+                // NewLevel, a new level of an installed product, returns the updating text.
                 case UpdateStatus.NewLevel:
-                    return newProductUpdateStatusText;
+                    return updatingUpdateStatusText;
             }
 
             // Only values outside the listed cases reach this throw.
