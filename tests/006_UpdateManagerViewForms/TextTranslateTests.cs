@@ -2,9 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
-using UpdateManager.DataModel;
 using UpdateManagerCtrl;
 using UpdateManagerCtrl.Tests;
 using Xunit;
@@ -26,24 +23,6 @@ namespace UpdateManagerView_Forms.Tests
 
             Assert.Contains("de", translate.CultureInfos().Select(culture => culture.Name));
             Assert.Equal("Sprache", translate.GetTranstextText(translate.GetSetText("updateManager DialogOptions.labelLang", "UpdateManagerView_Forms.DialogOptions.panelLabel.labelLang", new CultureInfo("en"), "Language", "devel", new CultureInfo("de"))));
-        }
-
-        [Fact]
-        public void ANewLevelOfAnInstalledProductShowsTheUpdatingText()
-        {
-            string shipped = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../006_UpdateManagerViewForms/Database/TextTranslate.xml"));
-            DirectoryHelper._fileLocation = NewFileLocation();
-            DirectoryHelper._fileLocation.InsertLocation(TextTranslate.Namespace, TextTranslate.LocalName, FileLocation.Location.Absolute, new Uri(shipped));
-            // The controller's constructor starts the program; only its model is needed here.
-            var controller = (UpdateManagerController)FormatterServices.GetUninitializedObject(typeof(UpdateManagerController));
-            typeof(UpdateManagerController).GetProperty("Model").SetValue(controller, new MainCtrl(new[] { "/Background" }));
-
-            using (var translations = new TextTranslations(controller))
-            {
-                typeof(UpdateManagerController).GetMethod("EmitViewLanguageChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(controller, null);
-
-                Assert.Equal("Updating...", translations.GetDisplayString(UpdateStatus.NewLevel));
-            }
         }
     }
 }

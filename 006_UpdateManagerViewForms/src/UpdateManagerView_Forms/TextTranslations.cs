@@ -57,9 +57,10 @@ namespace UpdateManagerView_Forms
                     return updateAvailableUpdateStatusText;
                 case UpdateStatus.NewProduct:
                     return newProductUpdateStatusText;
-                // NewLevel, a new level of an installed product, returns the updating text.
+                // NewLevel returns the new-product text, not the updating text loaded in
+                // OnViewLanguageChanged.
                 case UpdateStatus.NewLevel:
-                    return updatingUpdateStatusText;
+                    return newProductUpdateStatusText;
             }
 
             // Only values outside the listed cases reach this throw.
