@@ -310,10 +310,9 @@ namespace DbEmbedded {
 
             long nextValue;
             try {
-                // Only a long overflow of Current + Increment triggers the Cycle wrap. A sum that
-                // stays inside long but leaves MinValue..MaxValue reaches the range check below
-                // and throws even when Cycle is set. Example: Current 10, Increment 1, MaxValue 10
-                // gives 11, which throws.
+                // A long overflow of Current + Increment and a sum that leaves MinValue..MaxValue
+                // both wrap when Cycle is set. Example: Current 10, Increment 1, MinValue 1,
+                // MaxValue 10 gives 1.
                 nextValue = checked(this.Current + this.Increment);
             } catch (OverflowException) {
                 if (this.Cycle == true) {
@@ -327,7 +326,8 @@ namespace DbEmbedded {
                 }
             }
             if (nextValue < this.MinValue || this.MaxValue < nextValue) {
-                throw new OverflowException();
+                if (this.Cycle == false) throw new OverflowException();
+                nextValue = (Increment < 0) ? this.MaxValue : this.MinValue;
             }
             return nextValue;
         }

@@ -84,6 +84,16 @@ namespace DbEmbedded.Tests
       Assert.Equal(first + 2, (long)loaded.Insert(loaded.Column("idstring"), "third").Attribute("id"));
     }
 
+    [Fact]
+    public void CyclingSequenceWrapsAtItsConfiguredBound()
+    {
+      DbRole role;
+      var schema = CreateSchema(new DbManager(), "translate", out role);
+
+      Assert.Equal(1, schema.AddSequence("up", role, 10, 1, 1, 10, 1, true).NextValue());
+      Assert.Equal(-1, schema.AddSequence("down", role, -10, -1, -10, -1, -1, true).NextValue());
+    }
+
     [Theory]
     [InlineData("xs:NCName", "Language", true)]
     [InlineData("xs:NCName", "1abc", false)]
