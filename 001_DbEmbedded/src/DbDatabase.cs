@@ -725,6 +725,7 @@ namespace DbEmbedded
             if(DefaultSchema.Oid == dbSchema.Oid)
             {
                 DefaultSchema = null;
+                XDbDatabase.SetAttributeValue("DefaultSchema", null);
                 if (_dicoNameToDbSchema.Count != 0)
                 {
                     DefaultSchema = _dicoNameToDbSchema.First().Value;
