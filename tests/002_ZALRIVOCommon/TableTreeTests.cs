@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using ZALRIVO.Common.Tables;
 using Xunit;
 
@@ -125,6 +126,25 @@ namespace ZALRIVO.Common.Tests
             tree.ResumeEvents();
 
             Assert.Equal(new[] { a, b }, added.OrderBy(key => key));
+        }
+
+        [Fact]
+        public void ACombinerTreeAddedWhileReadLockedIsAddedAfterTheUnlock()
+        {
+            var first = new TableTree(typeof(string));
+            var second = new TableTree(typeof(string));
+            var b = second.AddNode(second.NullKey, "b");
+            var combiner = new TableTreeCombiner<uint>(first.KeyGenerator, typeof(string));
+            combiner.AddTree(first);
+
+            combiner.LockRead();
+            var adder = new Thread(() => combiner.AddTree(second));
+            adder.Start();
+            adder.Join(500);
+            combiner.UnlockRead();
+
+            Assert.True(adder.Join(5000));
+            Assert.True(combiner.ContainsKey(b));
         }
     }
 }

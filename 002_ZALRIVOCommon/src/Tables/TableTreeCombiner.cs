@@ -559,34 +559,34 @@ namespace ZALRIVO.Common.Tables
 
     /// <summary>
     /// Takes the read lock of every contained tree, so callers see a consistent view across all
-    /// sources; the own lock is held only while iterating containedTrees and is released before
-    /// returning, so callers must pair each call with UnlockRead.
+    /// sources; the own lock is held until UnlockRead, so no tree can be added or removed in
+    /// between, and callers must pair each call with UnlockRead.
     /// </summary>
     public override void LockRead()
     {
+      readWriteLock.EnterReadLock();
       try
       {
-        readWriteLock.EnterReadLock();
         foreach (ITableTree<TKey> tree in containedTrees)
         {
           tree.LockRead();
         }
       }
-      finally
+      catch
       {
         readWriteLock.ExitReadLock();
+        throw;
       }
     }
 
     /// <summary>
-    /// Releases the contained trees' read locks in the same set LockRead took them from; if a tree
-    /// is added or removed between the two calls, the locks taken and released no longer match.
+    /// Releases the contained trees' read locks in the same set LockRead took them from, then the
+    /// own read lock LockRead left held.
     /// </summary>
     public override void UnlockRead()
     {
       try
       {
-        readWriteLock.EnterReadLock();
         foreach (ITableTree<TKey> tree in containedTrees)
         {
           tree.UnlockRead();
