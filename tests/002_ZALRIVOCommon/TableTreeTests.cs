@@ -146,5 +146,17 @@ namespace ZALRIVO.Common.Tests
             Assert.True(adder.Join(5000));
             Assert.True(combiner.ContainsKey(b));
         }
+
+        [Fact]
+        public void ACombinerEnumeratesTheValuesOfItsTreesWithoutItsRoot()
+        {
+            var tree = new TableTree(typeof(string));
+            tree.AddNode(tree.NullKey, "a");
+            var combiner = new TableTreeCombiner<uint>(tree.KeyGenerator, typeof(string));
+            combiner.AddTree(tree);
+
+            Assert.Equal(new object[] { "a" }, combiner.EnumerateAllValues(0));
+            Assert.Equal(new[] { "a" }, combiner.EnumerateAllValues<string>(0));
+        }
     }
 }

@@ -651,9 +651,8 @@ namespace ZALRIVO.Common.Tables
         foreach (Node node in Nodes.Values)
         {
           object[] values = node.Values;
-          // The root node is created without values, so this assumes Values is never null;
-          // GetNodeKey checks for null first.
-          if (values.Length > columnIndex)
+          // The root node is created without values, so null is skipped as in GetNodeKey.
+          if (values != null && values.Length > columnIndex)
           {
             yield return values[columnIndex];
           }
@@ -673,7 +672,7 @@ namespace ZALRIVO.Common.Tables
         foreach (Node node in Nodes.Values)
         {
           object[] values = node.Values;
-          if (values.Length <= columnIndex)
+          if (values == null || values.Length <= columnIndex)
           {
             continue;
           }
