@@ -155,5 +155,13 @@ namespace ZALRIVO.Common.Tests
                 Assert.True(drained.Wait(10000), "LastTaskFinished did not reach the later handler");
             }
         }
+
+        [Fact]
+        public void TryWorkAfterDisposeReturnsWithoutATask()
+        {
+            workerManager.Dispose();
+
+            workerManager.TryWork(10);
+        }
     }
 }

@@ -380,6 +380,7 @@ namespace ZALRIVO.Common.Threading
         private void ProcessNextTask(int timeoutInMilliseconds)
         {
             ITask task;
+            ManualResetEventSlim handle;
 
             try
             {
@@ -392,13 +393,21 @@ namespace ZALRIVO.Common.Threading
                     waitingCount += 1;
                 }
 
+                // Shutdown or Dispose may clear syncEvent meanwhile, so the handle is read once;
+                // once it is gone there is nothing to wait for.
+                handle = syncEvent;
+                if (handle == null)
+                {
+                    return;
+                }
+
                 if (timeoutInMilliseconds > 0)
                 {
-                    syncEvent.Wait(timeoutInMilliseconds);
+                    handle.Wait(timeoutInMilliseconds);
                 }
                 else
                 {
-                    syncEvent.Wait();
+                    handle.Wait();
                 }
             }
             finally
@@ -422,7 +431,7 @@ namespace ZALRIVO.Common.Threading
                         // Reset under the queue lock, together with the dequeue, so that AddTask
                         // cannot Set between the emptiness check and the reset and leave a task
                         // unsignalled.
-                        syncEvent.Reset();
+                        handle.Reset();
                     }
 
                     lock (state)
@@ -531,9 +540,10 @@ namespace ZALRIVO.Common.Threading
 
                     // syncEvent is null after shutdown tears it down; the task is still queued but
                     // no worker will be woken for it.
-                    if (syncEvent != null)
+                    var handle = syncEvent;
+                    if (handle != null)
                     {
-                        syncEvent.Set();
+                        handle.Set();
                     }
                 }
             }
@@ -559,9 +569,10 @@ namespace ZALRIVO.Common.Threading
                         state.IdleTaskCount += addedCount;
                     }
 
-                    if (syncEvent != null)
+                    var handle = syncEvent;
+                    if (handle != null)
                     {
-                        syncEvent.Set();
+                        handle.Set();
                     }
                 }
             }
