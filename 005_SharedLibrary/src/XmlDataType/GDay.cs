@@ -871,7 +871,12 @@ namespace SharedLibrary.XmlDataType
             }
             // DateTimeOffset throws unless the offset is whole minutes and within 14 hours,
             // narrower than the 15 hours allowed here.
-            return new DateTimeOffset((long) bigDateTimeOffset._localTicks, bigDateTimeOffset.Offset);
+            // January 1 of year 1 at a positive offset lies before year 1 in UTC. Moving it 9600
+            // years on keeps the day.
+            long ticks = (long) bigDateTimeOffset._localTicks;
+            if (0 <= ticks && ticks < bigDateTimeOffset._offset)
+                ticks += 3029467392000000000L;
+            return new DateTimeOffset(ticks, bigDateTimeOffset.Offset);
         }
 
         public static explicit operator GDay(XAttribute dateTimeOffset)

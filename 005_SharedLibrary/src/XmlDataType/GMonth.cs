@@ -730,7 +730,13 @@ namespace SharedLibrary.XmlDataType {
 			if(bigDateTimeOffset._localTicks < long.MinValue || long.MaxValue < bigDateTimeOffset._localTicks) {
 				throw new ArgumentOutOfRangeException();
 			}
-			return new DateTimeOffset((long)bigDateTimeOffset._localTicks, bigDateTimeOffset.Offset);
+			// January 1 of year 1 at a positive offset lies before year 1 in UTC. Moving it 9600
+			// years on keeps the month.
+			long ticks = (long)bigDateTimeOffset._localTicks;
+			if(0 <= ticks && ticks < bigDateTimeOffset._offset) {
+				ticks += TicksPer9600Years;
+			}
+			return new DateTimeOffset(ticks, bigDateTimeOffset.Offset);
 		}
 
 		public static explicit operator GMonth(XAttribute dateTimeOffset) {

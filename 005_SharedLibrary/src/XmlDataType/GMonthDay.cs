@@ -848,7 +848,14 @@ namespace SharedLibrary.XmlDataType
                 throw new ArgumentOutOfRangeException();
             }
 
-            return new DateTimeOffset((long)(bigDateTimeOffset._localTicks), bigDateTimeOffset.Offset);
+            // January 1 of year 1 at a positive offset lies before year 1 in UTC. Moving it 9600
+            // years on keeps month and day.
+            long ticks = (long)(bigDateTimeOffset._localTicks);
+            if (0 <= ticks && ticks < bigDateTimeOffset._offset)
+            {
+                ticks += TicksPer9600Years;
+            }
+            return new DateTimeOffset(ticks, bigDateTimeOffset.Offset);
         }
         /// <summary>
         /// A null attribute converts to a null string, so this throws FormatException. Use the
