@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -62,6 +63,16 @@ namespace SharedLibrary.Tests
             Assert.Equal("firmware b", File.ReadAllText(Path.Combine(target, "100%.blk")));
         }
     
+        [Theory]
+        [InlineData(true)]
+        public void EnumeratingAMissingFolderThrows(bool recursive)
+        {
+            using (var folder = new UriInfo(new DirectoryInfo(Path.Combine(_root, "missing"))))
+            {
+                Assert.Throws<SearchPatternException>(() => folder.EnumerateUriInfos(recursive, false).ToList());
+            }
+        }
+
         [Fact]
         public async Task HttpDownloadWritesFileWithServerDate()
         {

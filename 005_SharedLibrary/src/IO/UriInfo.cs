@@ -2928,6 +2928,11 @@ namespace SharedLibrary.IO
 					lte = e;
 					enumerator = null;
 				}
+				if (lte != null)
+				{
+					SearchPattern searchAlert = new SearchPattern(true, !patternOnFullName, pattern == null ? null : pattern.ToString());
+					throw new SearchPatternException(lte.Message, lte, this, searchAlert);
+				}
 
 				while (enumerator != null)
 				{
