@@ -64,6 +64,7 @@ namespace SharedLibrary.Tests
         }
     
         [Theory]
+        [InlineData(false)]
         [InlineData(true)]
         public void EnumeratingAMissingFolderThrows(bool recursive)
         {

@@ -3081,7 +3081,7 @@ namespace SharedLibrary.IO
 							}
 							else
 							{
-								SearchPattern searchAlert = new SearchPattern(true, !patternOnFullName, pattern.ToString());
+								SearchPattern searchAlert = new SearchPattern(true, !patternOnFullName, pattern == null ? null : pattern.ToString());
 								throw new SearchPatternException(lte.Message, lte, this, searchAlert);
 							}
 						}
@@ -3139,7 +3139,7 @@ namespace SharedLibrary.IO
 						}
 						if (lte != null)
 						{
-							SearchPattern searchAlert = new SearchPattern(true, !patternOnFullName, pattern.ToString());
+							SearchPattern searchAlert = new SearchPattern(true, !patternOnFullName, pattern == null ? null : pattern.ToString());
 							throw new SearchPatternException(lte.Message, lte, this, searchAlert);
 						}
 						if (IsDirectory)
