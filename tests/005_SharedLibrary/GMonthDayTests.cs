@@ -33,14 +33,5 @@ namespace SharedLibrary.Tests
             Assert.Equal(1, converted.Month);
             Assert.Equal(TimeSpan.FromHours(1), converted.Offset);
         }
-
-        [Fact]
-        public void TimeEarlierThanPositiveOffsetConvertsToDateTimeOffset()
-        {
-            var converted = (DateTimeOffset)new GTime(TimeSpan.FromHours(9), 1, 0, 0);
-
-            Assert.Equal(TimeSpan.FromHours(1), converted.TimeOfDay);
-            Assert.Equal(TimeSpan.FromHours(9), converted.Offset);
-        }
     }
 }

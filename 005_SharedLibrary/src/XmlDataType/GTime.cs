@@ -1100,14 +1100,11 @@ namespace SharedLibrary.XmlDataType
         {
             if (bigDateTimeOffset._localTicks < long.MinValue || long.MaxValue < bigDateTimeOffset._localTicks)
                 throw new ArgumentOutOfRangeException();
-            // DateTimeOffset requires its UTC value to be no earlier than year 1, so a time earlier
-            // than its positive offset, such as 01:00 at +09:00, is placed on the next day. It
-            // also rejects offsets beyond 14 hours or offsets with seconds, although this type
-            // accepts up to 15 hours.
-            long ticks = (long) bigDateTimeOffset._localTicks;
-            if (ticks < bigDateTimeOffset._offset)
-                ticks += 864000000000L;
-            return new DateTimeOffset(ticks,
+            // DateTimeOffset requires its UTC value to be no earlier than year 1. A time earlier
+            // than its positive offset, such as 01:00 at +09:00, therefore throws. It also rejects
+            // offsets beyond 14 hours or offsets with seconds, although this type accepts up to 15
+            // hours.
+            return new DateTimeOffset((long) bigDateTimeOffset._localTicks,
                 bigDateTimeOffset.Offset);
         }
 
