@@ -35,6 +35,11 @@ namespace ZALRIVO.Common.Tables
         /// ApplyUpdates replays them after the last reader unlocks.
         /// </summary>
         private TableCollectionFilterPendingUpdates<TKey> pendingUpdates = new TableCollectionFilterPendingUpdates<TKey>();
+        /// <summary>
+        /// This guards filling pendingUpdates and taking it over. The queue itself is replaced, so
+        /// it cannot serve as its own lock.
+        /// </summary>
+        private readonly object pendingUpdatesLock = new Object();
         private readonly TableModelNodeEventAccumulator<TKey> eventAccumulator;
         /// <summary>
         /// This maps each visible row key to its cached values. Every key in order must also be a
@@ -165,9 +170,13 @@ namespace ZALRIVO.Common.Tables
                     this.readWriteLock.EnterWriteLock();
 
                     // The queue is taken over under the write lock, so a second caller that saw
-                    // the same changes finds an empty queue and does not replay them again.
-                    updates = this.pendingUpdates;
-                    this.pendingUpdates = new TableCollectionFilterPendingUpdates<TKey>();
+                    // the same changes finds an empty queue and does not replay them again. A
+                    // source handler still filling it is waited for.
+                    lock (this.pendingUpdatesLock)
+                    {
+                        updates = this.pendingUpdates;
+                        this.pendingUpdates = new TableCollectionFilterPendingUpdates<TKey>();
+                    }
 
                     // Queued adds are appended at the end of order, not at their source position.
                     // A key that is already present makes Dictionary.Add throw.
@@ -627,7 +636,8 @@ namespace ZALRIVO.Common.Tables
                     foreach (TKey addedNode in e.EnumerateNodeKeys())
                     {
                         if (this.FilterRow(itableCollection, addedNode))
-                            this.pendingUpdates.Added.Add(addedNode, itableCollection.GetValues(addedNode));
+                            lock (this.pendingUpdatesLock)
+                                this.pendingUpdates.Added.Add(addedNode, itableCollection.GetValues(addedNode));
                     }
                 }
                 else
@@ -682,7 +692,7 @@ namespace ZALRIVO.Common.Tables
             {
                 if (this.suspendWriteCount > 0)
                 {
-                    lock (this.pendingUpdates)
+                    lock (this.pendingUpdatesLock)
                     {
                         foreach (var node in EnumeratorHelper.EnumerateTuples("Node key", e.EnumerateNodeKeys(), "node values", e.EnumerateValues()))
                         {
