@@ -85,5 +85,37 @@ namespace ZALRIVO.Common.Tests
 
             Assert.Equal(shown, removed);
         }
+
+        [Fact]
+        public void AFilterSetWhileARefilterEndsIsApplied()
+        {
+            source.AddRow("a");
+            var b = source.AddRow("b");
+            var inLastRow = new ManualResetEventSlim();
+            var release = new ManualResetEventSlim();
+            var done = new SemaphoreSlim(0);
+            var filter = new TableCollectionFilterAsync<uint>(source, (model, nodeKey) =>
+            {
+                if (nodeKey == b)
+                {
+                    inLastRow.Set();
+                    release.Wait(5000);
+                }
+                return true;
+            });
+            filter.FilteringDone += (sender, e) => done.Release();
+            Assert.True(inLastRow.Wait(5000), "filtering did not start");
+
+            // The new filter is requested while the running pass is past its last cancel check.
+            var setter = new Thread(() => filter.FilterFunction = (model, nodeKey) => nodeKey == b);
+            setter.Start();
+            while (setter.ThreadState != ThreadState.WaitSleepJoin)
+                Thread.Sleep(1);
+            release.Set();
+            setter.Join();
+
+            Assert.True(done.Wait(5000) && done.Wait(5000), "filtering did not finish");
+            Assert.Equal(new[] { b }, filter.EnumerateKeys());
+        }
     }
 }

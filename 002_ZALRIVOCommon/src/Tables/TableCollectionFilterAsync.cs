@@ -326,9 +326,6 @@ namespace ZALRIVO.Common.Tables
         /// </summary>
         public void Refilter(FilterConditionChangeType conditionChangeType)
         {
-            // Requests are ORed together, so asking for LessRestrictive and then MoreRestrictive
-            // results in a full Both pass.
-            lock (this.refilterLock) this.conditionChangeType |= conditionChangeType;
             Console.WriteLine("Request refiltering");
 
             Thread thread = null;
@@ -346,6 +343,10 @@ namespace ZALRIVO.Common.Tables
 
             lock (this.refilterLock)
             {
+                // Requests are ORed together, so asking for LessRestrictive and then
+                // MoreRestrictive results in a full Both pass. This happens after the join, so an
+                // old pass that completes anyway cannot clear this request when it finishes.
+                this.conditionChangeType |= conditionChangeType;
                 this.cancelFilter = false;
                 this.refilterThread = new Thread(this.RefilterThread);
                 this.refilterThread.Start();
