@@ -26,10 +26,10 @@ namespace ZALRIVO.Common.Tables
         private ReaderWriterLockSlim readWriteLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
         /// <summary>
         /// This is non-zero while any LockRead is outstanding. Source add and remove notifications
-        /// check it and queue into pendingUpdates instead of touching nodes and order. It is a
-        /// uint, so an UnlockRead without a matching LockRead wraps it to a huge value.
+        /// check it and queue into pendingUpdates instead of touching nodes and order. Readers on
+        /// several threads change it, so it is only changed through Interlocked.
         /// </summary>
-        private uint suspendWriteCount;
+        private int suspendWriteCount;
         /// <summary>
         /// This holds the changes that were held back while readers had the view locked.
         /// ApplyUpdates replays them after the last reader unlocks.
@@ -125,7 +125,7 @@ namespace ZALRIVO.Common.Tables
         public void LockRead()
         {
             this.readWriteLock.EnterReadLock();
-            this.suspendWriteCount++;
+            Interlocked.Increment(ref this.suspendWriteCount);
 
             // The source is read-locked too, so values fetched from it stay consistent with this
             // view during the read.
@@ -145,7 +145,7 @@ namespace ZALRIVO.Common.Tables
             if (lockable != null)
                 lockable.UnlockRead();
 
-            this.suspendWriteCount--;
+            Interlocked.Decrement(ref this.suspendWriteCount);
             this.readWriteLock.ExitReadLock();
 
             if (!this.readWriteLock.IsReadLockHeld)
