@@ -12,14 +12,15 @@ namespace ZALRIVO.Common.Tests
         /// <summary>
         /// Builds a view over the rows a and b and waits until its background filter pass is over.
         /// The filter waits for the gate, so FilteringDone cannot be raised before it is hooked.
+        /// Rows whose value is hidden are filtered out.
         /// </summary>
-        private TableCollectionFilterAsync<uint> CreateFilter()
+        private TableCollectionFilterAsync<uint> CreateFilter(string hidden = null)
         {
             source.AddRow("a");
             source.AddRow("b");
             var gate = new ManualResetEventSlim();
             var filtered = new ManualResetEventSlim();
-            var filter = new TableCollectionFilterAsync<uint>(source, (model, nodeKey) => gate.Wait(5000));
+            var filter = new TableCollectionFilterAsync<uint>(source, (model, nodeKey) => gate.Wait(5000) && !Equals(model.GetValue(nodeKey, 0), hidden));
             filter.FilteringDone += (sender, e) => filtered.Set();
             gate.Set();
             Assert.True(filtered.Wait(5000), "filtering did not finish");
@@ -84,6 +85,25 @@ namespace ZALRIVO.Common.Tests
             filter.Dispose();
 
             Assert.Equal(shown, removed);
+        }
+
+        [Fact]
+        public void RowsNeverShownAreNotReportedRemovedAfterAReadLock()
+        {
+            var filter = CreateFilter("x");
+            var x = source.AddRow("x");
+            var reported = new List<uint>();
+            filter.NodesRemoved += (sender, e) => reported.AddRange(e.EnumerateNodeKeys());
+            filter.NodesAdded += (sender, e) => reported.AddRange(e.EnumerateNodeKeys());
+
+            filter.LockRead();
+            var c = source.AddRow("c");
+            source.RemoveNode(x);
+            source.RemoveNode(c);
+            filter.UnlockRead();
+
+            Assert.Empty(reported);
+            Assert.Equal(2u, filter.Count);
         }
 
         [Fact]

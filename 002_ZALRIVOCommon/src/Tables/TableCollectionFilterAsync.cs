@@ -682,7 +682,8 @@ namespace ZALRIVO.Common.Tables
 
         /// <summary>
         /// This handles rows removed from the source. Only keys that were actually shown are
-        /// removed and announced. While the view is locked for reading, all given keys are queued.
+        /// removed and announced. While the view is locked for reading, the shown keys are queued,
+        /// and keys still queued as added are taken off that queue instead.
         /// </summary>
         private void OnInternalCollectionNodesRemoved(Object sender, TableModelNodesRemovedEventArgs<TKey> e)
         {
@@ -693,12 +694,22 @@ namespace ZALRIVO.Common.Tables
             {
                 if (this.suspendWriteCount > 0)
                 {
-                    lock (this.pendingUpdatesLock)
+                    try
                     {
-                        foreach (var node in EnumeratorHelper.EnumerateTuples("Node key", e.EnumerateNodeKeys(), "node values", e.EnumerateValues()))
+                        this.readWriteLock.EnterReadLock();
+
+                        lock (this.pendingUpdatesLock)
                         {
-                            this.pendingUpdates.Removed.Add(node.Item1, node.Item2);
+                            foreach (var node in EnumeratorHelper.EnumerateTuples("Node key", e.EnumerateNodeKeys(), "node values", e.EnumerateValues()))
+                            {
+                                if (!this.pendingUpdates.Added.Remove(node.Item1) && this.nodes.ContainsKey(node.Item1))
+                                    this.pendingUpdates.Removed.Add(node.Item1, node.Item2);
+                            }
                         }
+                    }
+                    finally
+                    {
+                        this.readWriteLock.ExitReadLock();
                     }
                 }
                 else
