@@ -107,6 +107,22 @@ namespace ZALRIVO.Common.Tests
         }
 
         [Fact]
+        public void ANarrowingRefilterKeepsTheShownOrder()
+        {
+            var filter = CreateFilter();
+            var keys = new List<uint>(filter.EnumerateKeys());
+            source.RemoveNode(keys[0]);
+            var c = source.AddRow("c");
+            var filtered = new ManualResetEventSlim();
+            filter.FilteringDone += (sender, e) => filtered.Set();
+
+            filter.Refilter(FilterConditionChangeType.MoreRestrictive);
+
+            Assert.True(filtered.Wait(5000), "filtering did not finish");
+            Assert.Equal(new[] { keys[1], c }, filter.EnumerateKeys());
+        }
+
+        [Fact]
         public void AFilterSetWhileARefilterEndsIsApplied()
         {
             source.AddRow("a");

@@ -441,7 +441,7 @@ namespace ZALRIVO.Common.Tables
                         double last = 0;
                         double progress = 0;
 
-                        foreach (TKey key in this.nodes.Keys)
+                        foreach (TKey key in this.order)
                         {
                             if (this.cancelFilter)
                                 return false;
