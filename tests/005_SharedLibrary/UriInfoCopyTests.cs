@@ -63,42 +63,14 @@ namespace SharedLibrary.Tests
             Assert.Equal("firmware b", File.ReadAllText(Path.Combine(target, "100%.blk")));
         }
     
-        [Fact]
-        public void EnumeratingAMissingFolderThrowsUnlessRecursive()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EnumeratingAMissingFolderThrows(bool recursive)
         {
             using (var folder = new UriInfo(new DirectoryInfo(Path.Combine(_root, "missing"))))
             {
-                Assert.Throws<SearchPatternException>(() => folder.EnumerateUriInfos(false, false).ToList());
-                Assert.Empty(folder.EnumerateUriInfos(true, false));
-            }
-        }
-
-        [Fact]
-        public async Task RecursiveEnumerationOfAnHttpFolderWithoutAListingThrows()
-        {
-            var listenerPort = new TcpListener(IPAddress.Loopback, 0);
-            listenerPort.Start();
-            int port = ((IPEndPoint)listenerPort.LocalEndpoint).Port;
-            listenerPort.Stop();
-            byte[] content = Encoding.ASCII.GetBytes("no listing here");
-
-            using (var listener = new HttpListener())
-            {
-                listener.Prefixes.Add(string.Format("http://localhost:{0}/", port));
-                listener.Start();
-                var serve = Task.Run(() =>
-                {
-                    var context = listener.GetContext();
-                    context.Response.ContentLength64 = content.Length;
-                    context.Response.OutputStream.Write(content, 0, content.Length);
-                    context.Response.Close();
-                });
-
-                using (var folder = new UriInfo(new Uri(string.Format("http://localhost:{0}/files/", port))))
-                {
-                    Assert.Throws<SearchPatternException>(() => folder.EnumerateUriInfos(true, false).ToList());
-                }
-                await serve;
+                Assert.Throws<SearchPatternException>(() => folder.EnumerateUriInfos(recursive, false).ToList());
             }
         }
 

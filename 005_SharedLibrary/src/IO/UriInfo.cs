@@ -2928,8 +2928,7 @@ namespace SharedLibrary.IO
 					lte = e;
 					enumerator = null;
 				}
-				// A folder that is not there holds nothing; one that cannot be read or listed is an error.
-				if (lte != null && !(lte is DirectoryNotFoundException))
+				if (lte != null)
 				{
 					SearchPattern searchAlert = new SearchPattern(true, !patternOnFullName, pattern == null ? null : pattern.ToString());
 					throw new SearchPatternException(lte.Message, lte, this, searchAlert);
